@@ -1,0 +1,7 @@
+namespace NorvoRa.SerenadeControl
+{
+	/// <summary>
+	/// Menu Item Click Handler - returns index of Item clicked
+	/// </summary>
+	public delegate void OnMenuItemClickHandler(int menuItemIndex);
+}

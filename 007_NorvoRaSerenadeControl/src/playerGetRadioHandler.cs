@@ -1,0 +1,9 @@
+using NorvoRa.SerenadeLibrary;
+
+namespace NorvoRa.SerenadeControl
+{
+	/// <summary>
+	/// Summary description for playerGetRadioHandler.
+	/// </summary>
+	public delegate void playerGetRadioHandler(TrackCollection tracks);
+}

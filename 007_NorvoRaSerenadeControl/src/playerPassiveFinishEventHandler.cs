@@ -1,0 +1,9 @@
+using NorvoRa.SerenadeLibrary;
+
+namespace NorvoRa.SerenadeControl
+{
+	/// <summary>
+	/// Summary description for playerPassiveFinishEventHandler.
+	/// </summary>
+	public delegate void playerPassiveFinishEventHandler(TrackEntry finishedTrack);
+}
