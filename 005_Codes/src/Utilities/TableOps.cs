@@ -1,6 +1,7 @@
 using System;
 using Codes;
 using Measurement;
+using FeatureSet = Codes.BitVector;
 
 namespace Utilities {
 
@@ -114,6 +115,20 @@ namespace Utilities {
 			selected.A (70, bCountAll.A (81));
 			selected.A (71, bCountAll.A (82));
 			return selected;
+		}
+
+		/// <summary>
+		/// Scales v onto the unit sphere (divides by its Euclidean norm); a zero vector stays.
+		/// </summary>
+		public static void Sphere (float[] v) {
+			double norm = 0;
+			for (int i = 0; i < v.Length; i++)
+				norm += (double)v [i] * v [i];
+			norm = Math.Sqrt (norm);
+			if (norm > double.Epsilon) {
+				for (int i = 0; i < v.Length; i++)
+					v [i] = (float)(v [i] / norm);
+			}
 		}
 
 		public static FeatureSet DefaultFeatureSet () {
