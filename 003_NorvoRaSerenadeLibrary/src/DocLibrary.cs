@@ -34,15 +34,19 @@ namespace NorvoRa.SerenadeLibrary
         public DocLibraryCollection SharedLibraries = new DocLibraryCollection();
 
         #region Encryption static Variables
-        public static readonly ICryptoTransform Encryptor, Decryptor;
-        static DocLibrary()
+        private static readonly byte[] symmetricKey = System.Text.Encoding.UTF8.GetBytes(symmetricKeyStringChars);
+        private static readonly byte[] initializationVector = new byte[8] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        private static readonly DESCryptoServiceProvider service = new DESCryptoServiceProvider();
+
+        // A fresh transform per use: a shared one carries its chain from call to call on Mono.
+        public static ICryptoTransform Encryptor
         {
-            // static and readonly means only created once
-            byte[] symmetricKey = System.Text.Encoding.UTF8.GetBytes(symmetricKeyStringChars);
-            byte[] initializationVector = new byte[8] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-            var service = new DESCryptoServiceProvider();
-            Encryptor = service.CreateEncryptor(symmetricKey,initializationVector);
-            Decryptor = service.CreateDecryptor(symmetricKey,initializationVector);
+            get { lock (service) return service.CreateEncryptor(symmetricKey,initializationVector); }
+        }
+
+        public static ICryptoTransform Decryptor
+        {
+            get { lock (service) return service.CreateDecryptor(symmetricKey,initializationVector); }
         }
         #endregion
 

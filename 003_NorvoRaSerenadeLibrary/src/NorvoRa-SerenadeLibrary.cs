@@ -727,7 +727,7 @@ namespace NorvoRa.SerenadeLibrary
         }
 
         [System.Xml.Serialization.XmlIgnoreAttribute()]		public bool Synched
-		{			get			{				return _Shared;			}			set			{				_Shared = value;			}		}
+		{			get			{				return _Synched;			}			set			{				_Synched = value;			}		}
 
         public DocTrackCollection Tracks
         {
@@ -858,6 +858,26 @@ namespace NorvoRa.SerenadeLibrary
             bw.Write(this._SourceID);
             bw.Write(this._Shared);
             this._Tracks.Save(bw);
+        }
+
+        public static DocPlaylist Load(NullTypeBinaryReader br)
+        {
+            DocPlaylist pl = new DocPlaylist();
+            // The read order must match Save.
+            pl._Name = br.ReadString();
+            pl._PlaylistId = br.ReadInt32();
+            pl._PersistentId = br.ReadString();
+            pl._NeedsUploading = br.ReadInt32();
+            pl._lastUpload = new DateTime(br.ReadInt64());
+            pl._IsMaster = br.ReadBoolean();
+            pl._IsSmart = br.ReadBoolean();
+            pl._IsMusic = br.ReadBoolean();
+            pl._sirenPlaylistID = br.ReadInt32();
+            pl._Deleted = br.ReadBoolean();
+            pl._SourceID = br.ReadInt32();
+            pl._Shared = br.ReadBoolean();
+            pl._Tracks = DocTrackCollection.Load(br);
+            return pl;
         }
 
     }

@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Drawing;
-using NorvoRa.AWS;
 
 namespace NorvoRa.SerenadeLibrary
 {
@@ -685,7 +684,7 @@ namespace NorvoRa.SerenadeLibrary
 		public enum AttributesType { Tagged = 0, Collaborative = 1, Backstop = 2}
 		public enum DownloadState { NotDownloaded = 0, InProgress = 1, Finished = 2}
 		public enum RatingTypes { RATING_PERSONAL = 0, RATING_TRUSTED = 1, RATING_PUBLIC = 2}
-		public enum TrackIDType { VBTrack = 0, Unidentified = 1 };
+		public enum TrackIDType { VBTrack = 0, Unidentified = 1, Siren = VBTrack, Track = VBTrack };
 		public enum TrackType { None = 0, Owned = 1, SharedOwned = 2, World = 3, Playlist = 4, SharedPlaylist = 5, PlaceHolderOwned = 6, PlaceHolderWorld = 7, PlaceHolderPlaylist = 8, FullFlavorAnimation = 9, EndOfPlaylist = 10, PublishedPlaylistOwned = 11, PublishedPlaylistWorld = 12 }
 		[NonSerialized]
 		Hashtable trackIDHash;

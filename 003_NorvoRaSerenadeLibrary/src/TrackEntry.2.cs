@@ -32,8 +32,9 @@ namespace NorvoRa.SerenadeLibrary
 
 		public override IPlaystreamObject Copy()
 		{
-			// The cast requires base.Copy to return an instance of this runtime type.
-			AdvertEntry newAdvert = (AdvertEntry)base.Copy();
+			// A copy of this runtime type, so TicketEntry.Copy gets a TicketEntry.
+			AdvertEntry newAdvert = (AdvertEntry)Activator.CreateInstance(this.GetType());
+			base.Copy((TrackEntry)newAdvert);
 			newAdvert.PurchaseURL = this.PurchaseURL;
 			newAdvert.Description = this.Description;
 			newAdvert.AdvertType = this.AdvertType;

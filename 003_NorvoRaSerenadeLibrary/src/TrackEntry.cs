@@ -1816,6 +1816,64 @@ namespace NorvoRa.SerenadeLibrary
                 bw.Write(0);
 		}
 
+		/// <summary>
+		/// reads back the metadata information written by Save, field for field
+		/// </summary>
+		public static TrackEntry Load(NullTypeBinaryReader br)
+		{
+            TrackEntry t = new TrackEntry();
+            t.TrackDatabaseID = br.ReadInt32();
+            t.sirenID = br.ReadInt32();
+            t.idType = (TrackCollection.TrackIDType)br.ReadInt32();
+            t.lastMatchAttempt = new DateTime(br.ReadInt64());
+            t.itName = br.ReadString();
+            t.itArtist = br.ReadString();
+            t.verifiedName = br.ReadString();
+            t.verifiedArtist = br.ReadString();
+            t.itArtistID = br.ReadInt32();
+            t.itAlbumID = br.ReadInt32();
+            t.itAlbum = br.ReadString();
+            t.itClipURL = StringClass.UndoSomething(br.ReadString());
+            t.itClipVendorId = br.ReadString();
+            t.vendorTrackURL = br.ReadString();
+            t.vendorAlbumURL = br.ReadString();
+            t.freeSongURL = StringClass.UndoSomething(br.ReadString());
+            t.itVendorID = br.ReadInt32();
+            t.albumCoverURL = StringClass.UndoSomething(br.ReadString());
+            t.itYear = br.ReadInt16();
+            t.itSize = br.ReadInt32();
+            t.dateAdded = br.ReadString();
+            t.itRating = br.ReadSingle();
+            t.itRatingType = br.ReadInt32();
+            t.itNeedsUploading = br.ReadInt32();
+            t.playOrderIndex = br.ReadInt32();
+            t.lastUpload = new DateTime(br.ReadInt64());
+            t.itDuration = br.ReadInt32();
+            t.itLocation = br.ReadString();
+            t.playedDate = new DateTime(br.ReadInt64());
+            t.isPodcast = br.ReadBoolean();
+            t.itTrackId = br.ReadInt32();
+            t.trackIndex = br.ReadInt32();
+            t.sourceID = br.ReadInt32();
+            t.playlistID = br.ReadInt32();
+            t.sharedLibraryName = br.ReadString();
+            t.protectedDRM = br.ReadBoolean();
+            t.ASIN = br.ReadString();
+            t.persistentID = br.ReadString();
+            int setCount = br.ReadInt32();
+            if (setCount > 0)
+            {
+                t.attributeSets = new AttributeSet[setCount];
+                for (int i = 0; i < setCount; i++)
+                {
+                    int id = br.ReadInt32();
+                    byte[] bEnc = br.ReadBytes(br.ReadInt32());
+                    t.attributeSets[i] = new AttributeSet(id, DocLibrary.Decryptor.TransformFinalBlock(bEnc, 0, bEnc.Length));
+                }
+            }
+            return t;
+		}
+
         private static int[] tagChars = {5,6,7,8,9,10,11,12,13,
                             25,26,27,28,29,30,31,32,33,34,35,
                             40,41,42,43,44,45,46,47,
