@@ -23,7 +23,7 @@ namespace Serenade.Tests
         public void ReadsTheITunesLibraryAndKeepsWhatItSaves()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var songs = ITunesLibraryXml.Songs("Band|Song One", "Band|Song Two", "Other|Song Three");
+            var songs = ITunesLibraryXml.Songs(dir, "Band|Song One", "Band|Song Two", "Other|Song Three");
             songs[1].Rating = 4;
             ITunesLibraryXml.Write(Path.Combine(dir, "iTunes Music Library.xml"), songs, "Road Trip", new[] { 101, 103 });
 
@@ -33,7 +33,7 @@ namespace Serenade.Tests
             TrackEntry two = lib.library.Tracks.findPersistentID(songs[1].PersistentId);
             Assert.Equal("Song Two", two.Name);
             Assert.Equal(4f, two.Rating);
-            Assert.Equal(@"\\music\Band\Song Two.mp3", two.Location);
+            Assert.Equal(ITunesLibraryXml.WindowsLocation(songs[1]), two.Location);
             DocPlaylist roadTrip = lib.library.FindDocPlaylist("Road Trip");
             Assert.Equal(new[] { 101, 103 }, new[] { roadTrip.Tracks[0].TrackId, roadTrip.Tracks[1].TrackId });
             Assert.NotNull(lib.library.FindDocPlaylist("Library"));

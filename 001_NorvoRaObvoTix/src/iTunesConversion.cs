@@ -1,10 +1,5 @@
 using System;
-using NorvoRa.CynolorCore;
 using NorvoRa.SerenadeLibrary;
-using NorvoRa.CynolorCon;
-using NorvoRa.CynolorLibrary;
-using NorvoRa.CynolorTasks;
-using NorvoRa.CynolorEvents;
 
 namespace NorvoRa.ObvoTix
 {

@@ -1019,7 +1019,7 @@ namespace NorvoRa.ObvoTix
 
 		public object GetTrackByIndex(object allTracks, int index)
 		{
-			if(allTracks != null && ((IITTrackCollection)allTracks).Count > index)
+			if(allTracks != null && ((IITTrackCollection)allTracks).Count >= index)
 			{
 				return (IITTrack)((IITTrackCollection)allTracks)[index];
 			}
@@ -1030,7 +1030,7 @@ namespace NorvoRa.ObvoTix
 		{
 			try
 			{
-				if(allTracks != null && ((IITTrackCollection)allTracks).Count > index)
+				if(allTracks != null && ((IITTrackCollection)allTracks).Count >= index)
 				{
 					IITTrack track = (IITTrack)((IITTrackCollection)allTracks)[index];
 					TrackEntry t = new TrackEntry();
@@ -3498,7 +3498,7 @@ namespace NorvoRa.ObvoTix
 				{
 					if(OnMessageBoxOK != null)
 					{
-						(OnMessageBoxOK)("The song located at " + track.Location + " cannot be found there now.\r\n\r\nThis song cannot be added to the playlist.\r\n\r\nYou may need to delete and add the song back in to iTunes.", System.Windows.Forms.MessageBoxIcon.Warning);
+						OnMessageBoxOK("The song located at " + track.Location + " cannot be found there now.\r\n\r\nThis song cannot be added to the playlist.\r\n\r\nYou may need to delete and add the song back in to iTunes.", System.Windows.Forms.MessageBoxIcon.Warning);
 					}
 				}
 			}
@@ -3507,7 +3507,7 @@ namespace NorvoRa.ObvoTix
 				Trace.WriteLine("Error: " + ex.Message + " StackTrack: " + ex.StackTrace);
 				if(OnMessageBoxOK != null)
 				{
-					(OnMessageBoxOK)("The song cannot be added to the playlist.\r\n\r\nError details: " + ex.Message, System.Windows.Forms.MessageBoxIcon.Warning);
+					OnMessageBoxOK("The song cannot be added to the playlist.\r\n\r\nError details: " + ex.Message, System.Windows.Forms.MessageBoxIcon.Warning);
 				}
 			}
 		}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Serenade.Tests
+{
+    // A fresh home for one test: My Music (where iTunes keeps its library), the app-data folders
+    internal class Sandbox
+    {
+        public readonly string Root, MyMusic, LibraryXml;
+
+        public Sandbox()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "serenade-" + Guid.NewGuid().ToString("N"));
+            MyMusic = Path.Combine(Root, "Music");
+            LibraryXml = Path.Combine(Path.Combine(MyMusic, "iTunes"), "iTunes Music Library.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(LibraryXml));
+            Environment.SetEnvironmentVariable("XDG_MUSIC_DIR", MyMusic);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+        }
+
+        public ITunesLibraryXml.Song[] WriteLibrary(string[] songs, params object[] playlists)
+        {
+            ITunesLibraryXml.Song[] written = ITunesLibraryXml.Songs(Path.Combine(Root, "songs"), songs);
+            ITunesLibraryXml.Write(LibraryXml, written, playlists);
+            return written;
+        }
+    }
+}
