@@ -17,13 +17,19 @@ namespace Serenade.Tests
 
         public WebService()
         {
+            int port = FreePort();
+            Host = "localhost:" + port;
+            Data = Path.Combine(Path.GetTempPath(), "webservice-" + Guid.NewGuid().ToString("N"));
+            Server = new Program("http://localhost:" + port + "/", Data, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.txt"));
+        }
+
+        static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Host = "localhost:" + port;
-            Data = Path.Combine(Path.GetTempPath(), "webservice-" + Guid.NewGuid().ToString("N"));
-            Server = new Program("http://localhost:" + port + "/", Data, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.txt"));
+            return port;
         }
 
         public void Dispose()

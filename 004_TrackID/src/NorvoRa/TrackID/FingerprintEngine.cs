@@ -31,6 +31,38 @@ namespace NorvoRa.TrackID
          Marshal.FreeHGlobal(hFileName);
       }
 
+      /// <summary>
+      /// Prints the file on a thread of its own, then raises AnalyzeStateChanged.
+      /// </summary>
+      unsafe public void BeginAnalyze (string fileName)
+      {
+         if (m_pFingerprintResult == null)
+         {
+            m_pFingerprintResult = (FingerprintResult*) Marshal.AllocHGlobal(sizeof(FingerprintResult));
+            m_pFingerprintThread = FingerprintThread.Construct(m_pFingerprintResult);
+         }
+         System.Threading.Thread analyze = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.AnalyzeThread));
+         analyze.IsBackground = true;
+         analyze.Start(fileName);
+      }
+
+      unsafe private void AnalyzeThread (object fileName)
+      {
+         FingerprintThread.Run(m_pFingerprintThread, (string) fileName);
+         raise_AnalyzeStateChanged();
+      }
+
+      /// <summary>
+      /// Frees the print buffer of the last analysis.
+      /// </summary>
+      unsafe public void CollapseBuffer ()
+      {
+         if (m_pFingerprintThread != null)
+         {
+            FingerprintThread.Cleanup(m_pFingerprintThread);
+         }
+      }
+
       public event AnalyzeStateChangedHandler AnalyzeStateChanged
       {
          add
@@ -48,29 +80,29 @@ namespace NorvoRa.TrackID
       }
 
       /// <summary>
-      /// Reads the length from offset 4 of the result struct; it throws or returns junk if the
-      /// struct was never created.
+      /// Reads the length that follows the print pointer in the result struct; it throws or returns
+      /// junk if the struct was never created.
       /// </summary>
       unsafe public int LengthMS
       {
          get
 
          {
-            int retval = *(int*)((int) m_pFingerprintResult + 4);
+            int retval = *(int*)((byte*) m_pFingerprintResult + sizeof(IntPtr));
             return retval;
          }
       }
 
       /// <summary>
-      /// The first int of the result struct points to a NUL-terminated ANSI string; the managed
-      /// copy outlives it.
+      /// The first pointer of the result struct points to a NUL-terminated ANSI string; the
+      /// managed copy outlives it.
       /// </summary>
       unsafe public string Fingerprint
       {
          get
 
          {
-            string retval = new string((sbyte*) *(int*) m_pFingerprintResult);
+            string retval = new string((sbyte*) *(IntPtr*) m_pFingerprintResult);
             return retval;
          }
       }

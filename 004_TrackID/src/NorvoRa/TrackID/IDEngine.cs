@@ -238,7 +238,9 @@ namespace NorvoRa.TrackID
 
       static IDEngine ()
       {
-         m_pBaseUri = new Uri("https://ofa.musicdns.com/ofa/1/track");
+         // The program's settings (appSettings "FingerprintLookupUrl") may point the lookup elsewhere.
+         string lookupUrl = System.Configuration.ConfigurationManager.AppSettings["FingerprintLookupUrl"];
+         m_pBaseUri = new Uri(lookupUrl != null && lookupUrl.Length > 0 ? lookupUrl : "https://ofa.musicdns.com/ofa/1/track");
       }
 
    }
