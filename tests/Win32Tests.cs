@@ -67,6 +67,29 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void APressOnAPictureButtonFollowsThePointer()
+        {
+            NorvoRa.SerenadeControl.TransparentPictureBox button = null;
+            var gui = new Gui(() =>
+            {
+                button = new NorvoRa.SerenadeControl.TransparentPictureBox(true) { Size = new System.Drawing.Size(60, 40), Location = new System.Drawing.Point(10, 10) };
+                var form = new Form { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(50, 50) };
+                form.Controls.Add(button);
+                return form;
+            });
+            bool clicked = false;
+            var moved = new System.Drawing.Point();
+            button.OnMouseClick += () => clicked = true;
+            button.OnMouseEvent += delta => moved = new System.Drawing.Point(moved.X + delta.X, moved.Y + delta.Y);
+
+            gui.Drag(button, new System.Drawing.Point(10, 10), new System.Drawing.Point(40, 30));
+
+            Assert.True(Until(() => clicked));
+            Assert.Equal(new System.Drawing.Point(30, 20), moved);
+            gui.Close();
+        }
+
+        [Fact]
         public void ANetworkErrorEndsInTheClientsOwnPath()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);

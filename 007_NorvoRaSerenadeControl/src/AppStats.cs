@@ -290,6 +290,15 @@ namespace NorvoRa.SerenadeControl
             set { m_downloaded = value; }
         }
 
+        /// <summary>
+        /// The time since the stats began counts, in seconds, for the flavorizer setting in use.
+        /// </summary>
+        public void FinalizeFlavTimes()
+        {
+            if (m_flavorizerSetting >= 0 && m_flavorizerSetting < m_flavorizerTimes.Length)
+                m_flavorizerTimes[m_flavorizerSetting] += (int)(DateTime.Now - m_start).TotalSeconds;
+        }
+
 		/// <summary>
 		/// reset all stats for logging more usage
 		/// </summary>

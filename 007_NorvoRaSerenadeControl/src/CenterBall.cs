@@ -869,7 +869,7 @@ namespace NorvoRa.SerenadeControl
             try
             {
 
-                SettingsFile settingsFile = new SettingsFile();
+                Options settingsFile = new Options();
 
                 if (playerControl.InQuickScanningPhase)
                 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using DataProduction;
 using System.Xml;
-using TrackIdWeb;
 using System.Web;
 
 namespace NorvoRa.SerenadeControl
@@ -150,21 +148,21 @@ namespace NorvoRa.SerenadeControl
       }
       return trackCollection;
     }
-    public static NorvoRa.SerenadeLibrary.TrackCollection ToTrackCollection(B.a[] recs, NorvoRa.SerenadeLibrary.DocLibrary dl, bool useSharedLibrary)
+    public static NorvoRa.SerenadeLibrary.TrackCollection ToTrackCollection(Geometry.ScoredTrack[] recs, NorvoRa.SerenadeLibrary.DocLibrary dl, bool useSharedLibrary)
     {
         NorvoRa.SerenadeLibrary.TrackCollection tracks = new NorvoRa.SerenadeLibrary.TrackCollection();
         if (recs != null)
         {
-            foreach (B.a rec in recs)
+            foreach (Geometry.ScoredTrack rec in recs)
             {
                 // The user's own library is searched first, then the shared libraries in index
                 // order. The first match wins, and a recommendation with no match is dropped.
-                NorvoRa.SerenadeLibrary.TrackEntry tempTrack = dl.Tracks.findSirenID(rec.A, NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType.Vbid);
+                NorvoRa.SerenadeLibrary.TrackEntry tempTrack = dl.Tracks.findSirenID(rec.TrackId, NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType.Vbid);
                 if (tempTrack == null && useSharedLibrary)
                 {
                     for (int i = 0; i < dl.SharedLibraries.Count; i++)
                     {
-                        tempTrack = dl.SharedLibraries[i].Tracks.findSirenID(rec.A, NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType.Vbid);
+                        tempTrack = dl.SharedLibraries[i].Tracks.findSirenID(rec.TrackId, NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType.Vbid);
                         if (tempTrack != null)
                             break;
                     }
@@ -176,9 +174,9 @@ namespace NorvoRa.SerenadeControl
                     tempTrack = (NorvoRa.SerenadeLibrary.TrackEntry)tempTrack.Copy();
 
                     if (tempTrack.RatingType == 0 || tempTrack.RatingType == 1)
-                        tempTrack.Relevancy = rec.a * RatingMapping[(int)((tempTrack.Rating + 1) * 2)];
+                        tempTrack.Relevancy = rec.Score * RatingMapping[(int)((tempTrack.Rating + 1) * 2)];
                     else
-                        tempTrack.Relevancy = rec.a;
+                        tempTrack.Relevancy = rec.Score;
                     if (tempTrack.shared)
                         tempTrack.TrackType = NorvoRa.SerenadeLibrary.TrackCollection.TrackType.Shared;
                     else
@@ -201,7 +199,7 @@ namespace NorvoRa.SerenadeControl
       {
         d.SirenID = s.ID;
         d.IDType = (NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType)s.IDType;
-        if( s.IDType == NorvoRa.RenlaVo.TrackIDType.Vbid )
+        if( s.IDType == NorvoRa.RenlaVo.TrackIDType.Identified )
         {
           // This cast assumes every Vbid track arrives as an IdentifiedTrack. If it does not, the
           // catch below ends the copy at this point.
@@ -263,11 +261,11 @@ namespace NorvoRa.SerenadeControl
 				{
 					// Both ad kinds become TicketEntry objects, and AdWebToAd sets AdvertType to
 					// tell them apart.
-					case NorvoRa.RenlaVo.AdvertisementKind.TicketAdvertisement:
+					case NorvoRa.RenlaVo.AdvertisementKind.Ticket:
 						ticket = new NorvoRa.SerenadeLibrary.TicketEntry();
 						AdWebToAd(ticket, ad);
 						break;
-					case NorvoRa.RenlaVo.AdvertisementKind.ImgAdvertisement:
+					case NorvoRa.RenlaVo.AdvertisementKind.Generic:
 						ticket = new NorvoRa.SerenadeLibrary.TicketEntry();
 						AdWebToAd(ticket, ad);
 						break;
@@ -288,7 +286,7 @@ namespace NorvoRa.SerenadeControl
 		t.TrackType = NorvoRa.SerenadeLibrary.TrackCollection.TrackType.Advert;
 		switch (d.Kind)
 		{
-			case NorvoRa.RenlaVo.AdvertisementKind.TicketAdvertisement:
+			case NorvoRa.RenlaVo.AdvertisementKind.Ticket:
 				t.AdvertType = NorvoRa.SerenadeLibrary.TrackCollection.AdvertType.Ticket;
 				// These casts assume that an ad whose Kind is TicketAdvertisement is a
 				// TicketAdvertisement object; otherwise they throw InvalidCastException.
@@ -297,7 +295,7 @@ namespace NorvoRa.SerenadeControl
 				t.ItemName = ((NorvoRa.RenlaVo.TicketAdvertisement)d).EventName;
 				t.Venue = ((NorvoRa.RenlaVo.TicketAdvertisement)d).Venue;
 				break;
-			case NorvoRa.RenlaVo.AdvertisementKind.ImgAdvertisement:
+			case NorvoRa.RenlaVo.AdvertisementKind.Generic:
 				t.AdvertType = NorvoRa.SerenadeLibrary.TrackCollection.AdvertType.Img;
 				break;
 			default:
@@ -398,11 +396,11 @@ namespace NorvoRa.SerenadeControl
         if(null != track)
         {
           NorvoRa.SerenadeLibrary.DocPublishedTrackEntry docTrack = new NorvoRa.SerenadeLibrary.DocPublishedTrackEntry();
-          docTrack.IDType = track.IDType;
+          docTrack.IDType = (NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType)track.IDType;
           docTrack.TrackID = track.ID;
 
           pubPlaylist.Tracks.Add(docTrack);
-          if(track.IDType == NorvoRa.RenlaVo.TrackIDType.Vbid)
+          if(track.IDType == NorvoRa.RenlaVo.TrackIDType.Identified)
           {
             NorvoRa.SerenadeLibrary.TrackEntry tempTrack = new NorvoRa.SerenadeLibrary.TrackEntry();
             TrackWebToTrackEntry(tempTrack,track);
@@ -618,7 +616,7 @@ namespace NorvoRa.SerenadeControl
 
         // Only the ID and a Vbid or Unidentified type are sent. Unlike ToTracks, no names go with
         // unidentified tracks.
-        track.IDType = (tracks[i].IDType == NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType.Vbid)?NorvoRa.RenlaVo.TrackIDType.Vbid:NorvoRa.RenlaVo.TrackIDType.Unidentified;
+        track.IDType = (tracks[i].IDType == NorvoRa.SerenadeLibrary.TrackCollection.TrackIDType.Vbid)?NorvoRa.RenlaVo.TrackIDType.Identified:NorvoRa.RenlaVo.TrackIDType.Unidentified;
         webTracks[i] = track;
       }
       return webTracks;

@@ -671,7 +671,7 @@ namespace NorvoRa.SerenadeControl {
                 reader = new StreamReader(configFolderPath +  SERENADE_CONFIG_NAME);
                 // The whole file is stored encoded and must be decoded before it can be parsed as
                 // XML.
-                string xmlStr = StringClass.UndoSomething(reader.ReadToEnd());
+                string xmlStr = global::NorvoRa.SerenadeLibrary.StringClass.UndoSomething(reader.ReadToEnd());
                 doc.LoadXml(xmlStr);
                 XmlElement root = doc.DocumentElement;
                 XmlNodeReader nodeReader = new XmlNodeReader(root);
@@ -803,7 +803,7 @@ namespace NorvoRa.SerenadeControl {
                 byte[] bigArray = tmpMem.ToArray();
                 // The default StreamWriter encoding is UTF-8 without a byte order mark, so
                 // decoding with UTF8 gives back the exact XML text.
-                writer.Write(StringClass.DoSomething(System.Text.Encoding.UTF8.GetString(bigArray)));
+                writer.Write(global::NorvoRa.SerenadeLibrary.StringClass.DoSomething(System.Text.Encoding.UTF8.GetString(bigArray)));
             } catch (SystemException e) {
                 string message = e.Message;
             } finally {

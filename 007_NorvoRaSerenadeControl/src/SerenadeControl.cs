@@ -10,7 +10,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
-using RecAILite;
+using Codes;
 using NorvoRa.SerenadeLibrary;
 using NorvoRa.RenlaVo;
 using NorvoRa.ObvoTix;
@@ -116,7 +116,7 @@ namespace NorvoRa.SerenadeControl
         private IMediaPlayer m_player;
         private xmlMediaPlayerLibrary m_library;
         private NorvoRa.RenlaVo.RenlaVo m_siren;
-        private Recommender m_recommender;
+        private SongRecommender m_recommender;
         private Thread m_initLibThread;
         private Thread m_saveThread;
         protected Thread m_databaseChangesThread;
@@ -400,7 +400,7 @@ namespace NorvoRa.SerenadeControl
         
         public NorvoRa.SerenadeLibrary.TrackCollection TrackSearch(string searchText)
         {
-            return m_player.TrackSearch(searchText, SearchFieldType.searchTrackName);
+            return m_player.TrackSearch(searchText, SearchFieldType.Song);
         }
 
         /// <summary>
@@ -700,7 +700,7 @@ namespace NorvoRa.SerenadeControl
                     out attributes,
                     out sourceIDPlaylistTrackResourceLocatorArray,
                     out cryptoHashCodeArray);
-                m_recommender.Matcher.SetAttributesAndMappings(attributes,
+                m_recommender.Database.Update(attributes,
                                                     sourceIDPlaylistTrackResourceLocatorArray,
                                                     cryptoHashCodeArray);
 
@@ -1312,7 +1312,7 @@ namespace NorvoRa.SerenadeControl
                 // The recommender's matcher is given the attributes of each returned batch, in
                 // addition to the initial library.
                 Convert.ToAttributesAndMappings(tracks, out attributes, out sourceIDPlaylistTrackResourceLocatorArray, out cryptoHashCodeArray);
-                m_recommender.Matcher.SetAttributesAndMappings(attributes, sourceIDPlaylistTrackResourceLocatorArray, cryptoHashCodeArray);
+                m_recommender.Database.Update(attributes, sourceIDPlaylistTrackResourceLocatorArray, cryptoHashCodeArray);
 
                 calledGetSirenIDs = true;
 
@@ -3480,7 +3480,7 @@ namespace NorvoRa.SerenadeControl
                         // Results are cleared of shared, disabled and zero-rated tracks and of the
                         // seed itself, then spread by artist. The seed is put first only when it
                         // is not shared and something remains.
-                        tc = Convert.ToTrackCollection(this.m_recommender.GetReleaseEraTracks(new int[] { centerTracks[0].SirenID }, MAX_GET_SIRENIDS), m_library.library, false);
+                        tc = Convert.ToTrackCollection(this.m_recommender.RecommendInFeatureRange(new int[] { centerTracks[0].SirenID }, MAX_GET_SIRENIDS), m_library.library, false);
                         if (tc.Count > 0)
                         {
                             tc.RemoveSharedTracks();
@@ -3500,7 +3500,7 @@ namespace NorvoRa.SerenadeControl
                     }
                     break;
                 case MakePlaylistCategories.FromSoundsLike:
-                    tc = Convert.ToTrackCollection(this.m_recommender.GetSimilarTracks(new int[] { centerTracks[0].SirenID }, MAX_GET_SIRENIDS, true), m_library.library, false);
+                    tc = Convert.ToTrackCollection(this.m_recommender.Recommend(new int[] { centerTracks[0].SirenID }, MAX_GET_SIRENIDS, true), m_library.library, false);
                     if (tc.Count > 0)
                     {
                         tc.RemoveSharedTracks();
@@ -3543,7 +3543,7 @@ namespace NorvoRa.SerenadeControl
                 case MakePlaylistCategories.FromGenre:
                     if (centerTracks != null && centerTracks.Count > 0)
                     {
-                        tc = Convert.ToTrackCollection(this.m_recommender.GetGenrePrintTracks(new int[] { centerTracks[0].SirenID }, MAX_GET_SIRENIDS), m_library.library, false);
+                        tc = Convert.ToTrackCollection(this.m_recommender.RecommendBySubGenre(new int[] { centerTracks[0].SirenID }, MAX_GET_SIRENIDS), m_library.library, false);
                         if (tc.Count > 0)
                         {
                             tc.RemoveSharedTracks();
@@ -3682,12 +3682,12 @@ namespace NorvoRa.SerenadeControl
                     lIds.Add(t.SirenID);
                 }
             }
-            return Convert.ToTrackCollection(m_recommender.GetOwnedGenrePrintTracks((int[])lIds.ToArray(typeof(int)), MAX_GET_SIRENIDS), m_library.library, useSharedLibrary);
+            return Convert.ToTrackCollection(m_recommender.RecommendWithoutSeeds((int[])lIds.ToArray(typeof(int)), MAX_GET_SIRENIDS), m_library.library, useSharedLibrary);
         }
 
         public void MakeGenrePrint(int[] trackIDs, out Int16[] subGenreIDs, out Single[]weights)
         {
-            this.m_recommender.MakeGenrePrint(trackIDs, out subGenreIDs, out weights);
+            this.m_recommender.GetSubGenreWeights(trackIDs, out subGenreIDs, out weights);
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace NorvoRa.SerenadeControl
       /// </summary>
       private int clickedIndex = -1;
 
-      private String _sText;
+      private String _sText = String.Empty;
       private Font _myFont;
       private Color _fBack;
 
@@ -369,6 +369,59 @@ namespace NorvoRa.SerenadeControl
 
 
       #endregion Public Event Handlers & Properties
+
+      #region Constructors
+
+      public TransparentPictureBox() : this(false)
+      {
+      }
+
+      /// <summary>
+      /// mouseOverExpandImage: the image grows a little while the pointer is over it.
+      /// </summary>
+      public TransparentPictureBox(bool mouseOverExpandImage)
+      {
+         initialize();
+         setupComponent();
+         _mouseOverExpandImage = mouseOverExpandImage;
+         // A single click waits out the double-click time, so a double click can cancel it.
+         _tmrClick = new System.Windows.Forms.Timer();
+         _tmrClick.Interval = SystemInformation.DoubleClickTime;
+         _tmrClick.Tick += new EventHandler(_tmrClick_Tick);
+         tmrFlip = new System.Threading.Timer(new TimerCallback(wakeFlipImage), null, Timeout.Infinite, Timeout.Infinite);
+         jumberTimer = new Thread(new ThreadStart(flipWhenWoken));
+         jumberTimer.IsBackground = true;
+         jumberTimer.Name = "TransparentPictureBox flip";
+         jumberTimer.Start();
+      }
+
+      /// <summary>
+      /// The flip thread sleeps until tmrFlip wakes it, then turns a pending flip (DoFlip) from the
+      /// previous image to the new cover.
+      /// </summary>
+      private void flipWhenWoken()
+      {
+         while (true)
+         {
+            try
+            {
+               Thread.Sleep(Timeout.Infinite);
+            }
+            catch (ThreadInterruptedException)
+            {
+               if (_doFlip)
+               {
+                  _doFlip = false;
+                  for (int i = 10; i >= 0; i--)
+                     flipImage(true, false, false, i, -1);
+                  for (int i = 0; i <= 10; i++)
+                     flipImage(true, false, false, i, 1);
+               }
+            }
+         }
+      }
+
+      #endregion Constructors
      
       #region private functions
       /// <summary>
@@ -637,6 +690,27 @@ namespace NorvoRa.SerenadeControl
                {
                   this.OnAlbumCoverRightClick(clickedIndex);
                }
+            }
+         }
+      }
+
+      /// <summary>
+      /// While the button is held, each move reports how far the pointer went since the last one,
+      /// so the owner can follow it (drag the window, resize a wing).
+      /// </summary>
+      protected override void OnMouseMove(MouseEventArgs e)
+      {
+         base.OnMouseMove(e);
+         if (this.mouseDown)
+         {
+            Point position = Cursor.Position;
+            Point delta = new Point(position.X - mouseDownPoint.X, position.Y - mouseDownPoint.Y);
+            if (delta.X != 0 || delta.Y != 0)
+            {
+               this.moving = true;
+               this.mouseDownPoint = position;
+               if (this.OnMouseEvent != null)
+                  this.OnMouseEvent(delta);
             }
          }
       }

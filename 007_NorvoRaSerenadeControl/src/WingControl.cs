@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using NorvoRa.SerenadeLibrary;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
-using Core.Utilities;
 using System.Security.Cryptography;
 
 namespace NorvoRa.SerenadeControl

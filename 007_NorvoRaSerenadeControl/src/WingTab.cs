@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.ComponentModel;
-using NorvoRa.UtilityLibrary;
 
 
 namespace NorvoRa.SerenadeControl

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Web;
-using NorvoRa.SerenadeWeb;
 using NorvoRa.ObvoTix;
 using NorvoRa.SerenadeLibrary;
 

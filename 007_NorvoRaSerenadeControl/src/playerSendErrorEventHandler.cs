@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Web;
-using NorvoRa.SerenadeWeb;
 using NorvoRa.ObvoTix;
 using NorvoRa.SerenadeLibrary;
 

@@ -1,5 +1,4 @@
 using System.Web;
-using NorvoRa.SerenadeWeb;
 using NorvoRa.SerenadeLibrary;
 
 
