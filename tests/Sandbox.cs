@@ -11,6 +11,12 @@ namespace Serenade.Tests
     {
         public readonly string Root, MyMusic, LibraryXml;
 
+        // Mono's registry (machine keys) for the whole test run
+        static Sandbox()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "serenade-registry-" + Guid.NewGuid().ToString("N")));
+        }
+
         public Sandbox()
         {
             Root = Path.Combine(Path.GetTempPath(), "serenade-" + Guid.NewGuid().ToString("N"));
@@ -20,6 +26,13 @@ namespace Serenade.Tests
             Environment.SetEnvironmentVariable("XDG_MUSIC_DIR", MyMusic);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+        }
+
+        // The keys the iTunes installer writes: the program takes iTunes for the player
+        public static void InstallITunes()
+        {
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Apple Computer, Inc.\iTunes").SetValue("ProgramFolder", "iTunes");
+            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(".mp3").SetValue("", "iTunes.mp3");
         }
 
         public ITunesLibraryXml.Song[] WriteLibrary(string[] songs, params object[] playlists)

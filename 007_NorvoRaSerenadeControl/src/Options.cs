@@ -736,12 +736,11 @@ namespace NorvoRa.SerenadeControl {
                     }
                 } else {
                     // None removes both values. Passing false makes DeleteValue quiet when a value
-                    // is absent. Registry value names ignore case, so this matches the value
-                    // written above.
+                    // is absent.
                     key = Microsoft.Win32.Registry.LocalMachine;
                     key = key.OpenSubKey("SOFTWARE\\Cynolor, Inc.\\CynolorDJ", true);
                     if (key != null) {
-                        key.DeleteValue("StartWithiTunes", false);
+                        key.DeleteValue("StartWithITunes", false);
                         key.Close();
                     }
                     key = Microsoft.Win32.Registry.LocalMachine;
@@ -778,15 +777,10 @@ namespace NorvoRa.SerenadeControl {
                 if (flavorizer >= 0) {
                     _Flavorizer = flavorizer;
                 }
-                string folderPath;
-                // A non-empty TempDir takes the place of the per-user config folder.
-                if (TempDir.Length > 0) {
-                    folderPath = TempDir;
-                } else {
-                    folderPath = noProductVersion(
+                // The per-user config folder, where LoadOptions reads it back.
+                string folderPath = noProductVersion(
                         Application.UserAppDataPath
                         );
-                }
                 // Serializing to memory first means the config file is only opened once
                 // serialization has succeeded, so a serializer error leaves the old file
                 // untouched.
@@ -821,7 +815,7 @@ namespace NorvoRa.SerenadeControl {
         /// returns file path without product version at end for shared user path
         /// </summary>
         public static string noProductVersion(string fullPath) {
-            return fullPath.Substring(0, fullPath.LastIndexOf("\\",fullPath.Length - 1, fullPath.Length));
+            return fullPath.Substring(0, fullPath.LastIndexOf(Path.DirectorySeparatorChar,fullPath.Length - 1, fullPath.Length));
         }
     }
 }

@@ -224,9 +224,27 @@ namespace NorvoRa.SerenadeControl
             get { return m_userOptions; }
         }
 
+        /// <summary>
+        /// Loads the settings, then connects what rests on them: the player that is installed and
+        /// owns .mp3 files, and the web client of the settings' host and account.
+        /// </summary>
         public void LoadOptions(string currentVersion, ref string prevVersion)
         {
             m_userOptions = Options.LoadOptions(currentVersion, ref prevVersion);
+            m_newUserStartup = currentVersion;
+
+            bool iTunesInstalled, mediaPlayerInstalled;
+            Options.MediaPlayerTypes playerType;
+            AbnormalExitIsPlayerRunning(out iTunesInstalled, out mediaPlayerInstalled, out playerType);
+            m_userOptions.PlayerType = playerType;
+            if (playerType == Options.MediaPlayerTypes.iTunes)
+            {
+                m_player = new iTunesInterface();
+            }
+
+            m_siren = new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", m_userOptions.HostName, m_userOptions.Username, m_userOptions.PasswordDeCode);
+            m_siren.OnLogonFailure += new sirenInterfaceEventHandler(siren_OnLogonFailure);
+            m_siren.OnMessageBoxOK += new NorvoRa.RenlaVo.messageBoxOKHandler(player_OnMessageBoxOK);
         }
 
         public void SaveOptions(Point appLocation, int leftWing, int rightWing, int flavorizer)
@@ -396,6 +414,9 @@ namespace NorvoRa.SerenadeControl
 
         public SerenadeControl()
         {
+            // The recommender's models (genres, lyrics) ship beside the program.
+            m_recommender = new SongRecommender(AppDomain.CurrentDomain.BaseDirectory);
+            tmrResynch = new System.Threading.Timer(new TimerCallback(tmrResynch_Tick), null, Timeout.Infinite, Timeout.Infinite);
         }
         
         public NorvoRa.SerenadeLibrary.TrackCollection TrackSearch(string searchText)
@@ -2566,7 +2587,7 @@ namespace NorvoRa.SerenadeControl
 
         public int RecQueueCount
         {
-            get { return m_selectedQueue.Count / 4; }
+            get { return m_selectedQueue.Count / 6; }
         }
         public void HandleSaveRecs()
         {
@@ -3405,7 +3426,7 @@ namespace NorvoRa.SerenadeControl
         {
             if (count == -1)
             {
-                count = m_selectedQueue.Count / 5;
+                count = m_selectedQueue.Count / 6;
             }
 
             lock (m_selectedQueue)
