@@ -33,6 +33,25 @@ namespace NorvoRa.SerenadeLibrary
 				RemoveOne();
 		}
 
+		/// <summary>
+		/// Remembers the key (again), as the newest.
+		/// </summary>
+		public void Add(object key)
+		{
+			this[key] = key;
+		}
+
+		public bool AlreadyUsed(object key)
+		{
+			return m_HashTable.ContainsKey(key);
+		}
+
+		public void Clear()
+		{
+			m_Queue.Clear();
+			m_HashTable.Clear();
+		}
+
 		public object this[object key]
 		{
 			get

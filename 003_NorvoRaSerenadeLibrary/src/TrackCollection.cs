@@ -680,16 +680,23 @@ namespace NorvoRa.SerenadeLibrary
 			ReIndexTrackMeta();
 		}
 
-		public enum AdvertType { None = 0, Generic = 1, Song = 2, Ticket = 3, Sponsor = 4, FreeSong = 5, Img = Generic, RandomAdvert = 6, DocPublished = 7, DiaryEvent = 8};
-		public enum AttributesType { Tagged = 0, Collaborative = 1, Backstop = 2}
+		public enum AdvertType { None = 0, Generic = 1, Song = 2, Ticket = 3, Sponsor = 4, FreeSong = 5, Img = Generic, RandomAdvert = 6, DocPublished = 7, DiaryEvent = 8,
+			NONE_SELECTED = None, ADVERT = Generic, WebLink = Generic, FREETRACK = FreeSong, WebLinkForFreeSong = FreeSong};
+		public enum AttributesType { Tagged = 0, Collaborative = 1, Backstop = 2, ARTIST = Tagged}
 		public enum DownloadState { NotDownloaded = 0, InProgress = 1, Finished = 2}
 		public enum RatingTypes { RATING_PERSONAL = 0, RATING_TRUSTED = 1, RATING_PUBLIC = 2}
-		public enum TrackIDType { VBTrack = 0, Unidentified = 1, Siren = VBTrack, Track = VBTrack, DatabaseRef = VBTrack, Vbid = VBTrack, sirenID = VBTrack, Play = 2 };
+		public enum TrackIDType { VBTrack = 0, Unidentified = 1, Siren = VBTrack, Track = VBTrack, DatabaseRef = VBTrack, Vbid = VBTrack, sirenID = VBTrack, Standard = VBTrack, SERENADE = VBTrack, Play = 2, Normal = 3, Streaming = 4 };
 		public enum TrackType { None = 0, Owned = 1, SharedOwned = 2, World = 3, Playlist = 4, SharedPlaylist = 5, PlaceHolderOwned = 6, PlaceHolderWorld = 7, PlaceHolderPlaylist = 8, FullFlavorAnimation = 9, EndOfPlaylist = 10, PublishedPlaylistOwned = 11, PublishedPlaylistWorld = 12,
-			// the names the controls (007) use: the same kinds under other names, then kinds of their own
-			Empty = None, EMPTY = None, Local = Owned, Recommendation = Owned, Shared = SharedOwned, SharedRecommendation = SharedOwned, LockedRecommendation = World,
+			// the names the controls (007) and the forms (008) use: the same kinds under other names, then kinds of their own
+			Empty = None, EMPTY = None, Default = None, Recommendation = Owned, Shared = SharedOwned, SharedRecommendation = SharedOwned, LockedRecommendation = World,
 			Dummy = PlaceHolderOwned, LockedDummy = PlaceHolderWorld, undefined = EndOfPlaylist, PLAYLIST_END = EndOfPlaylist, PublishedPlaylist = PublishedPlaylistOwned, PublishedPlaylistOnly = PublishedPlaylistWorld,
-			Advert = 13, ShopAdvert = 14, DocPublished = 15, DocPublishedAdvert = 16, DocPublishedPlaylist = 17, Song = 18, ScheduleVenue = 19, Profile = 20, ERROR = 21 }
+			NORMAL = Playlist, PUBLISHED_LIBRARY = PublishedPlaylistOwned, PUBLISHED_CATALOG = PublishedPlaylistWorld, FullFlavorizer = FullFlavorAnimation,
+			PlaceHolder = PlaceHolderPlaylist, PlaceHolderFullFlav = PlaceHolderOwned, PlaceHolderAdvert = PlaceHolderWorld,
+			Advert = 13, ShopAdvert = 14, DocPublished = 15, DocPublishedAdvert = 16, DocPublishedPlaylist = 17, Song = 18, ScheduleVenue = 19, Profile = 20, ERROR = 21,
+			// a song the local recommender picked, before it takes a place in the playstream
+			Local = 22,
+			Clip = 23, SerenitySignOff = 24, AutomaticDJMessage = 25, GapMessage = 26, MediaPlayerError = 27, GroupMessageForUserPlaylist = 28, SEEDED = 29, INTRO_OUTRO = 30,
+			Video = 31, BonusCD = 32, BonusBlended = 33, SubLicensedCD = 34 }
 		[NonSerialized]
 		Hashtable trackIDHash;
 		[NonSerialized]

@@ -33,6 +33,8 @@ namespace NorvoRa.SerenadeControl {
             WMP,
             Both,
             None,
+            yes = iTunes,
+            dont = None,
         }
         public enum MediaPlayerTypes {
             iTunes,
@@ -78,6 +80,8 @@ namespace NorvoRa.SerenadeControl {
         private string _SelectedRecPlaylist = "Serenade Selected";
         const string SERENADE_SERVER_NAME = "services.example";
         private string _HostName = SERENADE_SERVER_NAME;
+        const string SERENADE_WEB_SITE = "www.djservice.example";
+        private string _Website = SERENADE_WEB_SITE;
         private bool _CurrentlyPlayingRec = true;
         private bool _RecentlyPlayedRec = false;
         private bool _RecentlyAddedRec = false;
@@ -342,6 +346,17 @@ namespace NorvoRa.SerenadeControl {
             }
             set {
                 _HostName = value;
+            }
+        }
+        /// <summary>
+        /// The web site's host, for its pages (register, account settings, policy).
+        /// </summary>
+        public string Website {
+            get {
+                return _Website;
+            }
+            set {
+                _Website = value;
             }
         }
         public bool CurrentlyPlayingRec {

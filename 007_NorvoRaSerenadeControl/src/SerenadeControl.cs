@@ -421,7 +421,7 @@ namespace NorvoRa.SerenadeControl
         
         public NorvoRa.SerenadeLibrary.TrackCollection TrackSearch(string searchText)
         {
-            return m_player.TrackSearch(searchText, SearchFieldType.Song);
+            return m_player.TrackSearch(searchText, SearchFieldType.Visible);
         }
 
         /// <summary>
@@ -3276,6 +3276,11 @@ namespace NorvoRa.SerenadeControl
         public string GetLatestVersion()
         {
             return m_siren.GetLatestVersion();
+        }
+
+        public NorvoRa.RenlaVo.UserDetails getUserDetails()
+        {
+            return m_siren.GetUserDetails();
         }
 
         public DocPlaylistCollection GetPlaylists()

@@ -14,7 +14,7 @@ namespace NorvoRa.SerenadeControl
 		/// None lights no stars and shows the "rate this song" caption. Only Personal can show the
 		/// red "don't like" mark.
 		/// </summary>
-		public enum RatingTypes { None = -1, Personal = 0, Trusted = 1, Community = 2 }
+		public enum RatingTypes { None = -1, Personal = 0, Trusted = 1, Community = 2, User = Personal }
 
 		#region Members
 		private System.ComponentModel.Container components = null;

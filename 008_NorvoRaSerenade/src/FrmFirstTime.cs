@@ -398,12 +398,12 @@ namespace NorvoRa.Serenade
 
 			if (m_mainForm.settingsDlg == null)
 			{
-				m_mainForm.settingsDlg = new frmSettings(m_mainForm, m_mainForm.playerControl.UserOptions);
+				m_mainForm.settingsDlg = new frmAccount(m_mainForm, m_mainForm.playerControl.UserOptions);
 			}
 
 			m_mainForm.settingsDlg.m_guestAccount = false;
 			m_mainForm.settingsDlg.txtEmail.Text = "";
-			m_mainForm.settingsDlg.SetProperties(true);
+			m_mainForm.settingsDlg.SetProperties(true, false, false, false, false);
 			m_mainForm.settingsDlg.lnkForgotPW.Visible = true;
 			m_mainForm.settingsDlg.ShowInTaskbar = true;
 

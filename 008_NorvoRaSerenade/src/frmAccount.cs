@@ -40,7 +40,7 @@ namespace NorvoRa.Serenade
 
         private Options m_options;
 
-        private System.Windows.Forms.TextBox txtEmail;
+        public System.Windows.Forms.TextBox txtEmail;
 
         private System.Windows.Forms.TextBox txtPassword1;
 
@@ -108,10 +108,20 @@ namespace NorvoRa.Serenade
 
         public bool doAgain = false;
 
+        /// <summary>
+        /// Set by the caller: whether this logon is for a guest account.
+        /// </summary>
+        public bool m_guestAccount = false;
+
+        /// <summary>
+        /// In logon mode, switches the dialog to e-mailing a forgotten password.
+        /// </summary>
+        public System.Windows.Forms.LinkLabel lnkForgotPW;
+
 		public frmAccount(frmMain mainForm, Options options)
 		{
             // Scale the child components
-            mainForm.getDPI(out m_widthRatio, out m_heightRatio);
+            mainForm.getDPI(ref m_widthRatio, ref m_heightRatio);
 
 			// Required for Windows Form Designer support
 			InitializeComponent();
@@ -271,6 +281,29 @@ namespace NorvoRa.Serenade
                 this.cboDay.Visible = true;
                 this.cboGender.Visible = true;
             }
+            else if (this.m_logonOnly)
+            {
+                // Logon needs the address and the password only.
+                picCreate.Text = "Logon";
+                this.Text = "SelteZo Logon";
+                this.txtEmail.Visible = true;
+                this.txtPassword1.Visible = true;
+                this.txtPassword2.Visible = false;
+                this.txtPassword3.Visible = false;
+                this.cboCountry.Visible = false;
+                this.txtZipcode.Visible = false;
+                this.cboYear.Visible = false;
+                this.cboMonth.Visible = false;
+                this.cboDay.Visible = false;
+                this.cboGender.Visible = false;
+                this.lnkWhyBirthDate.Visible = false;
+                this.lnkWhyCountry.Visible = false;
+                this.lnkWhyZip.Visible = false;
+                this.chkAgree.Visible = false;
+                this.lnkPolicy.Visible = false;
+                this.picCreate.Enabled = true;
+            }
+            this.lnkForgotPW.Visible = this.m_logonOnly && !m_forgotPW && !m_changePW;
 
             this.txtEmail.Focus();
 		}
@@ -547,6 +580,19 @@ namespace NorvoRa.Serenade
                 e.Graphics.DrawString("Confirm Password", new Font("Arial", 8), new SolidBrush(Color.FromArgb(30, 30, 30)),
                     new Rectangle(this.txtEmail.Left, this.txtPassword3.Top - (int)strSize.Height, 225, 30), strFormat);
             }
+            else if (m_logonOnly && !m_forceRegister && !m_askedToRegister && !m_forgotPW)
+            {
+                e.Graphics.DrawString("Logon to your SelteZo account",
+                    new Font("Arial", 9, FontStyle.Bold),
+                    new SolidBrush(Color.FromArgb(50, 50, 50)),
+                    new Rectangle(15, 7, this.Width - 15, 30), strFormat);
+
+                e.Graphics.DrawString("Username (your email)", new Font("Arial", 8), new SolidBrush(Color.FromArgb(30, 30, 30)),
+                    new Rectangle(this.txtEmail.Left, this.txtEmail.Top - (int)strSize.Height, 225, 30), strFormat);
+
+                e.Graphics.DrawString("Password", new Font("Arial", 8), new SolidBrush(Color.FromArgb(30, 30, 30)),
+                    new Rectangle(this.txtEmail.Left, this.txtPassword1.Top - (int)strSize.Height, 225, 30), strFormat);
+            }
             else if (m_forgotPW)
             {
                 // Draw the title
@@ -655,7 +701,17 @@ namespace NorvoRa.Serenade
 		/// </summary>
 		private void picCreate_Click()
 		{
-            if (m_forgotPW)
+            if (m_logonOnly && !m_forgotPW && !m_changePW && !m_forceRegister && !m_askedToRegister)
+            {
+                // A failed logon leaves the dialog open; the client has shown why.
+                if (!this.handleAccount())
+                {
+                    return;
+                }
+                this.doAgain = false;
+                this.m_mainForm.playerControl.SaveOptions(new System.Drawing.Point(-1, -1), -1, -1, -1);
+            }
+            else if (m_forgotPW)
             {
                 // Validate the email
                 if (this.validEmail())
@@ -1354,6 +1410,19 @@ namespace NorvoRa.Serenade
             this.linkLabel1.Text = "Already Registered?";
             this.linkLabel1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             this.linkLabel1.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            //
+            // lnkForgotPW
+            //
+            this.lnkForgotPW = new System.Windows.Forms.LinkLabel();
+            this.lnkForgotPW.AutoSize = true;
+            this.lnkForgotPW.BackColor = System.Drawing.Color.Transparent;
+            this.lnkForgotPW.Font = new System.Drawing.Font("Arial", 7.5F);
+            this.lnkForgotPW.Location = new System.Drawing.Point(28, 158);
+            this.lnkForgotPW.Name = "lnkForgotPW";
+            this.lnkForgotPW.Text = "Forgot your password?";
+            this.lnkForgotPW.Visible = false;
+            this.lnkForgotPW.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkForgotPW_LinkClicked);
+            this.Controls.Add(this.lnkForgotPW);
             // 
             // lnkWhyRegister
             // 
@@ -1618,6 +1687,12 @@ namespace NorvoRa.Serenade
             {
                 this.Hide();
             }
+        }
+
+        private void lnkForgotPW_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+        {
+            this.SetProperties(false, true, false, false, false);
+            this.Invalidate();
         }
 
         private void lnkWhyRegister_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)

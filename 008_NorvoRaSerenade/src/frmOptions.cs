@@ -367,7 +367,7 @@ namespace NorvoRa.Serenade
                 //
                 //they are a user.........account settings
                 //
-                UserDetails userDetails = m_mainForm.playerControl.getUserDetails();
+                NorvoRa.RenlaVo.UserDetails userDetails = m_mainForm.playerControl.getUserDetails();
                 if (userDetails.IsUserWeb)
                 {//codes we do not have a password....yet its registered.
                     m_mainForm.openURLResource("http://"
@@ -413,8 +413,8 @@ namespace NorvoRa.Serenade
             {
                 m_mainForm.settingsDlg.Close();
             }
-            m_mainForm.settingsDlg = new frmSettings(m_mainForm, m_mainForm.playerControl.UserOptions);
-            m_mainForm.settingsDlg.SetProperties(false);
+            m_mainForm.settingsDlg = new frmAccount(m_mainForm, m_mainForm.playerControl.UserOptions);
+            m_mainForm.settingsDlg.SetProperties(true, false, false, false, false);
             m_mainForm.settingsDlg.ShowInTaskbar = true;
 
             if (m_mainForm.settingsDlg != null)
@@ -609,7 +609,7 @@ namespace NorvoRa.Serenade
                 this.Size = new System.Drawing.Size(318, 268);
             }
             System.Drawing.Drawing2D.GraphicsPath bogus=null;
-            bmBackground = NorvoRa.SerenadeControl.FormBackground.CreateBackground(this.Size, false, true, false, false, false, null, false, false, ref bogus);
+            bmBackground = NorvoRa.SerenadeControl.FormBackground.CreateBackground(this.Size, false, true, false, false, false, null, false, false, out bogus);
 
 
 

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using NorvoRa.SerenadeControl;
 using NorvoRa.SerenadeLibrary;
-using NorvoRa.S3Handler;
 
 namespace NorvoRa.Serenade
 {

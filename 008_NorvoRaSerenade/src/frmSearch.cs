@@ -479,7 +479,7 @@ namespace NorvoRa.Serenade
 			GraphicsPath backgroundPath = null;
 			// The background bitmap is rebuilt to the new size on every resize. OnPaint draws
 			// bmBackground, so OnPaint relies on this having run at least once.
-			bmBackground = FormBackground.CreateBackground(this.Size, false, false, false, false, false, null, false, false, ref backgroundPath);
+			bmBackground = FormBackground.CreateBackground(this.Size, false, false, false, false, false, null, false, false, out backgroundPath);
 		}
 		#endregion
 

@@ -271,7 +271,7 @@ namespace NorvoRa.Serenade
 
             // The skin is rebuilt at the current size on every resize; OnPaint draws this bitmap
             // unchecked, so a resize has to run before the first paint.
-            bmBackground = FormBackground.CreateBackground(this.Size, false, true, false, false, false, null, false, false, ref graphicsPath);  
+            bmBackground = FormBackground.CreateBackground(this.Size, false, true, false, false, false, null, false, false, out graphicsPath);  
         }
 
         #endregion

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using NorvoRa.SerenadeLibrary;
 using NorvoRa.SerenadeControl;
-using NorvoRa.Serenade.UC;
 
 namespace NorvoRa.Serenade
 {

@@ -463,7 +463,7 @@ namespace NorvoRa.Serenade
                             m_mainForm.playerControl.Volume = m_mainForm.playerControl.SavedVolume;
                     }
                 }
-                if (m_playstreamCollection.CenterIndex < m_playstreamCollection.Count && m_playstreamCollection.Count > 0)
+                if (m_playstreamCollection.CenterIndex + 1 < m_playstreamCollection.Count)
                 {
                     m_mainForm.playerControl.NextExpectedTrack = (TrackEntry)m_playstreamCollection[m_playstreamCollection.CenterIndex + 1];
                     try

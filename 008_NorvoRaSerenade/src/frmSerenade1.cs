@@ -5,7 +5,6 @@ namespace NorvoRa.Serenade
     using NorvoRa.Serenade;
     using NorvoRa.SerenadeControl;
     using NorvoRa.SerenadeLibrary;
-    using NorvoRa.UtilityLibrary;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

@@ -1278,7 +1278,7 @@ namespace NorvoRa.Serenade
 						{
 							m_serenadeDlg.m_mainForm.StopClipPlaying();
 
-							m_serenadeDlg.m_mainForm.playerControl.UnPauseTrack(m_serenadeDlg.PlaystreamCollection[m_serenadeDlg.PlaystreamCollection.CenterIndex], m_serenadeDlg.centerBall.PlayerPosition);
+							m_serenadeDlg.m_mainForm.playerControl.UnPauseTrack((TrackEntry)m_serenadeDlg.PlaystreamCollection[m_serenadeDlg.PlaystreamCollection.CenterIndex], m_serenadeDlg.centerBall.PlayerPosition);
 							m_serenadeDlg.tmrTrackPosition.Change(1000, 1000);
 						} 
 					} 

@@ -100,7 +100,7 @@ namespace NorvoRa.Serenade
 
             GraphicsPath gpPath = null;
             // backgroundimage
-            bmBackground = FormBackground.CreateBackground(this.Size, false, false, false, false, false, (VSkinnedSlider)null, false, false, ref gpPath);
+            bmBackground = FormBackground.CreateBackground(this.Size, false, false, false, false, false, (VSkinnedSlider)null, false, false, out gpPath);
 
             string imageName = "NorvoRa.Serenade.Resources.about_close.png";
             // The resource name must match the embedded file's full manifest name; an unmatched

@@ -283,10 +283,10 @@ namespace NorvoRa.Serenade
 
 			if (m_mainForm.settingsDlg == null)
 			{
-				m_mainForm.settingsDlg = new frmSettings(m_mainForm, m_mainForm.playerControl.UserOptions);
+				m_mainForm.settingsDlg = new frmAccount(m_mainForm, m_mainForm.playerControl.UserOptions);
 			}
 
-			m_mainForm.settingsDlg.SetProperties(false);
+			m_mainForm.settingsDlg.SetProperties(true, false, false, false, false);
 			m_mainForm.settingsDlg.ShowInTaskbar = true;
 
 			if (m_mainForm.serenadeDlg != null)

@@ -5,10 +5,16 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace UtilityLibrary
+// 008 imports these namespaces and uses nothing from them; a namespace stands in an assembly only
+// through a type, so each holds an empty one.
+namespace UtilityLibrary.TrackDataSource
 {
-    namespace TrackDataSource { }
-    namespace WinControls.KeyMouseHooking { }
+    internal static class Namespace { }
+}
+
+namespace UtilityLibrary.WinControls.KeyMouseHooking
+{
+    internal static class Namespace { }
 }
 
 namespace UtilityLibrary.WinControls
