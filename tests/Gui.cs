@@ -84,6 +84,19 @@ namespace Serenade.Tests
             Button(false);
         }
 
+        // A context menu shown as its button shows it (it runs its own loop until closed), an
+        // item of it chosen, and the menu closed by a click beside it
+        public void ChooseFromMenu(Action show, Func<MenuItem> item)
+        {
+            Form.BeginInvoke(show);
+            Thread.Sleep(500);
+            Invoke(() => item().PerformClick());
+            Pointer(new Point(0, 0));
+            Button(true);
+            Button(false);
+            Thread.Sleep(300);
+        }
+
         public void Close()
         {
             Invoke(() => Form.Close());

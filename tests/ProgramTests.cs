@@ -12,17 +12,26 @@ namespace Serenade.Tests
     public class ProgramTests
     {
         // The program as Main starts it, for a registered user whose settings are saved
-        internal static frmMain Start(Sandbox box, WebService web, out Gui gui)
+        internal static frmMain Start(Sandbox box, WebService web, out Gui gui, string playlistLink = null, params object[] playlists)
         {
             Sandbox.InstallITunes();
-            box.WriteLibrary(new[] { "The Signals|Night Lines", "Iron Lantern|Overdrive", "Blue Quarter|Minor Steps" });
+            box.WriteLibrary(new[] { "The Signals|Night Lines", "Iron Lantern|Overdrive", "Blue Quarter|Minor Steps", "The Signals|Paper Radio", "Iron Lantern|Redline" }, playlists);
             new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null).CreateUser("eve@example.com", "pw", "US", "10001", new DateTime(1980, 5, 1), 'F');
             ControllerTests.SaveSettings(web.Host, "eve@example.com", "pw");
-            gui = new Gui(() => new frmMain(null));
+            gui = new Gui(() => new frmMain(playlistLink));
             var main = (frmMain)gui.Form;
             Assert.True(Win32Tests.Until(() => main.serenadeDlg != null && main.playerControl.IsLoggedIn && !main.playerControl.IsInitializing
-                && main.playerControl.TrackLibrary != null && main.playerControl.TrackLibrary.Tracks.Count == 3, 30000));
+                && main.playerControl.TrackLibrary != null && main.playerControl.TrackLibrary.Tracks.Count == 5, 30000));
+            // the songs identified by the web service
+            Assert.True(Win32Tests.Until(() => main.playerControl.TrackLibrary.Tracks.Cast<TrackEntry>().All(t => t.SirenID > 0), 60000));
             return main;
+        }
+
+        // The running iTunes (its stand-in) that the program drives
+        internal static iTunesLib.iTunesAppClass ITunes(frmMain main)
+        {
+            object player = typeof(SerenadeControl).GetField("m_player", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main.playerControl);
+            return ((NorvoRa.ObvoTix.iTunesInterface)player).m_iTunes;
         }
 
         internal static string CentreText(frmMain main)

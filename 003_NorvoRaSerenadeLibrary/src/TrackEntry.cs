@@ -1051,7 +1051,9 @@ namespace NorvoRa.SerenadeLibrary
                             str1 = str1.Remove(5, 11);
 
                         System.Uri MyUri = new System.Uri(str1);
-                        this.Location = (MyUri.LocalPath.Length > 0) ? MyUri.LocalPath : "";
+                        // A path is its own local path, as on Windows; Mono would rewrite a
+                        // \\host\share one, so only a file URL is converted.
+                        this.Location = !str1.StartsWith("file:") ? str1 : (MyUri.LocalPath.Length > 0) ? MyUri.LocalPath : "";
                     }
 
                     // this exception will occur most commonly whenever the user has a network share mapped with Windows directory services

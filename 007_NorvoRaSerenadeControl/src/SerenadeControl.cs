@@ -3752,7 +3752,7 @@ namespace NorvoRa.SerenadeControl
                 {
                     if (!tt.IsReferenceTrack && tt.ClipURL.Length > 0 && returnTracks.Count <= trackCount)
                     {
-                        bool foundVppCounterQualification = true;
+                        bool foundVppCounterQualification = refTracks[0].AlbumID != tt.AlbumID && refTracks[0].ArtistID != tt.ArtistID;
                         TrackEntry checkTrack = this.m_library.library.RatingTracks.findSirenID(tt.SirenID, tt.IDType);
                         if (checkTrack != null && checkTrack.Rating == 0)
                         {

@@ -28,8 +28,8 @@ namespace NorvoRa.Serenade
         private WingTab leftTab;
         private WingTab rightTab;
         private Panel pnlSerenade;
-        private ActionsContextMenu cmuActions;
-        private TrackContextMenu cmuTrack;
+        public ActionsContextMenu cmuActions;
+        public TrackContextMenu cmuTrack;
         private IContainer components = null;
 
         private PlaystreamObjects m_playstreamCollection = new PlaystreamObjects();
@@ -1148,7 +1148,7 @@ namespace NorvoRa.Serenade
             if (id > 0)
             {
                 m_mainForm.appStats.PlaylistsShared++;
-                m_mainForm.openURLResource("http://" + m_mainForm.playerControl.UserOptions.Website + "/playlist.php?id=" + id, false);
+                m_mainForm.ApplicationMessageBoxOK("The playlist \"" + playlist.Name + "\" is posted on the SelteZo web site.", true);
             }
             else
             {
@@ -1173,12 +1173,12 @@ namespace NorvoRa.Serenade
 
         private void cmuActions_OnLatestNewsMenu()
         {
-            m_mainForm.openURLResource("http://" + m_mainForm.playerControl.UserOptions.Website + "/news.php", false);
+            m_mainForm.openURLResource("http://" + m_mainForm.playerControl.UserOptions.Website, false);
         }
 
         private void cmuActions_OnAboutMenu()
         {
-            m_mainForm.ApplicationMessageBoxOK("SelteZo " + m_mainForm.m_version + "\r\n\r\nYour music, flavored.", true);
+            m_mainForm.ApplicationMessageBoxOK("Cynolor DJ " + m_mainForm.m_version, true);
         }
 
         private void cmuActions_OnMenuHelp()

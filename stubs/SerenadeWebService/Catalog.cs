@@ -13,7 +13,7 @@ namespace SerenadeWebServiceStandIn
     public class Song
     {
         public int ID, ArtistID, AlbumID;
-        public short Year;
+        public short Year, GlobalRating;
         public string Artist, Album, Name, Genre, ClipURL, FreeSongURL, Print;
         public byte[] Genres;
         public short[] SubGenres;
@@ -26,7 +26,7 @@ namespace SerenadeWebServiceStandIn
             {
                 ID = ID, IDType = TrackIDType.Identified, TrackDescription = Artist + " - " + Name,
                 ArtistID = ArtistID, AlbumID = AlbumID, ArtistName = Artist, AlbumName = Album, TrackName = Name, Year = Year,
-                ClipVendorID = 1, VendorID = 1, ClipURL = ClipURL, FreeSongURL = FreeSongURL, LabelName = Genre,
+                ClipVendorID = 1, VendorID = 1, ClipURL = ClipURL, FreeSongURL = FreeSongURL, LabelName = Genre, GlobalRating = GlobalRating,
                 AttributeSets = new[] { new AttributeSet { ID = ID, Attributes = Attributes } },
             };
         }
@@ -100,7 +100,7 @@ namespace SerenadeWebServiceStandIn
             {
                 ID = int.Parse(f[1]), ArtistID = int.Parse(f[2]), AlbumID = int.Parse(f[3]), Artist = f[4], Album = f[5], Name = f[6],
                 Genre = f[7], Year = short.Parse(f[8]), ClipURL = f[9], FreeSongURL = f[10], Print = f[11],
-                Genres = Bytes(f[12]), SubGenres = f[16].Split(' ').Select(short.Parse).ToArray(),
+                Genres = Bytes(f[12]), SubGenres = f[16].Split(' ').Select(short.Parse).ToArray(), GlobalRating = short.Parse(f[18]),
             };
             var features = f[17].Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToList();
             features.Insert(2, song.Year);

@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using NorvoRa.Serenade;
+using NorvoRa.SerenadeLibrary;
+using Xunit;
+
+namespace Serenade.Tests
+{
+    public class MainWindowTests
+    {
+        // A menu's item by its path of texts, as the user reads them
+        internal static MenuItem Item(Menu menu, params string[] path)
+        {
+            foreach (string text in path)
+                menu = menu.MenuItems.Cast<MenuItem>().First(i => i.Text.Replace("&", "") == text);
+            return (MenuItem)menu;
+        }
+
+        // A playlist of the player, in its folders
+        internal static DocPlaylist Find(DocPlaylistCollection playlists, string name)
+        {
+            foreach (DocPlaylist playlist in playlists)
+            {
+                DocPlaylist found = playlist.Name == name ? playlist : playlist.Playlists == null ? null : Find(playlist.Playlists, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        static void Play(Gui gui, frmMain main, string name)
+        {
+            main.playerControl.playMediaPlayerTrack(ControllerTests.Song(main.playerControl, name), false, true, false);
+            Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)).EndsWith(" - " + name)));
+        }
+
+        [Fact]
+        public void WhenTheSongEndsTheCentreMovesOnAndTheWingsAlong()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                Play(gui, main, "Night Lines");
+                PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
+                Assert.True(Win32Tests.Until(() => stream.CenterIndex + 1 < stream.Count && !stream[stream.CenterIndex + 1].IsPlaceHolder));
+
+                main.playerControl.PlayerPosition = 179;
+                // on to the next song it can play (clips of songs not owned play only when the options say so)
+                Assert.True(Win32Tests.Until(() => stream.CenterIndex > 0 && stream[stream.CenterIndex].IsPlayable));
+                IPlaystreamObject next = stream[stream.CenterIndex];
+                Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == next.Artist + " - " + next.Name));
+                // the song that ended is the first the left wing shows, before the centre
+                Assert.Equal("Night Lines", stream[0].Name);
+                gui.Invoke(() => main.ExitApplication());
+            }
+        }
+    
+
+        [Fact]
+        public void MakePlaylistShowsTheSongsThatSoundLikeTheCentreAndSavesThemToITunes()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                Play(gui, main, "Night Lines");
+
+                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => Item(main.serenadeDlg.cmuActions, "Make Playlist", "Songs that sound like this song"));
+                frmPlaylist made = null;
+                Assert.True(Win32Tests.Until(() => (made = gui.Invoke(() => Application.OpenForms.OfType<frmPlaylist>().FirstOrDefault())) != null));
+                gui.Invoke(() => made.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick());
+
+                // the player lists only playlists that hold songs
+                Assert.NotNull(Find(main.playerControl.GetPlaylists(), "Night Lines (SoundsLike)"));
+                gui.Invoke(() => main.ExitApplication());
+            }
+        }
+
+        [Fact]
+        public void PickPlaylistPlaysItsFirstSongAndTheTrackMenuAddsASongToAPlaylist()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, null, "Road Trip", new[] { 103, 102 }, "Keepers", new[] { 101 });
+
+                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => Item(main.serenadeDlg.cmuActions, "Pick Playlist", "Road Trip"));
+                Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == "Blue Quarter - Minor Steps"));
+
+                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnAlbumCoverRightClick(0), () => Item(main.serenadeDlg.cmuTrack, "Add to playlist", "Keepers"));
+                iTunesLib.IITPlaylist keepers = ProgramTests.ITunes(main).LibrarySource.Playlists.Cast<iTunesLib.IITPlaylist>().Single(p => p.Name == "Keepers");
+                Assert.True(Win32Tests.Until(() => keepers.Tracks.Cast<iTunesLib.IITTrack>().Select(t => t.Name).SequenceEqual(new[] { "Night Lines", "Minor Steps" })));
+                gui.Invoke(() => main.ExitApplication());
+            }
+        }
+
+        [Fact]
+        public void APublishedPlaylistOpenedByItsIdIsDownloadedAndPlays()
+        {
+            using (var web = new WebService())
+            {
+                var dj = new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null);
+                dj.CreateUser("dj@example.com", "pw", "US", "10001", new DateTime(1970, 1, 1), 'M');
+                dj.Login("dj@example.com", "pw", ControllerTests.Version);
+                int id = dj.UploadPlaylists(new[] { new NorvoRa.RenlaVo.Playlist { Name = "Heavy", PublishAction = true, Tracks = new[] { new NorvoRa.RenlaVo.Track { ID = 1004 }, new NorvoRa.RenlaVo.Track { ID = 1005 } } } })[0].ID;
+
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, id.ToString());
+
+                Assert.True(Win32Tests.Until(() => main.playerControl.TrackLibrary.PublishedPlaylists.FindByID(id) != null));
+                Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == "Iron Lantern - Overdrive"));
+                gui.Invoke(() => main.ExitApplication());
+            }
+        }
+    }
+}
