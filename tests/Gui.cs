@@ -1,8 +1,11 @@
 using System;
 using System.Drawing;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
 
 namespace Serenade.Tests
 {
@@ -17,16 +20,21 @@ namespace Serenade.Tests
 
         static IntPtr display;
         public readonly Form Form;
+        readonly Thread ui;
 
-        public Gui(Func<Form> create)
+        // untilShown false: the form's own Shown work may hold dialogs, so go on once it loaded
+        public Gui(Func<Form> create, bool untilShown = true)
         {
             Form form = null;
             var shown = new ManualResetEvent(false);
-            var ui = new Thread(() =>
+            ui = new Thread(() =>
             {
                 Application.ThreadException += (s, e) => Console.Error.WriteLine("UI: " + e.Exception);
                 form = create();
-                form.Shown += (s, e) => shown.Set();
+                if (untilShown)
+                    form.Shown += (s, e) => shown.Set();
+                else
+                    form.Load += (s, e) => shown.Set();
                 Application.Run(form);
             }) { IsBackground = true };
             ui.SetApartmentState(ApartmentState.STA);
@@ -84,22 +92,51 @@ namespace Serenade.Tests
             Button(false);
         }
 
-        // A context menu shown as its button shows it (it runs its own loop until closed), an
-        // item of it chosen, and the menu closed by a click beside it
+        // A context menu shown as its button shows it (it runs its own loop until closed), then
+        // closed by a click beside it, and its item chosen
         public void ChooseFromMenu(Action show, Func<MenuItem> item)
         {
             Form.BeginInvoke(show);
             Thread.Sleep(500);
-            Invoke(() => item().PerformClick());
+            MenuItem chosen = Invoke(item);
             Pointer(new Point(0, 0));
             Button(true);
             Button(false);
             Thread.Sleep(300);
+            Form.BeginInvoke((Action)(() => chosen.PerformClick()));
+            Thread.Sleep(300);
+        }
+
+        // A form of the program once it is open, dialogs and message boxes included
+        public static T Open<T>(Func<T, bool> which = null) where T : Form
+        {
+            T found = null;
+            Assert.True(Win32Tests.Until(() => (found = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (which == null || which(f)))) != null));
+            return found;
+        }
+
+        // A control or value that the form keeps to itself
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        // A message box answered with one of its buttons
+        public static void Answer(string button)
+        {
+            Form box = Open<Form>(f => f.GetType().Name == "MessageBoxForm");
+            box.Invoke((Action)(() => box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick()));
         }
 
         public void Close()
         {
             Invoke(() => Form.Close());
+        }
+
+        // The form's loop has ended, as its thread has
+        public bool Ended()
+        {
+            return ui.Join(30000);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Serenade.Tests
             return null;
         }
 
-        static void Play(Gui gui, frmMain main, string name)
+        internal static void Play(Gui gui, frmMain main, string name)
         {
             main.playerControl.playMediaPlayerTrack(ControllerTests.Song(main.playerControl, name), false, true, false);
             Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)).EndsWith(" - " + name)));
@@ -53,7 +53,7 @@ namespace Serenade.Tests
                 Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == next.Artist + " - " + next.Name));
                 // the song that ended is the first the left wing shows, before the centre
                 Assert.Equal("Night Lines", stream[0].Name);
-                gui.Invoke(() => main.ExitApplication());
+                ProgramTests.Exit(gui, main);
             }
         }
     
@@ -74,7 +74,7 @@ namespace Serenade.Tests
 
                 // the player lists only playlists that hold songs
                 Assert.NotNull(Find(main.playerControl.GetPlaylists(), "Night Lines (SoundsLike)"));
-                gui.Invoke(() => main.ExitApplication());
+                ProgramTests.Exit(gui, main);
             }
         }
 
@@ -92,7 +92,7 @@ namespace Serenade.Tests
                 gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnAlbumCoverRightClick(0), () => Item(main.serenadeDlg.cmuTrack, "Add to playlist", "Keepers"));
                 iTunesLib.IITPlaylist keepers = ProgramTests.ITunes(main).LibrarySource.Playlists.Cast<iTunesLib.IITPlaylist>().Single(p => p.Name == "Keepers");
                 Assert.True(Win32Tests.Until(() => keepers.Tracks.Cast<iTunesLib.IITTrack>().Select(t => t.Name).SequenceEqual(new[] { "Night Lines", "Minor Steps" })));
-                gui.Invoke(() => main.ExitApplication());
+                ProgramTests.Exit(gui, main);
             }
         }
 
@@ -111,7 +111,7 @@ namespace Serenade.Tests
 
                 Assert.True(Win32Tests.Until(() => main.playerControl.TrackLibrary.PublishedPlaylists.FindByID(id) != null));
                 Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == "Iron Lantern - Overdrive"));
-                gui.Invoke(() => main.ExitApplication());
+                ProgramTests.Exit(gui, main);
             }
         }
     }

@@ -34,6 +34,13 @@ namespace Serenade.Tests
             return ((NorvoRa.ObvoTix.iTunesInterface)player).m_iTunes;
         }
 
+        // The program exits as its Exit menu exits it, and its loop ends
+        internal static void Exit(Gui gui, frmMain main)
+        {
+            gui.Invoke(() => main.ExitApplication());
+            Assert.True(gui.Ended());
+        }
+
         internal static string CentreText(frmMain main)
         {
             return main.serenadeDlg.centerBall.Controls.Find("lblMarquee0", true)[0].Text;
@@ -58,6 +65,7 @@ namespace Serenade.Tests
                 gui.Invoke(() => main.serenadeDlg.Location = new System.Drawing.Point(123, 45));
                 gui.Invoke(() => main.serenadeDlg.centerBall.OnCloseClick());
 
+                Assert.True(gui.Ended());
                 Assert.True(File.Exists(library));
                 var saved = new SerenadeControl();
                 string previous = null;

@@ -9,12 +9,15 @@ namespace Serenade.Tests
     // A fresh home for one test: My Music (where iTunes keeps its library), the app-data folders
     internal class Sandbox
     {
-        public readonly string Root, MyMusic, LibraryXml;
+        public readonly string Root, MyMusic, LibraryXml, OpenedPages;
 
         // Mono's registry (machine keys) for the whole test run
         static Sandbox()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "serenade-registry-" + Guid.NewGuid().ToString("N")));
+            // the browser stand-in (stubs/browser) opens the program's web pages
+            string browser = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/browser"));
+            Environment.SetEnvironmentVariable("PATH", browser + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         }
 
         public Sandbox()
@@ -26,6 +29,8 @@ namespace Serenade.Tests
             Environment.SetEnvironmentVariable("XDG_MUSIC_DIR", MyMusic);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            OpenedPages = Path.Combine(Root, "opened-pages.txt");
+            Environment.SetEnvironmentVariable("BROWSER_LOG", OpenedPages);
         }
 
         // The keys the iTunes installer writes: the program takes iTunes for the player

@@ -188,6 +188,7 @@ namespace NorvoRa.Serenade
 			if (m_exiting)
 				return;
 			m_exiting = true;
+			Application.ThreadException -= new ThreadExceptionEventHandler(Application_ThreadException);
 			try
 			{
 				StopClipPlaying();
@@ -206,7 +207,8 @@ namespace NorvoRa.Serenade
 			catch (Exception)
 			{
 			}
-			Application.Exit();
+			// The loop of this thread only: iTunes (its stand-in runs in this process) stays up.
+			Application.ExitThread();
 		}
 
 		#endregion
