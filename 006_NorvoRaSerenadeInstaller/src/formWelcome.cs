@@ -22,7 +22,7 @@ namespace NorvoRa.SerenadeInstaller
     }
 
     // Global Definitions
-    public const string SERENADE_VERSION = "1.0.147.0";
+    public const string SERENADE_VERSION = "1.30.0.0";
 
     private const string PRODUCT_NAME    = "Cynolor DJ";
     private const string INSTALLER_NAME  = PRODUCT_NAME+" Installer";
@@ -366,8 +366,8 @@ namespace NorvoRa.SerenadeInstaller
           // Re-read the folder from the registry Location written by the package, since it can
           // differ from the folder chosen at load.
           getInstallFolder();
-          // With UseShellExecute true, WorkingDirectory is where "CynolorDJ.exe" is looked up, so
-          // Folder must point at the installed copy.
+          ps.FileName = System.IO.Path.Combine(m_serenade.Folder, "CynolorDJ.exe");
+          // Started by its full path in the installed folder, which is also its working folder.
           ps.WorkingDirectory = m_serenade.Folder;
           ps.UseShellExecute = true;
           System.Diagnostics.Process.Start(ps);
@@ -495,11 +495,11 @@ namespace NorvoRa.SerenadeInstaller
               try
               {
                 // GetProcessById throws when no process has that id. The empty catch leaves proc
-                // null, which is read as "msiexec has exited".
+                // null; a process found that has exited counts as gone too.
                 proc=System.Diagnostics.Process.GetProcessById(m_serenade.Pid);
                 
               }catch{}
-              if(null!=proc)
+              if(null!=proc && !proc.HasExited)
                 tmrNext.Enabled = true;
               else
               {
@@ -616,11 +616,11 @@ namespace NorvoRa.SerenadeInstaller
     }
     public string getFolderPath(string fullPath)
     {    
-      // LastIndexOf searches backward from the second-to-last character, so a trailing backslash
+      // LastIndexOfAny (\ or /) searches backward from the second-to-last character, so a trailing backslash
       // is skipped and the parent folder comes back with its trailing backslash. For example,
       // "C:\Program Files\Cynolor DJ\" gives "C:\Program Files\", to which callers append
       // PRODUCT_NAME.
-      return fullPath.Substring(0, fullPath.LastIndexOf("\\", (fullPath.Length-2), (fullPath.Length-2)) +1);
+      return fullPath.Substring(0, fullPath.LastIndexOfAny(new char[] {'\\', '/'}, (fullPath.Length-2), (fullPath.Length-2)) +1);
     }
     
     private void LaunchSerenadeMSIInstaller()
@@ -758,8 +758,8 @@ namespace NorvoRa.SerenadeInstaller
 
     private void formWelcome_Closing(object sender, System.ComponentModel.CancelEventArgs e)
     {
-      // The window cannot be closed while nextForm is INSTALL_IN_PROGRESS.
-      if(nextForm == InstallerStep.INSTALL_IN_PROGRESS)
+      // The window cannot be closed while the install runs; once the button says Close it can.
+      if(nextForm == InstallerStep.INSTALL_IN_PROGRESS && !cmdCancel.Text.Equals("&Close"))
       {
         e.Cancel = true;
       }
