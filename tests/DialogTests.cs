@@ -162,10 +162,7 @@ namespace Serenade.Tests
         {
             using (var web = new WebService())
             {
-                var dj = new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null);
-                dj.CreateUser("dj@example.com", "pw", "US", "10001", new DateTime(1970, 1, 1), 'M');
-                dj.Login("dj@example.com", "pw", ControllerTests.Version);
-                int id = dj.UploadPlaylists(new[] { new NorvoRa.RenlaVo.Playlist { Name = "Heavy", PublishAction = true, Tracks = new[] { new NorvoRa.RenlaVo.Track { ID = 1004 }, new NorvoRa.RenlaVo.Track { ID = 1005 } } } })[0].ID;
+                int id = MainWindowTests.Publish(web);
                 Gui gui;
                 frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, id.ToString());
                 Assert.True(Win32Tests.Until(() => main.playerControl.TrackLibrary.PublishedPlaylists.FindByID(id) != null));

@@ -29,6 +29,15 @@ namespace Serenade.Tests
             return null;
         }
 
+        // A playlist "Heavy" (Overdrive, Redline) that another user published on the web service
+        internal static int Publish(WebService web)
+        {
+            var dj = new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null);
+            dj.CreateUser("dj@example.com", "pw", "US", "10001", new DateTime(1970, 1, 1), 'M');
+            dj.Login("dj@example.com", "pw", ControllerTests.Version);
+            return dj.UploadPlaylists(new[] { new NorvoRa.RenlaVo.Playlist { Name = "Heavy", PublishAction = true, Tracks = new[] { new NorvoRa.RenlaVo.Track { ID = 1004 }, new NorvoRa.RenlaVo.Track { ID = 1005 } } } })[0].ID;
+        }
+
         internal static void Play(Gui gui, frmMain main, string name)
         {
             main.playerControl.playMediaPlayerTrack(ControllerTests.Song(main.playerControl, name), false, true, false);
@@ -101,10 +110,7 @@ namespace Serenade.Tests
         {
             using (var web = new WebService())
             {
-                var dj = new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null);
-                dj.CreateUser("dj@example.com", "pw", "US", "10001", new DateTime(1970, 1, 1), 'M');
-                dj.Login("dj@example.com", "pw", ControllerTests.Version);
-                int id = dj.UploadPlaylists(new[] { new NorvoRa.RenlaVo.Playlist { Name = "Heavy", PublishAction = true, Tracks = new[] { new NorvoRa.RenlaVo.Track { ID = 1004 }, new NorvoRa.RenlaVo.Track { ID = 1005 } } } })[0].ID;
+                int id = Publish(web);
 
                 Gui gui;
                 frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, id.ToString());

@@ -233,13 +233,14 @@ namespace NorvoRa.Serenade
                 this.lnkPolicy.Visible = false;
                 this.picCreate.Enabled = true;
             }
-            else if (m_changePW)
+            // Change-password mode and logon need the address and the passwords only.
+            else if (m_changePW || (m_logonOnly && !m_forceRegister && !m_askedToRegister))
             {
-                picCreate.Text = "Change";
-                this.Text = "Change your SelteZo password";
+                picCreate.Text = m_changePW ? "Change" : "Logon";
+                this.Text = m_changePW ? "Change your SelteZo password" : "SelteZo Logon";
                 this.txtPassword1.Visible = true;
-                this.txtPassword3.Visible = true;
-                this.txtPassword2.Visible = true;
+                this.txtPassword3.Visible = m_changePW;
+                this.txtPassword2.Visible = m_changePW;
                 this.cboCountry.Visible = false;
                 this.txtZipcode.Visible = false;
                 this.cboYear.Visible = false;
@@ -280,28 +281,6 @@ namespace NorvoRa.Serenade
                 this.cboMonth.Visible = true;
                 this.cboDay.Visible = true;
                 this.cboGender.Visible = true;
-            }
-            else if (this.m_logonOnly)
-            {
-                // Logon needs the address and the password only.
-                picCreate.Text = "Logon";
-                this.Text = "SelteZo Logon";
-                this.txtEmail.Visible = true;
-                this.txtPassword1.Visible = true;
-                this.txtPassword2.Visible = false;
-                this.txtPassword3.Visible = false;
-                this.cboCountry.Visible = false;
-                this.txtZipcode.Visible = false;
-                this.cboYear.Visible = false;
-                this.cboMonth.Visible = false;
-                this.cboDay.Visible = false;
-                this.cboGender.Visible = false;
-                this.lnkWhyBirthDate.Visible = false;
-                this.lnkWhyCountry.Visible = false;
-                this.lnkWhyZip.Visible = false;
-                this.chkAgree.Visible = false;
-                this.lnkPolicy.Visible = false;
-                this.picCreate.Enabled = true;
             }
             this.lnkForgotPW.Visible = this.m_logonOnly && !m_forgotPW && !m_changePW;
 
