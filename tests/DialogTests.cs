@@ -26,7 +26,7 @@ namespace Serenade.Tests
         // Actions menu, Settings..., then one of the chooser's two buttons
         static void Settings(Gui gui, frmMain main, string button)
         {
-            gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Settings..."));
+            gui.ChooseFromMenu(() => MainWindowTests.Press(main, "picPlayPlaylistButton"), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Settings..."));
             Click(Gui.Open<frmFirstSettings>(), button);
         }
 
@@ -114,7 +114,7 @@ namespace Serenade.Tests
             {
                 Gui gui;
                 frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
-                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Search Library..."));
+                gui.ChooseFromMenu(() => MainWindowTests.Press(main, "picPlayPlaylistButton"), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Search Library..."));
                 frmSearch search = Gui.Open<frmSearch>();
                 Set<TextBox>(search, "txtSearchText", t => t.Text = "Iron Lantern");
                 Click(search, "picSearch");
@@ -166,8 +166,9 @@ namespace Serenade.Tests
                 Gui gui;
                 frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, id.ToString());
                 Assert.True(Win32Tests.Until(() => main.playerControl.TrackLibrary.PublishedPlaylists.FindByID(id) != null));
+                Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == "Iron Lantern - Overdrive"));
 
-                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Manage Downloaded Playlists..."));
+                gui.ChooseFromMenu(() => MainWindowTests.Press(main, "picActions"), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Manage Downloaded Playlists..."));
                 frmManagePubPlaylists manage = Gui.Open<frmManagePubPlaylists>();
                 ListBox list = Gui.Field<ListBox>(manage, "lbPlaylists");
                 manage.Invoke((Action)(() => list.SelectedIndex = 0));

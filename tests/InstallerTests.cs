@@ -133,6 +133,23 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void AnUpgradeOfAnOlderVersionEndsOnInstallationComplete()
+        {
+            var box = new Sandbox();
+            Sandbox.InstallITunes();
+            RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Cynolor\Cynolor DJ");
+            product.SetValue("Version", "1.29.0.0");
+            product.SetValue("Location", Path.Combine(box.Root, "Cynolor DJ") + "/");
+            product.Close();
+            Installer installer = Start(box);
+            installer.Click("cmdNext");
+            Assert.True(Win32Tests.Until(() => installer.Text("lblBannerText").EndsWith("Installation Complete"), 30000));
+            Assert.Equal("1.30.0.0", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Cynolor\Cynolor DJ").GetValue("Version"));
+            installer.Click("cmdCancel");
+            Assert.True(installer.Ended());
+        }
+
+        [Fact]
         public void ANewerVersionInstalledShowsTheOlderVersionPageAndCloseExits()
         {
             var box = new Sandbox();

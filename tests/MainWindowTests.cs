@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using NorvoRa.Serenade;
+using NorvoRa.SerenadeControl;
 using NorvoRa.SerenadeLibrary;
 using Xunit;
 
@@ -15,6 +16,13 @@ namespace Serenade.Tests
             foreach (string text in path)
                 menu = menu.MenuItems.Cast<MenuItem>().First(i => i.Text.Replace("&", "") == text);
             return (MenuItem)menu;
+        }
+
+        // A button of the centre ball, pressed: "picActions", "picPlay", "picNext", "picPrevious", or
+        // before any song plays the word "playlist" ("picPlayPlaylistButton")
+        internal static void Press(frmMain main, string button)
+        {
+            Gui.Field<TransparentPictureBox>(main.serenadeDlg.centerBall, button).PerformClick();
         }
 
         // A playlist of the player, in its folders
@@ -68,15 +76,45 @@ namespace Serenade.Tests
     
 
         [Fact]
-        public void MakePlaylistShowsTheSongsThatSoundLikeTheCentreAndSavesThemToITunes()
+        public void OnceASongPlaysTheCentreBallsButtonsPauseResumeAndMoveTheCentre()
         {
             using (var web = new WebService())
             {
                 Gui gui;
                 frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
                 Play(gui, main, "Night Lines");
+                PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
+                Assert.True(Win32Tests.Until(() => stream.CenterIndex + 1 < stream.Count && !stream[stream.CenterIndex + 1].IsPlaceHolder));
 
-                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => Item(main.serenadeDlg.cmuActions, "Make Playlist", "Songs that sound like this song"));
+                gui.Invoke(() => Press(main, "picPlay"));
+                Assert.True(Win32Tests.Until(() => !main.playerControl.IsPlayerPlaying));
+                gui.Invoke(() => Press(main, "picPlay"));
+                Assert.True(Win32Tests.Until(() => main.playerControl.IsPlayerPlaying));
+
+                // on to the next song the player can play, then back
+                gui.Invoke(() => Press(main, "picNext"));
+                Assert.True(Win32Tests.Until(() => stream.CenterIndex > 0 && ProgramTests.ITunes(main).CurrentTrack.Name == stream[stream.CenterIndex].Name
+                    && gui.Invoke(() => ProgramTests.CentreText(main)) == stream[stream.CenterIndex].Artist + " - " + stream[stream.CenterIndex].Name));
+                gui.Invoke(() => Press(main, "picPrevious"));
+                Assert.True(Win32Tests.Until(() => ProgramTests.ITunes(main).CurrentTrack.Name == "Night Lines" && gui.Invoke(() => ProgramTests.CentreText(main)).EndsWith(" - Night Lines")));
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
+        public void MakePlaylistShowsTheSongsThatSoundLikeTheCentreAndSavesThemToITunes()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                // with no song in the centre there is nothing to make a playlist around
+                gui.ChooseFromMenu(() => Press(main, "picPlayPlaylistButton"), () => Item(main.serenadeDlg.cmuActions, "Make Playlist"));
+                Assert.All(Item(main.serenadeDlg.cmuActions, "Make Playlist").MenuItems.Cast<MenuItem>(), i => Assert.False(i.Enabled));
+                Play(gui, main, "Night Lines");
+
+                gui.ChooseFromMenu(() => Press(main, "picActions"), () => Item(main.serenadeDlg.cmuActions, "Make Playlist", "Songs that sound like this song"));
+                Assert.All(Item(main.serenadeDlg.cmuActions, "Make Playlist").MenuItems.Cast<MenuItem>(), i => Assert.True(i.Enabled));
                 frmPlaylist made = null;
                 Assert.True(Win32Tests.Until(() => (made = gui.Invoke(() => Application.OpenForms.OfType<frmPlaylist>().FirstOrDefault())) != null));
                 gui.Invoke(() => made.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick());
@@ -95,7 +133,7 @@ namespace Serenade.Tests
                 Gui gui;
                 frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, null, "Road Trip", new[] { 103, 102 }, "Keepers", new[] { 101 });
 
-                gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnActionsClick(), () => Item(main.serenadeDlg.cmuActions, "Pick Playlist", "Road Trip"));
+                gui.ChooseFromMenu(() => Press(main, "picPlayPlaylistButton"), () => Item(main.serenadeDlg.cmuActions, "Pick Playlist", "Road Trip"));
                 Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == "Blue Quarter - Minor Steps"));
 
                 gui.ChooseFromMenu(() => main.serenadeDlg.centerBall.OnAlbumCoverRightClick(0), () => Item(main.serenadeDlg.cmuTrack, "Add to playlist", "Keepers"));

@@ -16,8 +16,17 @@ namespace Serenade.Tests
         internal static bool Until(Func<bool> condition, int milliseconds = 10000)
         {
             for (DateTime end = DateTime.Now.AddMilliseconds(milliseconds); DateTime.Now < end; Thread.Sleep(50))
-                if (condition())
-                    return true;
+            {
+                try
+                {
+                    if (condition())
+                        return true;
+                }
+                catch (System.IO.IOException)
+                {
+                    // a file that the web service stand-in is still writing
+                }
+            }
             return condition();
         }
 

@@ -123,6 +123,10 @@ namespace NorvoRa.RenlaVo
                             {
                                 OnMessageBoxOK("Account doesn't exist or incorrect password.", MessageBoxIcon.Error);
                             }
+                            if (soapEx.Code.Name == "InvalidLogin" && OnLogonFailure != null)
+                            {
+                                OnLogonFailure();
+                            }
                             return -3;
                         default:
                             return -2;

@@ -598,6 +598,9 @@ namespace NorvoRa.SerenadeInstaller
             m_serenade.Enabled = false;            
           }
         }
+        // An open key keeps the values it read, so a Version written by msiexec later would
+        // stay unseen.
+        key.Close();
       }
       else
       {
@@ -773,6 +776,7 @@ namespace NorvoRa.SerenadeInstaller
       if( null!=key )
       { 
         Object keyValue = key.GetValue("Version");
+        key.Close();
         if(keyValue==null)
           return false;
         else if(newerVersion(keyValue.ToString(), m_serenade.VersionToInstall, 4)==0)

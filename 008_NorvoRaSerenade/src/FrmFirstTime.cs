@@ -153,6 +153,9 @@ namespace NorvoRa.Serenade
 			nsLocation = "NorvoRa.Serenade.Resources.FirstFormSplash.png";
 			umbrellaStream = GetType().Assembly.GetManifestResourceStream(nsLocation);
 			bmSFDJLogo = new Bitmap(umbrellaStream);
+
+			// the background, before the first paint
+			frmFirstTime_Resize(this, EventArgs.Empty);
 		}
 
 		/// <summary>
@@ -292,6 +295,7 @@ namespace NorvoRa.Serenade
 			// 
 			// frmFirstTime
 			// 
+			this.AutoScale = false;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.BackColor = System.Drawing.Color.Lime;
 			this.ClientSize = new System.Drawing.Size(320, 276);
@@ -422,6 +426,7 @@ namespace NorvoRa.Serenade
 			}
 			else
 			{
+				this.doLogon = true;
 				this.Close();
 			}
 		}

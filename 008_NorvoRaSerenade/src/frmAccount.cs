@@ -118,6 +118,11 @@ namespace NorvoRa.Serenade
         /// </summary>
         public System.Windows.Forms.LinkLabel lnkForgotPW;
 
+        /// <summary>
+        /// The size of the mode that SetProperties chose: it holds the fields that mode shows.
+        /// </summary>
+        private System.Drawing.Size m_modeSize = new System.Drawing.Size(316, 150);
+
 		public frmAccount(frmMain mainForm, Options options)
 		{
             // Scale the child components
@@ -185,6 +190,9 @@ namespace NorvoRa.Serenade
             // lower, so it lines up with the checkbox text.
             this.chkAgree.Top = this.picCreate.Top;
             this.lnkPolicy.Top = this.chkAgree.Top + 1;
+
+            // the background, before the first paint
+            frmAccount_Resize(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -232,6 +240,7 @@ namespace NorvoRa.Serenade
                 this.chkAgree.Visible = false;
                 this.lnkPolicy.Visible = false;
                 this.picCreate.Enabled = true;
+                m_modeSize = new System.Drawing.Size(316, 150);
             }
             // Change-password mode and logon need the address and the passwords only.
             else if (m_changePW || (m_logonOnly && !m_forceRegister && !m_askedToRegister))
@@ -253,6 +262,7 @@ namespace NorvoRa.Serenade
                 this.chkAgree.Visible = false;
                 this.lnkPolicy.Visible = false;
                 this.picCreate.Enabled = true;
+                m_modeSize = new System.Drawing.Size(316, 196);
             }
             else if (this.m_forceRegister || this.m_askedToRegister)
             {
@@ -281,8 +291,10 @@ namespace NorvoRa.Serenade
                 this.cboMonth.Visible = true;
                 this.cboDay.Visible = true;
                 this.cboGender.Visible = true;
+                m_modeSize = new System.Drawing.Size(410, 276);
             }
             this.lnkForgotPW.Visible = this.m_logonOnly && !m_forgotPW && !m_changePW;
+            this.Size = m_modeSize;
 
             this.txtEmail.Focus();
 		}
@@ -700,6 +712,10 @@ namespace NorvoRa.Serenade
                     if (this.m_mainForm.playerControl.SirenEmailPassword(this.txtEmail.Text) == 0)
                     {
                         this.m_mainForm.ApplicationMessageBoxOK("Your password has been emailed to you.");
+                        // back to the logon, where the mailed password is typed
+                        this.SetProperties(true, false, false, false, false);
+                        this.Invalidate();
+                        return;
                     }
                     else
                     {
@@ -1396,7 +1412,7 @@ namespace NorvoRa.Serenade
             this.lnkForgotPW.AutoSize = true;
             this.lnkForgotPW.BackColor = System.Drawing.Color.Transparent;
             this.lnkForgotPW.Font = new System.Drawing.Font("Arial", 7.5F);
-            this.lnkForgotPW.Location = new System.Drawing.Point(28, 158);
+            this.lnkForgotPW.Location = new System.Drawing.Point(28, 172);
             this.lnkForgotPW.Name = "lnkForgotPW";
             this.lnkForgotPW.Text = "Forgot your password?";
             this.lnkForgotPW.Visible = false;
@@ -1496,6 +1512,7 @@ namespace NorvoRa.Serenade
             // 
             // frmAccount
             // 
+            this.AutoScale = false;
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.BackColor = System.Drawing.Color.Lime;
             this.ClientSize = new System.Drawing.Size(316, 150);
@@ -1565,7 +1582,7 @@ namespace NorvoRa.Serenade
                 }
             }
             else
-                this.Size = new System.Drawing.Size(316, 150);
+                this.Size = m_modeSize;
 
             System.Drawing.Drawing2D.GraphicsPath rgn;
             // The background bitmap is rebuilt for every new size. OnPaint draws it unchecked, so

@@ -176,6 +176,12 @@ namespace NorvoRa.Serenade
 			account.SetProperties(false, false, false, guestMustRegister, !guestMustRegister);
 			account.StartPosition = FormStartPosition.CenterScreen;
 			account.ShowDialog();
+			if (account.doLogon)
+			{
+				// "Already Registered?": the logon instead
+				showLogon();
+				return playerControl.UserOptions.PasswordDeCode.Length > 0 && !settingsDlg.doAgain;
+			}
 			return playerControl.UserOptions.PasswordDeCode.Length > 0 && !account.doAgain;
 		}
 
@@ -257,6 +263,8 @@ namespace NorvoRa.Serenade
 		{
 			if (settingsDlg == null || settingsDlg.IsDisposed)
 				settingsDlg = new frmAccount(this, playerControl.UserOptions);
+			else if (settingsDlg.Visible)
+				return;		// the logon is open already, and refused what was typed there
 			settingsDlg.SetProperties(true, false, false, false, false);
 			settingsDlg.StartPosition = FormStartPosition.CenterScreen;
 			settingsDlg.ShowDialog();

@@ -170,6 +170,9 @@ namespace NorvoRa.Serenade
             // Buttons stay disabled until a playlist is selected. The selection handler enables
             // them.
             disableButtons();
+
+            // the background, before the first paint
+            frmManagePubPlaylists_Resize(this, EventArgs.Empty);
         }
 
         protected override void Dispose( bool disposing )
@@ -445,6 +448,7 @@ namespace NorvoRa.Serenade
 			// 
 			// frmManagePubPlaylists
 			// 
+			this.AutoScale = false;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.BackColor = System.Drawing.Color.Lime;
 			this.ClientSize = new System.Drawing.Size(424, 348);

@@ -203,6 +203,9 @@ namespace NorvoRa.Serenade
 
             this.Text = "SelteZo Options";
 
+            // the background, before the first paint
+            frmOptions_Resize(this, EventArgs.Empty);
+
 
         }
 
@@ -533,6 +536,7 @@ namespace NorvoRa.Serenade
 			// 
 			// frmOptions
 			// 
+			this.AutoScale = false;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.BackColor = System.Drawing.Color.Lime;
 			this.ClientSize = new System.Drawing.Size(318, 268);

@@ -117,6 +117,9 @@ namespace NorvoRa.Serenade
             Stream btnImageActiveStream = this.GetType().Assembly.GetManifestResourceStream(btnImageActiveString);
             picYes.BitmapActive = new Bitmap(btnImageActiveStream);
             picNo.BitmapActive = new Bitmap(btnImageActiveStream);
+
+            // the background, before the first paint
+            frmPrettyMessage_Resize(this, EventArgs.Empty);
         }
         /// <summary>
         /// Clean up any resources being used.
@@ -173,6 +176,7 @@ namespace NorvoRa.Serenade
         private void InitializeComponent()
         {
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(frmPrettyMessage));
+            this.AutoScale = false;
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.BackColor = System.Drawing.Color.Lime;
             this.ClientSize = new System.Drawing.Size(300, 230);

@@ -195,6 +195,9 @@ namespace NorvoRa.Serenade
 			// This is the right margin kept beside the grid; frmSearch_Resize adds it back when it
 			// recomputes the form width.
 			m_dgResultsRight = this.Width - this.dgResults.Right;
+
+			// the background, before the first paint
+			frmSearch_Resize(this, EventArgs.Empty);
 		}
 
 		protected override void Dispose( bool disposing )
@@ -259,6 +262,7 @@ namespace NorvoRa.Serenade
 			// 
 			// frmSearch
 			// 
+			this.AutoScale = false;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.AutoScroll = false;
 			this.BackColor = System.Drawing.Color.Lime;

@@ -119,6 +119,9 @@ namespace NorvoRa.Serenade
             this.picSend.BitmapIdle = new Bitmap(myStream);
 
             picSend.Focus();
+
+            // the background, before the first paint
+            frmSendException_Resize(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -202,6 +205,7 @@ namespace NorvoRa.Serenade
             // 
             // frmSendException
             // 
+            this.AutoScale = false;
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.BackColor = System.Drawing.Color.Lime;
             this.ClientSize = new System.Drawing.Size(352, 228);

@@ -349,6 +349,12 @@ namespace NorvoRa.Serenade
             lock (m_lockingTrack)
             {
                 IPlaystreamObject center = CenterTrack;
+                if (center == null)
+                {
+                    // the first song: the centre ball's buttons come into use
+                    centerBall.SetupControlsForUse();
+                    EnableControls();
+                }
                 if (center == null || !sameTrack(center, playing))
                 {
                     StopClipPlaying();
@@ -900,6 +906,9 @@ namespace NorvoRa.Serenade
 
         private void centerBall_OnActionsClick()
         {
+            // the Make Playlist items make their playlists around the centre's song
+            foreach (MakePlaylistCategories category in Enum.GetValues(typeof(MakePlaylistCategories)))
+                cmuActions.SetMakePlaylistItemEnabled(category, CenterTrack != null);
             cmuActions.LoadPlaylists(m_mainForm.playerControl.GetPlaylists(), m_mainForm.playerControl.TrackLibrary.PublishedPlaylists);
             cmuActions.Show(centerBall, centerBall.PointToClient(Cursor.Position));
         }
@@ -1117,7 +1126,7 @@ namespace NorvoRa.Serenade
         /// </summary>
         private void makePlaylist(MakePlaylistCategories category, PlaystreamObjects center)
         {
-            PlaystreamObjects history = m_playstreamCollection.Copy(m_playstreamCollection.CenterIndex + 1, 0);
+            PlaystreamObjects history = m_playstreamCollection.Copy(0, m_playstreamCollection.CenterIndex, false);
             TrackCollection tracks = m_mainForm.playerControl.MakePlaylist(category, center, history);
             switch (category)
             {

@@ -133,6 +133,9 @@ namespace NorvoRa.Serenade
 			picOptions.BitmapActive = new Bitmap(umbrellaStream);
 			picAccountSettings.BitmapActive = new Bitmap(umbrellaStream);
 
+			// the background, before the first paint
+			frmFirstSettings_Resize(this, EventArgs.Empty);
+
 		}
 
 		/// <summary>
@@ -208,6 +211,7 @@ namespace NorvoRa.Serenade
 			// 
 			// frmFirstSettings
 			// 
+			this.AutoScale = false;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.BackColor = System.Drawing.Color.Lime;
 			this.ClientSize = new System.Drawing.Size(230, 150);
