@@ -82,6 +82,52 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void OnTheFirstRunTheWelcomesLogonLinkLogsOnAndTheProgramGoesOn()
+        {
+            var box = new Sandbox();
+            using (var web = new WebService())
+            {
+                Sandbox.InstallITunes();
+                box.WriteLibrary(new[] { "The Signals|Night Lines" });
+                new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null).CreateUser("amy@example.com", "pw12", "US", "10001", new DateTime(1980, 5, 1), 'F');
+                ControllerTests.SaveSettings(web.Host, "", "");
+                var gui = new Gui(() => new frmMain(null), false);
+                var main = (frmMain)gui.Form;
+
+                frmFirstTime welcome = Gui.Open<frmFirstTime>();
+                gui.Click(Gui.Field<LinkLabel>(welcome, "lnkLogon"), new System.Drawing.Point(10, 6));
+                frmAccount logon = Gui.Open<frmAccount>();
+                Set<TextBox>(logon, "txtEmail", t => t.Text = "amy@example.com");
+                Set<TextBox>(logon, "txtPassword1", t => t.Text = "pw12");
+                Click(logon, "picCreate");
+                // past the first run, logged on
+                Assert.True(Win32Tests.Until(() => !main.playerControl.UserOptions.FirstTimeInvoked && main.playerControl.IsLoggedIn && main.serenadeDlg.Visible, 30000));
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
+        public void ASavedAccountThatTheServiceRefusesAsksForTheLogon()
+        {
+            var box = new Sandbox();
+            using (var web = new WebService())
+            {
+                Sandbox.InstallITunes();
+                box.WriteLibrary(new[] { "The Signals|Night Lines" });
+                new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null).CreateUser("bob@example.com", "right", "US", "10001", new DateTime(1980, 5, 1), 'M');
+                ControllerTests.SaveSettings(web.Host, "bob@example.com", "changed");
+                var gui = new Gui(() => new frmMain(null), false);
+                var main = (frmMain)gui.Form;
+
+                frmAccount logon = Gui.Open<frmAccount>();
+                Set<TextBox>(logon, "txtPassword1", t => t.Text = "right");
+                Click(logon, "picCreate");
+                Assert.True(Win32Tests.Until(() => !logon.Visible && main.playerControl.IsLoggedIn));
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
         public void OptionsSavedAreReadBackByTheNextStart()
         {
             var box = new Sandbox();
