@@ -63,12 +63,20 @@ namespace Serenade.Tests
                 PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
                 Assert.True(Win32Tests.Until(() => stream.CenterIndex + 1 < stream.Count && !stream[stream.CenterIndex + 1].IsPlaceHolder));
 
-                main.playerControl.PlayerPosition = 179;
-                // on to the next song it can play (clips of songs not owned play only when the options say so)
-                Assert.True(Win32Tests.Until(() => stream.CenterIndex > 0 && stream[stream.CenterIndex].IsPlayable));
-                IPlaystreamObject next = stream[stream.CenterIndex];
-                Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == next.Artist + " - " + next.Name));
-                // the song that ended is the first the left wing shows, before the centre
+                // at each song's end, on to the next song it can play (clips of songs not owned play
+                // only when the options say so), which the player plays
+                for (int ended = 0; ended < 3; ended++)
+                {
+                    int centre = stream.CenterIndex;
+                    // a song lasts longer than the player's wait for the play events of a switch
+                    Assert.True(Win32Tests.Until(() => !main.playerControl.IgnorePlay, 20000));
+                    main.playerControl.PlayerPosition = 179;
+                    Assert.True(Win32Tests.Until(() => stream.CenterIndex > centre && stream[stream.CenterIndex].IsPlayable
+                        && main.playerControl.IsPlayerPlaying && ProgramTests.ITunes(main).CurrentTrack.Name == stream[stream.CenterIndex].Name));
+                    IPlaystreamObject next = stream[stream.CenterIndex];
+                    Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == next.Artist + " - " + next.Name));
+                }
+                // the song that ended first is the first the left wing shows, before the centre
                 Assert.Equal("Night Lines", stream[0].Name);
                 ProgramTests.Exit(gui, main);
             }

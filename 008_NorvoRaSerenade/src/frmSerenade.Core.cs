@@ -614,9 +614,26 @@ namespace NorvoRa.Serenade
                     mine.TrackType = TrackCollection.TrackType.Recommendation;
                     return mine;
                 }
+                // else the playing playlist's next song that the stream doesn't hold yet, so that a
+                // song the player can play stays ahead
+                foreach (TrackEntry track in playlistTracks)
+                {
+                    if (track.IsPlayable && !inPlaystream(track))
+                        return track.Copy();
+                }
             }
             rec = getBestRecTrack(m_playstreamCollection, index, world, null, free, adverts, false, playlistTracks, out getRecs, ref usedAdType, ref waitForPlaylist);
             return rec == null ? null : rec.Copy();
+        }
+
+        private bool inPlaystream(TrackEntry track)
+        {
+            foreach (IPlaystreamObject item in m_playstreamCollection)
+            {
+                if (sameTrack(item, track))
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
