@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using NorvoRa.Serenade;
@@ -105,6 +106,27 @@ namespace Serenade.Tests
                     && gui.Invoke(() => ProgramTests.CentreText(main)) == stream[stream.CenterIndex].Artist + " - " + stream[stream.CenterIndex].Name));
                 gui.Invoke(() => Press(main, "picPrevious"));
                 Assert.True(Win32Tests.Until(() => ProgramTests.ITunes(main).CurrentTrack.Name == "Night Lines" && gui.Invoke(() => ProgramTests.CentreText(main)).EndsWith(" - Night Lines")));
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
+        public void AnAdvertPlaceHoldsTheTicketOfTheArtistPlayingAndItsClickOpensTheTicketsPage()
+        {
+            var box = new Sandbox();
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(box, web, out gui);
+                Play(gui, main, "Overdrive");
+                PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
+                Func<int> ticket = () => Enumerable.Range(0, stream.Count).FirstOrDefault(i => stream[i] is TicketEntry && stream[i].Artist == "Iron Lantern");
+                Assert.True(Win32Tests.Until(() => ticket() > stream.CenterIndex, 30000));
+
+                // its cover in the right wing
+                gui.Click(main.serenadeDlg.rightWing.picAlbums[ticket() - stream.CenterIndex - 1], new System.Drawing.Point(20, 20));
+                Assert.True(Win32Tests.Until(() => File.Exists(box.OpenedPages) && File.ReadAllText(box.OpenedPages).Contains("http://tickets.example/iron-lantern")));
+                Assert.Equal(1, main.appStats.TicketClicks);
                 ProgramTests.Exit(gui, main);
             }
         }

@@ -74,7 +74,8 @@ namespace NorvoRa.Serenade
         private int m_refTracksCount = 0;
         private int m_playOrderIndex = 0;
         private int m_lastAdIndex = -1;
-        private TrackCollection.AdvertType[] m_adTypeAllowed = { TrackCollection.AdvertType.Song, TrackCollection.AdvertType.Ticket, TrackCollection.AdvertType.FreeSong };
+        // the kinds that determineAdvertInfo gives the three advert counters, and getBestRecTrack reads
+        private TrackCollection.AdvertType[] m_adTypeAllowed = { TrackCollection.AdvertType.Ticket, TrackCollection.AdvertType.WebLink, TrackCollection.AdvertType.WebLinkForFreeSong };
         private int[] m_adCollID = new int[3];
         private int[] m_adCollCount = new int[3];
 
@@ -844,13 +845,19 @@ namespace NorvoRa.Serenade
             return left ? m_playstreamCollection.CenterIndex - 1 - cover : m_playstreamCollection.CenterIndex + 1 + cover;
         }
 
-        // A click on a cover opens its details; a double click plays it
+        // A click on a cover opens its details; a double click plays it. An advert's cover opens
+        // its page.
         private void wingCoverClicked(bool left, int cover, bool play)
         {
             int index = playstreamIndex(left, cover);
             if (index < 0 || index >= m_playstreamCollection.Count)
                 return;
-            if (play)
+            if (m_playstreamCollection[index] is AdvertEntry)
+            {
+                m_mainForm.appStats.TicketClicks++;
+                m_mainForm.openURLResource(m_playstreamCollection[index].PurchaseURL, false);
+            }
+            else if (play)
             {
                 if (left)
                     CallThread_PreviousTrackPlaying(cover, true, false);
