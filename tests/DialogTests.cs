@@ -39,6 +39,21 @@ namespace Serenade.Tests
             return text;
         }
 
+        // The registration dialog filled in and sent
+        static void Register(frmAccount account, string email)
+        {
+            Set<TextBox>(account, "txtEmail", t => t.Text = email);
+            Set<TextBox>(account, "txtPassword1", t => t.Text = "secret");
+            Set<TextBox>(account, "txtPassword2", t => t.Text = "secret");
+            Set<ComboBox>(account, "cboCountry", c => c.SelectedItem = "United States of America");
+            Set<TextBox>(account, "txtZipcode", t => t.Text = "10001");
+            Set<ComboBox>(account, "cboYear", c => c.SelectedItem = "1980");
+            Set<ComboBox>(account, "cboMonth", c => c.SelectedIndex = 4);
+            Set<ComboBox>(account, "cboDay", c => c.SelectedIndex = 0);
+            Set<CheckBox>(account, "chkAgree", c => c.Checked = true);
+            Click(account, "picCreate");
+        }
+
         [Fact]
         public void OnTheFirstRunANewAccountIsRegisteredThenLogsOnAndAWrongPasswordIsRefused()
         {
@@ -53,17 +68,7 @@ namespace Serenade.Tests
 
                 Click(Gui.Open<frmFirstTime>(), "picRegister");
                 Assert.True(Win32Tests.Until(() => File.Exists(box.OpenedPages) && File.ReadAllText(box.OpenedPages).Contains("/register.php?sfdj=yes")));
-                frmAccount account = Gui.Open<frmAccount>();
-                Set<TextBox>(account, "txtEmail", t => t.Text = "new@example.com");
-                Set<TextBox>(account, "txtPassword1", t => t.Text = "secret");
-                Set<TextBox>(account, "txtPassword2", t => t.Text = "secret");
-                Set<ComboBox>(account, "cboCountry", c => c.SelectedItem = "United States of America");
-                Set<TextBox>(account, "txtZipcode", t => t.Text = "10001");
-                Set<ComboBox>(account, "cboYear", c => c.SelectedItem = "1980");
-                Set<ComboBox>(account, "cboMonth", c => c.SelectedIndex = 4);
-                Set<ComboBox>(account, "cboDay", c => c.SelectedIndex = 0);
-                Set<CheckBox>(account, "chkAgree", c => c.Checked = true);
-                Click(account, "picCreate");
+                Register(Gui.Open<frmAccount>(), "new@example.com");
                 Assert.True(Win32Tests.Until(() => main.playerControl.IsLoggedIn && main.serenadeDlg.Visible, 30000));
                 Assert.Equal("new@example.com", main.playerControl.UserOptions.Username);
 
@@ -123,6 +128,40 @@ namespace Serenade.Tests
                 Set<TextBox>(logon, "txtPassword1", t => t.Text = "right");
                 Click(logon, "picCreate");
                 Assert.True(Win32Tests.Until(() => !logon.Visible && main.playerControl.IsLoggedIn));
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
+        public void AGuestWhoPostsAPlaylistIsAskedToRegisterAndOnceRegisteredItIsPosted()
+        {
+            var box = new Sandbox();
+            using (var web = new WebService())
+            {
+                Sandbox.InstallITunes();
+                box.WriteLibrary(new[] { "The Signals|Night Lines", "Iron Lantern|Overdrive" }, "Road Trip", new[] { 101, 102 });
+                ControllerTests.SaveSettings(web.Host, "", "");
+                var gui = new Gui(() => new frmMain(null), false);
+                var main = (frmMain)gui.Form;
+                Click(Gui.Open<frmFirstTime>(), "picGuestAccount");
+                Assert.True(Win32Tests.Until(() => main.playerControl.IsLoggedIn && !main.playerControl.IsInitializing && main.playerControl.TrackLibrary != null, 30000));
+                string posted = Path.Combine(web.Data, "playlists");
+                Action post = () => gui.ChooseFromMenu(() => MainWindowTests.Press(main, "picPlayPlaylistButton"), () => MainWindowTests.Item(main.serenadeDlg.cmuActions, "Post Playlist", "Road Trip"));
+                Func<frmFirstTime> registration = () => Gui.Open<frmFirstTime>(f => Gui.Field<bool>(f, "m_playlistRegister"));
+
+                post();
+                frmFirstTime closed = registration();
+                Click(closed, "picClose");
+                Assert.True(Win32Tests.Until(() => !closed.Visible));
+                Assert.False(Directory.Exists(posted));
+
+                post();
+                Click(registration(), "picRegister");
+                Register(Gui.Open<frmAccount>(), "guest@example.com");
+                Assert.True(Win32Tests.Until(() => main.playerControl.UserOptions.PasswordDeCode == "secret"));
+                post();
+                Assert.Equal("The playlist \"Road Trip\" is posted on the SelteZo web site.", Message());
+                Assert.Single(Directory.GetFiles(posted));
                 ProgramTests.Exit(gui, main);
             }
         }

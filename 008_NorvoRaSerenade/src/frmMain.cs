@@ -170,7 +170,7 @@ namespace NorvoRa.Serenade
 		}
 
 		// The registration dialog: a new account, or the guest's turned into a registered one
-		private bool register(bool guestMustRegister)
+		public bool register(bool guestMustRegister)
 		{
 			frmAccount account = new frmAccount(this, playerControl.UserOptions);
 			account.SetProperties(false, false, false, guestMustRegister, !guestMustRegister);

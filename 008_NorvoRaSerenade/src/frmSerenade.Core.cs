@@ -1177,6 +1177,16 @@ namespace NorvoRa.Serenade
         /// </summary>
         private void cmuActions_OnPublishPlaylistActivated(DocPlaylist playlist)
         {
+            if (m_mainForm.playerControl.UserOptions.PasswordDeCode.Length == 0)
+            {
+                // A guest: this feature needs a registered account
+                frmFirstTime registration = new frmFirstTime(m_mainForm, false, true);
+                registration.StartPosition = FormStartPosition.CenterScreen;
+                registration.ShowDialog();
+                if (registration.doRegister)
+                    m_mainForm.register(false);
+                return;
+            }
             int id = m_mainForm.playerControl.publishPlaylist(playlist);
             if (id > 0)
             {
