@@ -36,6 +36,7 @@ namespace Serenade.Tests
             frmMessage box = Gui.Open<frmMessage>();
             string text = (string)box.Invoke((Func<string>)(() => box.lblMessage.Text));
             box.BeginInvoke((Action)(() => box.button1.PerformClick()));
+            Assert.True(Win32Tests.Until(() => !box.Visible));
             return text;
         }
 

@@ -132,6 +132,34 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void TheTrackMenuDownloadsAFreeSongIntoTheDownloadFolderAndITunes()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                // an artist without a ticket: the advert place takes a free song
+                Play(gui, main, "Minor Steps");
+                PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
+                Func<int> free = () => Enumerable.Range(stream.CenterIndex + 1, 3).FirstOrDefault(i => i < stream.Count && stream[i].IsFreeSong);
+                Assert.True(Win32Tests.Until(() => free() > 0, 30000));
+                IPlaystreamObject song = stream[free()];
+
+                gui.ChooseFromMenu(() => main.serenadeDlg.rightWing.OnAlbumCoverRightClick(free() - stream.CenterIndex - 1), () => Item(main.serenadeDlg.cmuTrack, "Download free song"));
+                // the first download asks whether to download free songs on their own
+                frmPrettyMessage ask = Gui.Open<frmPrettyMessage>();
+                ask.BeginInvoke((Action)(() => Gui.Field<TransparentPictureBox>(ask, "picNo").PerformClick()));
+
+                string file = Path.Combine(main.playerControl.UserOptions.DownloadFolder, song.Artist + " - " + song.Name + ".mp3");
+                Assert.True(Win32Tests.Until(() => song.DownloadPercent == 100 && File.Exists(file)));
+                Func<bool> inITunes = () => ProgramTests.ITunes(main).LibrarySource.Playlists.Cast<iTunesLib.IITPlaylist>().Any(p => p.Name == frmMain.FREE_SONG_PLAYLIST
+                    && p.Tracks.Cast<iTunesLib.IITFileOrCDTrack>().Any(t => t.Location == file.Replace('/', '\\')));
+                Assert.True(Win32Tests.Until(inITunes));
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
         public void MakePlaylistShowsTheSongsThatSoundLikeTheCentreAndSavesThemToITunes()
         {
             using (var web = new WebService())

@@ -20,7 +20,10 @@ namespace Serenade.Tests
             int port = FreePort();
             Host = "localhost:" + port;
             Data = Path.Combine(Path.GetTempPath(), "webservice-" + Guid.NewGuid().ToString("N"));
-            Server = new Program("http://localhost:" + port + "/", Data, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.txt"));
+            // its catalog's addresses (free songs) on this host
+            string catalog = Data + "-catalog.txt";
+            File.WriteAllText(catalog, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.txt")).Replace("services.example", Host));
+            Server = new Program("http://localhost:" + port + "/", Data, catalog);
         }
 
         static int FreePort()

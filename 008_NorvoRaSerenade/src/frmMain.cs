@@ -393,7 +393,6 @@ namespace NorvoRa.Serenade
 			flashPlayer.Movie = clipURL;
 			flashPlayer.Play();
 			m_clipOwner = owner;
-			appStats.PlayClipClicks++;
 			return true;
 		}
 
@@ -515,7 +514,8 @@ namespace NorvoRa.Serenade
 			}
 			catch (Exception)
 			{
-				track.DownloadPercent = 0;
+				// failed: not started again on its own, only when the user asks
+				track.DownloadPercent = -1;
 			}
 			finally
 			{

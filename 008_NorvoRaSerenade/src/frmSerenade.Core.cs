@@ -1055,9 +1055,9 @@ namespace NorvoRa.Serenade
             {
                 m_mainForm.ResumeClip(frmMain.ClipOwner.PublishedPlaylist);
             }
-            else
+            else if (m_mainForm.playClip(track.ClipURL, frmMain.ClipOwner.PublishedPlaylist, track.SirenID, track))
             {
-                m_mainForm.playClip(track.ClipURL, frmMain.ClipOwner.PublishedPlaylist, track.SirenID, track);
+                m_mainForm.appStats.PlayClipClicks++;
             }
         }
 

@@ -14,6 +14,8 @@ namespace SerenadeWebServiceStandIn
     {
         public int ID, ArtistID, AlbumID;
         public short Year, GlobalRating;
+        // 21 for the songs of a promoted artist, whose bio the service gives
+        public int VendorID = 1;
         public string Artist, Album, Name, Genre, ClipURL, FreeSongURL, Print;
         public byte[] Genres;
         public short[] SubGenres;
@@ -26,7 +28,7 @@ namespace SerenadeWebServiceStandIn
             {
                 ID = ID, IDType = TrackIDType.Identified, TrackDescription = Artist + " - " + Name,
                 ArtistID = ArtistID, AlbumID = AlbumID, ArtistName = Artist, AlbumName = Album, TrackName = Name, Year = Year,
-                ClipVendorID = 1, VendorID = 1, ClipURL = ClipURL, FreeSongURL = FreeSongURL, LabelName = Genre, GlobalRating = GlobalRating,
+                ClipVendorID = 1, VendorID = VendorID, ClipURL = ClipURL, FreeSongURL = FreeSongURL, LabelName = Genre, GlobalRating = GlobalRating,
                 AttributeSets = new[] { new AttributeSet { ID = ID, Attributes = Attributes } },
             };
         }
@@ -74,6 +76,8 @@ namespace SerenadeWebServiceStandIn
                         break;
                     case "promo":
                         Promos[int.Parse(f[1])] = new PromoArtist { URL = f[2], Bio = f[3] };
+                        foreach (Song song in Songs.Where(s => s.ArtistID == int.Parse(f[1])))
+                            song.VendorID = 21;
                         break;
                 }
             }

@@ -1,7 +1,7 @@
 // Stand-in for the vendor's web service, which can't be had: a console program that answers the
 // SOAP 1.1 document/literal calls of 002's SerenadeWebService proxy on both of its paths
 // (/SerenadeWebService/SerenadeWebService.asmx and /IdentificationService/IdentificationService.asmx)
-// and the fingerprint lookup route (/ofa/1/track) that 004 posts to. Bodies are read and written
+// the fingerprint lookup route (/ofa/1/track) that 004 posts to, and the catalog's free songs. Bodies are read and written
 // with 002's own wire classes, in the proxy's own method contract; the work is done by Service.
 //
 //   SerenadeWebService.exe [prefix] [dataFolder]
@@ -84,6 +84,8 @@ namespace SerenadeWebServiceStandIn
                     Reply(context, 200, "text/xml", service.LookUpFingerprint(HttpUtility.ParseQueryString(new StreamReader(body).ReadToEnd())["fpt"]));
                 else if (path.EndsWith(".asmx"))
                     AnswerSoap(context, body);
+                else if (service.FreeSong(path) != null)
+                    Reply(context, 200, "audio/mpeg", service.FreeSong(path));
                 else
                     Reply(context, 404, "text/plain", "Not found");
             }
@@ -173,7 +175,11 @@ namespace SerenadeWebServiceStandIn
 
         static void Reply(HttpListenerContext context, int status, string type, string text)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            Reply(context, status, type, Encoding.UTF8.GetBytes(text));
+        }
+
+        static void Reply(HttpListenerContext context, int status, string type, byte[] bytes)
+        {
             context.Response.StatusCode = status;
             context.Response.ContentType = type;
             context.Response.ContentLength64 = bytes.Length;

@@ -241,6 +241,23 @@ namespace SerenadeWebServiceStandIn
             return catalog.Promos.TryGetValue(artistId, out promo) ? promo : null;
         }
 
+        // The audio of the catalog song whose free-song address has this path: a second of silent
+        // MPEG frames (MPEG-1 layer III, 128 kbit/s, 44.1 kHz, 417 bytes each); none for any other
+        public byte[] FreeSong(string path)
+        {
+            if (!catalog.Songs.Any(s => s.FreeSongURL.Length > 0 && new Uri(s.FreeSongURL).AbsolutePath.ToLower() == path))
+                return null;
+            var audio = new byte[38 * 417];
+            for (int frame = 0; frame < audio.Length; frame += 417)
+            {
+                audio[frame] = 0xFF;
+                audio[frame + 1] = 0xFB;
+                audio[frame + 2] = 0x90;
+                audio[frame + 3] = 0x44;
+            }
+            return audio;
+        }
+
         // The print of a catalog song answers with that song; any other with no track
         public string LookUpFingerprint(string print)
         {
