@@ -82,6 +82,37 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void TheFingerprintCheckIdentifiesASongTheServiceKnowsOnlyByItsPrint()
+        {
+            var box = new Sandbox();
+            Sandbox.InstallITunes();
+            ITunesLibraryXml.Song[] songs = box.WriteLibrary(new[] { "Nobody|Track 01" });
+            System.IO.File.WriteAllBytes(songs[0].Location, TrackIDTests.KnownSong);
+            using (var web = new WebService())
+            {
+                new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null).CreateUser("fay@example.com", "pw", "US", "10001", new DateTime(1980, 5, 1), 'F');
+                SaveSettings(web.Host, "fay@example.com", "pw");
+                AppDomain domain = TrackIDTests.WithLookup(web);
+                var library = (Library)domain.CreateInstanceAndUnwrap(typeof(Library).Assembly.FullName, typeof(Library).FullName);
+                Assert.Equal(1014, library.SirenID("Track 01"));
+                AppDomain.Unload(domain);
+            }
+        }
+
+        // The controller in a domain of TrackIDTests.WithLookup: the Siren ID its song gets
+        public class Library : MarshalByRefObject
+        {
+            public int SirenID(string song)
+            {
+                SerenadeControl control = Start();
+                control.SirenLogin(Version);
+                Win32Tests.Until(() => Song(control, song).SirenID > 0, 60000);
+                control.StopThreads();
+                return Song(control, song).SirenID;
+            }
+        }
+
+        [Fact]
         public void SavedSettingsLoadBack()
         {
             var box = new Sandbox();

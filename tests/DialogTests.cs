@@ -217,12 +217,12 @@ namespace Serenade.Tests
         }
 
         [Fact]
-        public void FourStarsInASongsDetailsReachTheLibraryAndITunesAndItsAlsoRecommendedComeFromTheWeb()
+        public void FourStarsInASongsDetailsReachTheLibraryAndITunesItsAlsoRecommendedComeFromTheWebAndTheExitSendsTheRatingAndThePlaylists()
         {
             using (var web = new WebService())
             {
                 Gui gui;
-                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, null, "Road Trip", new[] { 101, 102 });
                 MainWindowTests.Play(gui, main, "Night Lines");
                 // the centre's cover
                 gui.Invoke(() => main.serenadeDlg.centerBall.OnAlbumCoverClick(0));
@@ -240,6 +240,8 @@ namespace Serenade.Tests
                 // catalog songs, none of them the user's
                 Assert.All(also.RecTracks.Cast<TrackEntry>(), t => Assert.True(t.SirenID > 1000 && t.Location.Length == 0));
                 ProgramTests.Exit(gui, main);
+                Assert.Contains("Road Trip", File.ReadAllText(Directory.GetFiles(Path.Combine(web.Data, "playlists")).Single()));
+                Assert.Single(Directory.GetFiles(Path.Combine(web.Data, "ratings")));
             }
         }
 

@@ -36,8 +36,11 @@ namespace Serenade.Tests
         // The keys the iTunes installer writes: the program takes iTunes for the player
         public static void InstallITunes()
         {
-            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Apple Computer, Inc.\iTunes").SetValue("ProgramFolder", "iTunes");
-            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(".mp3").SetValue("", "iTunes.mp3");
+            // closed, so that what they hold is written for other application domains too
+            using (var iTunes = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Apple Computer, Inc.\iTunes"))
+                iTunes.SetValue("ProgramFolder", "iTunes");
+            using (var mp3 = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(".mp3"))
+                mp3.SetValue("", "iTunes.mp3");
         }
 
         public ITunesLibraryXml.Song[] WriteLibrary(string[] songs, params object[] playlists)

@@ -9,7 +9,7 @@ namespace Serenade.Tests
 {
     public class TrackIDTests
     {
-        // IDEngine in a domain whose settings point the fingerprint lookup at the stand-in
+        // IDEngine in a domain of WithLookup
         public class Lookup : MarshalByRefObject
         {
             readonly IDEngine engine = new IDEngine("YOUR_API_KEY");
@@ -22,6 +22,17 @@ namespace Serenade.Tests
             }
         }
 
+        // A song file whose print catalog.txt holds: song 1014
+        internal static readonly byte[] KnownSong = new byte[] { 0xFF, 0xFB, 0x90, 0x64 }.Concat(Enumerable.Repeat(Encoding.ASCII.GetBytes("Cynolor fingerprint test song"), 20).SelectMany(b => b)).ToArray();
+
+        // A domain whose program settings point the fingerprint lookup at the stand-in
+        internal static AppDomain WithLookup(WebService web)
+        {
+            string settings = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(settings, "<configuration><appSettings><add key=\"FingerprintLookupUrl\" value=\"http://" + web.Host + "/ofa/1/track\"/></appSettings></configuration>");
+            return AppDomain.CreateDomain("lookup", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = settings });
+        }
+
         [Fact]
         public void IdentifiesAFileByItsPrint()
         {
@@ -29,14 +40,10 @@ namespace Serenade.Tests
             {
                 string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(dir);
-                byte[] frame = { 0xFF, 0xFB, 0x90, 0x64 };
-                // catalog.txt holds the print of this file: song 1014
-                File.WriteAllBytes(Path.Combine(dir, "known.mp3"), frame.Concat(Enumerable.Repeat(Encoding.ASCII.GetBytes("Cynolor fingerprint test song"), 20).SelectMany(b => b)).ToArray());
-                File.WriteAllBytes(Path.Combine(dir, "unknown.mp3"), frame.Concat(Encoding.ASCII.GetBytes("some other song")).ToArray());
+                File.WriteAllBytes(Path.Combine(dir, "known.mp3"), KnownSong);
+                File.WriteAllBytes(Path.Combine(dir, "unknown.mp3"), KnownSong.Take(4).Concat(Encoding.ASCII.GetBytes("some other song")).ToArray());
                 File.WriteAllText(Path.Combine(dir, "notes.txt"), "not audio");
-                string settings = Path.Combine(dir, "program.config");
-                File.WriteAllText(settings, "<configuration><appSettings><add key=\"FingerprintLookupUrl\" value=\"http://" + web.Host + "/ofa/1/track\"/></appSettings></configuration>");
-                AppDomain domain = AppDomain.CreateDomain("lookup", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = settings });
+                AppDomain domain = WithLookup(web);
                 var lookup = (Lookup)domain.CreateInstanceAndUnwrap(typeof(Lookup).Assembly.FullName, typeof(Lookup).FullName);
 
                 Assert.Equal(new[] { "Harbor Strings", "Fingerprinted Song" }, lookup.Identify(Path.Combine(dir, "known.mp3")).Take(2));

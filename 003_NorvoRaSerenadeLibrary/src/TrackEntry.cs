@@ -1050,10 +1050,11 @@ namespace NorvoRa.SerenadeLibrary
                         if (str1.StartsWith("file://localhost"))
                             str1 = str1.Remove(5, 11);
 
-                        System.Uri MyUri = new System.Uri(str1);
                         // A path is its own local path, as on Windows; Mono would rewrite a
-                        // \\host\share one, so only a file URL is converted.
-                        this.Location = !str1.StartsWith("file:") ? str1 : (MyUri.LocalPath.Length > 0) ? MyUri.LocalPath : "";
+                        // \\host\share one and can't parse a \dir\file one, so only a file URL
+                        // is converted.
+                        System.Uri MyUri = str1.StartsWith("file:") ? new System.Uri(str1) : null;
+                        this.Location = MyUri == null ? str1 : (MyUri.LocalPath.Length > 0) ? MyUri.LocalPath : "";
                     }
 
                     // this exception will occur most commonly whenever the user has a network share mapped with Windows directory services

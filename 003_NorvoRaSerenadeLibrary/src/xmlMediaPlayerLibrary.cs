@@ -2177,8 +2177,8 @@ namespace NorvoRa.SerenadeLibrary
 						string s = PercentDecode(s1.Substring(30, index - 30));
 						
 						s = s.Replace("file://localhost", "");
-						//some paths screwed up. has an extra "/";
-						if(s.StartsWith("/") && !s.StartsWith("//"))
+						//a drive letter comes after an extra "/" ("/C:/...")
+						if(s.StartsWith("/") && s.Length > 2 && s[2] == ':')
 							s = s.Substring(1);
 
 						track.Location = this.UrlDecode(s);

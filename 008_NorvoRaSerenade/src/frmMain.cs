@@ -1,6 +1,7 @@
 namespace NorvoRa.Serenade
 {
 	using System;
+	using System.Collections;
 	using System.Drawing;
 	using System.IO;
 	using System.Net;
@@ -72,6 +73,7 @@ namespace NorvoRa.Serenade
 			playerControl = new NorvoRa.SerenadeControl.SerenadeControl();
 			playerControl.LoadOptions(m_version.ToString(), ref previousVersion);
 			appStats = new AppStats();
+			appStats.StartTime = DateTime.Now;
 			tmrSendPlayEvent = new System.Threading.Timer(new TimerCallback(tmrSendPlayEvent_Tick), null, Timeout.Infinite, Timeout.Infinite);
 			flashPlayer = new AxShockwaveFlash();
 			this.Controls.Add(flashPlayer);
@@ -186,7 +188,8 @@ namespace NorvoRa.Serenade
 		}
 
 		/// <summary>
-		/// Saves the settings and the library, sends the usage stats, stops the workers and lets
+		/// Saves the settings and the library, sends the playlists, ratings, genre print and usage
+		/// stats while logged in, stops the workers and lets
 		/// go of the player.
 		/// </summary>
 		public void ExitApplication()
@@ -202,11 +205,28 @@ namespace NorvoRa.Serenade
 				{
 					playerControl.SaveOptions(serenadeDlg.Location, serenadeDlg.LeftWingCount, serenadeDlg.RightWingCount, serenadeDlg.FlavorizerValue);
 				}
-				playerControl.ThreadSaveLibrary();
 				if (playerControl.IsLoggedIn)
 				{
+					// the user's playlists and ratings, the style of the identified songs, the stats
+					playerControl.uploadPlaylists();
+					playerControl.uploadRatings();
+					ArrayList identified = new ArrayList();
+					foreach (TrackEntry track in playerControl.TrackLibrary.Tracks)
+					{
+						if (track.SirenID > 0)
+							identified.Add(track.SirenID);
+					}
+					short[] subGenreIDs;
+					float[] weights;
+					playerControl.MakeGenrePrint((int[])identified.ToArray(typeof(int)), out subGenreIDs, out weights);
+					playerControl.uploadGenrePrints(subGenreIDs, weights);
+					appStats.EndTime = DateTime.Now;
+					appStats.ElapsedTime = (int)(appStats.EndTime - appStats.StartTime).TotalSeconds;
+					appStats.OSVersion = Environment.OSVersion.ToString();
+					appStats.SFDJVersion = m_version.ToString();
 					playerControl.uploadAppStats(appStats);
 				}
+				playerControl.ThreadSaveLibrary();
 				playerControl.StopThreads();
 				playerControl.Quit(true);
 			}

@@ -113,15 +113,14 @@ namespace NorvoRa.TrackID
             throw new ArgumentException("fileName cannot be null", "fileName");
          }
 
-         // Lowercasing both allows a case-insensitive extension check and changes the path that is
-         // passed on.
-         fileName = fileName.ToLower();
-         if (!fileName.EndsWith("mp3") && !fileName.EndsWith("m4a") && !fileName.EndsWith("mp4") && !fileName.EndsWith("aac"))
+         // The checks are case-insensitive; the path passed on keeps its case.
+         string lowerName = fileName.ToLower();
+         if (!lowerName.EndsWith("mp3") && !lowerName.EndsWith("m4a") && !lowerName.EndsWith("mp4") && !lowerName.EndsWith("aac"))
          {
             return null;
          }
 
-         if (fileName.StartsWith("file://localhost"))
+         if (lowerName.StartsWith("file://localhost"))
          {
             fileName = fileName.Remove(5, 11);
          }
@@ -239,8 +238,10 @@ namespace NorvoRa.TrackID
       static IDEngine ()
       {
          // The program's settings (appSettings "FingerprintLookupUrl") may point the lookup elsewhere.
-         string lookupUrl = System.Configuration.ConfigurationManager.AppSettings["FingerprintLookupUrl"];
-         m_pBaseUri = new Uri(lookupUrl != null && lookupUrl.Length > 0 ? lookupUrl : "https://ofa.musicdns.com/ofa/1/track");
+         // They are read from the program's settings file: under Mono, the web service client swaps
+         // the configuration that ConfigurationManager.AppSettings reads for the web's.
+         System.Configuration.KeyValueConfigurationElement lookupUrl = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings["FingerprintLookupUrl"];
+         m_pBaseUri = new Uri(lookupUrl != null && lookupUrl.Value.Length > 0 ? lookupUrl.Value : "https://ofa.musicdns.com/ofa/1/track");
       }
 
    }
