@@ -40,6 +40,16 @@ namespace Serenade.Tests
             return text;
         }
 
+        // The program as Main starts it, on saved settings of this account ("" for none: the first run)
+        static frmMain Launch(Sandbox box, WebService web, out Gui gui, string user, string password, params object[] playlists)
+        {
+            Sandbox.InstallITunes();
+            box.WriteLibrary(new[] { "The Signals|Night Lines", "Iron Lantern|Overdrive" }, playlists);
+            ControllerTests.SaveSettings(web.Host, user, password);
+            gui = new Gui(() => new frmMain(null), false);
+            return (frmMain)gui.Form;
+        }
+
         // The registration dialog filled in and sent
         static void Register(frmAccount account, string email)
         {
@@ -61,11 +71,8 @@ namespace Serenade.Tests
             var box = new Sandbox();
             using (var web = new WebService())
             {
-                Sandbox.InstallITunes();
-                box.WriteLibrary(new[] { "The Signals|Night Lines", "Iron Lantern|Overdrive" });
-                ControllerTests.SaveSettings(web.Host, "", "");
-                var gui = new Gui(() => new frmMain(null), false);
-                var main = (frmMain)gui.Form;
+                Gui gui;
+                frmMain main = Launch(box, web, out gui, "", "");
 
                 Click(Gui.Open<frmFirstTime>(), "picRegister");
                 Assert.True(Win32Tests.Until(() => File.Exists(box.OpenedPages) && File.ReadAllText(box.OpenedPages).Contains("/register.php?sfdj=yes")));
@@ -93,12 +100,9 @@ namespace Serenade.Tests
             var box = new Sandbox();
             using (var web = new WebService())
             {
-                Sandbox.InstallITunes();
-                box.WriteLibrary(new[] { "The Signals|Night Lines" });
                 new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null).CreateUser("amy@example.com", "pw12", "US", "10001", new DateTime(1980, 5, 1), 'F');
-                ControllerTests.SaveSettings(web.Host, "", "");
-                var gui = new Gui(() => new frmMain(null), false);
-                var main = (frmMain)gui.Form;
+                Gui gui;
+                frmMain main = Launch(box, web, out gui, "", "");
 
                 frmFirstTime welcome = Gui.Open<frmFirstTime>();
                 gui.Click(Gui.Field<LinkLabel>(welcome, "lnkLogon"), new System.Drawing.Point(10, 6));
@@ -118,12 +122,9 @@ namespace Serenade.Tests
             var box = new Sandbox();
             using (var web = new WebService())
             {
-                Sandbox.InstallITunes();
-                box.WriteLibrary(new[] { "The Signals|Night Lines" });
                 new NorvoRa.RenlaVo.RenlaVo("Cynolor DJ", web.Host, null, null).CreateUser("bob@example.com", "right", "US", "10001", new DateTime(1980, 5, 1), 'M');
-                ControllerTests.SaveSettings(web.Host, "bob@example.com", "changed");
-                var gui = new Gui(() => new frmMain(null), false);
-                var main = (frmMain)gui.Form;
+                Gui gui;
+                frmMain main = Launch(box, web, out gui, "bob@example.com", "changed");
 
                 frmAccount logon = Gui.Open<frmAccount>();
                 Set<TextBox>(logon, "txtPassword1", t => t.Text = "right");
@@ -139,11 +140,8 @@ namespace Serenade.Tests
             var box = new Sandbox();
             using (var web = new WebService())
             {
-                Sandbox.InstallITunes();
-                box.WriteLibrary(new[] { "The Signals|Night Lines", "Iron Lantern|Overdrive" }, "Road Trip", new[] { 101, 102 });
-                ControllerTests.SaveSettings(web.Host, "", "");
-                var gui = new Gui(() => new frmMain(null), false);
-                var main = (frmMain)gui.Form;
+                Gui gui;
+                frmMain main = Launch(box, web, out gui, "", "", "Road Trip", new[] { 101, 102 });
                 Click(Gui.Open<frmFirstTime>(), "picGuestAccount");
                 Assert.True(Win32Tests.Until(() => main.playerControl.IsLoggedIn && !main.playerControl.IsInitializing && main.playerControl.TrackLibrary != null, 30000));
                 string posted = Path.Combine(web.Data, "playlists");

@@ -132,15 +132,21 @@ namespace Serenade.Tests
             Assert.True(Win32Tests.Until(() => installer.Text("cmdCancel") == "&Close"));
         }
 
+        // The product key as an installed program of this version leaves it
+        static void Installed(Sandbox box, string version)
+        {
+            RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Cynolor\Cynolor DJ");
+            product.SetValue("Version", version);
+            product.SetValue("Location", Path.Combine(box.Root, "Cynolor DJ") + "/");
+            product.Close();
+        }
+
         [Fact]
         public void AnUpgradeOfAnOlderVersionEndsOnInstallationComplete()
         {
             var box = new Sandbox();
             Sandbox.InstallITunes();
-            RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Cynolor\Cynolor DJ");
-            product.SetValue("Version", "1.29.0.0");
-            product.SetValue("Location", Path.Combine(box.Root, "Cynolor DJ") + "/");
-            product.Close();
+            Installed(box, "1.29.0.0");
             Installer installer = Start(box);
             installer.Click("cmdNext");
             Assert.True(Win32Tests.Until(() => installer.Text("lblBannerText").EndsWith("Installation Complete"), 30000));
@@ -154,10 +160,7 @@ namespace Serenade.Tests
         {
             var box = new Sandbox();
             Sandbox.InstallITunes();
-            RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Cynolor\Cynolor DJ");
-            product.SetValue("Version", "9.0.0.0");
-            product.SetValue("Location", Path.Combine(box.Root, "Cynolor DJ") + "/");
-            product.Close();
+            Installed(box, "9.0.0.0");
             Installer installer = Start(box);
             installer.Click("cmdNext");
             Assert.Contains("older version", installer.Text("lblInstruction"));
