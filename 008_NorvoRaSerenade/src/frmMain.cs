@@ -189,8 +189,7 @@ namespace NorvoRa.Serenade
 
 		/// <summary>
 		/// Saves the settings and the library, sends the playlists, ratings, genre print and usage
-		/// stats while logged in, stops the workers and lets
-		/// go of the player.
+		/// stats while logged in, stops the workers and lets go of the player.
 		/// </summary>
 		public void ExitApplication()
 		{
