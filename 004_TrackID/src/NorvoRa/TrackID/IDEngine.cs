@@ -238,8 +238,8 @@ namespace NorvoRa.TrackID
       static IDEngine ()
       {
          // The program's settings (appSettings "FingerprintLookupUrl") may point the lookup elsewhere.
-         // They are read from the program's settings file: under Mono, the web service client swaps
-         // the configuration that ConfigurationManager.AppSettings reads for the web's.
+         // They are read from the program's settings file: under Mono, ConfigurationManager.AppSettings
+         // no longer gives them once the program's other parts have started.
          System.Configuration.KeyValueConfigurationElement lookupUrl = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings["FingerprintLookupUrl"];
          m_pBaseUri = new Uri(lookupUrl != null && lookupUrl.Value.Length > 0 ? lookupUrl.Value : "https://ofa.musicdns.com/ofa/1/track");
       }
