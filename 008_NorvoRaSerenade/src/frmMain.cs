@@ -1,7 +1,6 @@
 namespace NorvoRa.Serenade
 {
 	using System;
-	using System.Collections;
 	using System.Drawing;
 	using System.IO;
 	using System.Net;
@@ -209,15 +208,10 @@ namespace NorvoRa.Serenade
 					// the user's playlists and ratings, the style of the identified songs, the stats
 					playerControl.uploadPlaylists();
 					playerControl.uploadRatings();
-					ArrayList identified = new ArrayList();
-					foreach (TrackEntry track in playerControl.TrackLibrary.Tracks)
-					{
-						if (track.SirenID > 0)
-							identified.Add(track.SirenID);
-					}
+					// (the recommender passes over the IDs it doesn't know, those of unidentified songs)
 					short[] subGenreIDs;
 					float[] weights;
-					playerControl.MakeGenrePrint((int[])identified.ToArray(typeof(int)), out subGenreIDs, out weights);
+					playerControl.MakeGenrePrint(NorvoRa.SerenadeControl.Convert.ToTrackIds(playerControl.TrackLibrary.Tracks), out subGenreIDs, out weights);
 					playerControl.uploadGenrePrints(subGenreIDs, weights);
 					appStats.EndTime = DateTime.Now;
 					appStats.ElapsedTime = (int)(appStats.EndTime - appStats.StartTime).TotalSeconds;

@@ -84,10 +84,14 @@ namespace SerenadeWebServiceStandIn
                     Reply(context, 200, "text/xml", service.LookUpFingerprint(HttpUtility.ParseQueryString(new StreamReader(body).ReadToEnd())["fpt"]));
                 else if (path.EndsWith(".asmx"))
                     AnswerSoap(context, body);
-                else if (service.FreeSong(path) != null)
-                    Reply(context, 200, "audio/mpeg", service.FreeSong(path));
                 else
-                    Reply(context, 404, "text/plain", "Not found");
+                {
+                    byte[] freeSong = service.FreeSong(path);
+                    if (freeSong != null)
+                        Reply(context, 200, "audio/mpeg", freeSong);
+                    else
+                        Reply(context, 404, "text/plain", "Not found");
+                }
             }
             catch (Exception e)
             {
