@@ -202,6 +202,26 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void APlaylistPickedASecondTimeMovesOnToItsNextSongAtItsFirstSongsEnd()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui, null, "Road Trip", new[] { 102, 105, 101 });
+                foreach (string button in new[] { "picPlayPlaylistButton", "picActions" })
+                {
+                    gui.ChooseFromMenu(() => Press(main, button), () => Item(main.serenadeDlg.cmuActions, "Pick Playlist", "Road Trip"));
+                    Assert.True(Win32Tests.Until(() => gui.Invoke(() => ProgramTests.CentreText(main)) == "Iron Lantern - Overdrive"));
+                    Assert.True(Win32Tests.Until(() => !main.playerControl.IgnorePlay, 20000));
+                    main.playerControl.PlayerPosition = 179;
+                    Assert.True(Win32Tests.Until(() => main.playerControl.IsPlayerPlaying && ProgramTests.ITunes(main).CurrentTrack.Name == "Redline"
+                        && gui.Invoke(() => ProgramTests.CentreText(main)) == "Iron Lantern - Redline"));
+                }
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
         public void APublishedPlaylistOpenedByItsIdIsDownloadedAndPlays()
         {
             using (var web = new WebService())

@@ -42,6 +42,7 @@ namespace NorvoRa.Serenade
 		private string m_publishedPlaylistID;
 		private TrackEntry m_downloadTrack;
 		private bool m_exiting = false;
+		private bool m_loggedOn, m_libraryReady;
 
 		[STAThread]
 		static void Main(string[] args)
@@ -103,10 +104,20 @@ namespace NorvoRa.Serenade
 				return;
 			}
 			playerControl.SirenLogin(m_version.ToString());
+			m_loggedOn = true;
+			playPublishedPlaylist();
+		}
 
-			if (m_publishedPlaylistID != null)
+		/// <summary>
+		/// The published playlist the program was opened with plays once the user has logged on
+		/// and the library's songs have their IDs, so that the user's own songs play from iTunes.
+		/// </summary>
+		private void playPublishedPlaylist()
+		{
+			if (m_publishedPlaylistID != null && m_loggedOn && m_libraryReady)
 			{
 				serenadeDlg.GetPublishedPlaylist(m_publishedPlaylistID);
+				m_publishedPlaylistID = null;
 			}
 		}
 
@@ -255,6 +266,11 @@ namespace NorvoRa.Serenade
 		{
 			if (serenadeDlg != null)
 				serenadeDlg.SetScanStatus(scan);
+			if (scan != 2)
+			{
+				m_libraryReady = true;
+				BeginInvoke(new MethodInvoker(playPublishedPlaylist));
+			}
 		}
 
 		private void player_OnMessageBoxOK(string message, MessageBoxIcon icon)

@@ -358,7 +358,9 @@ namespace NorvoRa.Serenade
                 }
                 if (center == null || !sameTrack(center, playing))
                 {
-                    StopClipPlaying();
+                    // the program's own announcement of a published playlist's clip leaves it playing
+                    if (playing != m_mainForm.sendPlayEventTrack)
+                        StopClipPlaying();
                     m_mainForm.playerControl.getSirenIdFromLocationOrTrackId(ref playing);
                     displayTracksCleanUp(true, false);
                     clearSingleRec(true);
@@ -413,6 +415,7 @@ namespace NorvoRa.Serenade
                 track.PlaylistCollectionID = center.PlaylistCollectionID;
                 AddPlaylistSong(track);
             }
+            m_playlistTracks.FindByID(center.PlaylistCollectionID).ReceivedMoreRecs++;
             DisplayPlaystreamTracks(null, 1, false, 0);
         }
 
@@ -576,11 +579,14 @@ namespace NorvoRa.Serenade
         private IPlaystreamObject fillPlace(IPlaystreamObject slot, int index)
         {
             TrackCollection playlistTracks = m_playlistTracks.FindByID(slot.PlaylistCollectionID);
+            // a place that may take the playlist's song waits for its songs to reach the window
+            if (slot.TrackType != TrackCollection.TrackType.PlaceHolderAdvert && playlistTracks.ReceivedMoreRecs == 0)
+                return null;
             if (slot.TrackType == TrackCollection.TrackType.PlaceHolder)
             {
                 foreach (TrackEntry track in playlistTracks)
                 {
-                    if (track.PlayOrderIndex == slot.PlayOrderIndex && track.TrackID != CenterTrack.TrackID)
+                    if (track.PlayOrderIndex == slot.PlayOrderIndex && !inPlaystream(track))
                         return track.Copy();
                 }
                 if (!m_mainForm.playerControl.FinishedPlaylistIdent)
@@ -627,11 +633,12 @@ namespace NorvoRa.Serenade
             return rec == null ? null : rec.Copy();
         }
 
+        // whether the song is at the centre or ahead of it
         private bool inPlaystream(TrackEntry track)
         {
-            foreach (IPlaystreamObject item in m_playstreamCollection)
+            for (int i = Math.Max(m_playstreamCollection.CenterIndex, 0); i < m_playstreamCollection.Count; i++)
             {
-                if (sameTrack(item, track))
+                if (sameTrack(m_playstreamCollection[i], track))
                     return true;
             }
             return false;
