@@ -132,6 +132,29 @@ namespace Serenade.Tests
         }
 
         [Fact]
+        public void ACoverClickedAfterTheDetailsHaveLoadedTheirRecommendationsOpensItsDetails()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                Play(gui, main, "Night Lines");
+                PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
+                Assert.True(Win32Tests.Until(() => stream.CenterIndex + 2 < stream.Count && !stream[stream.CenterIndex + 2].IsPlaceHolder && !stream[stream.CenterIndex + 1].IsPlaceHolder));
+
+                foreach (int cover in new[] { 0, 1 })
+                {
+                    string name = stream[stream.CenterIndex + 1 + cover].Name;
+                    gui.Click(main.serenadeDlg.rightWing.picAlbums[cover], new System.Drawing.Point(20, 20));
+                    Gui.Open<frmTrackDetails>(details => details.CurrentTrack != null && details.CurrentTrack.Name == name);
+                    // the details' recommendations loaded
+                    Assert.True(Win32Tests.Until(() => !main.serenadeDlg.m_allowTrackDetails));
+                }
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
         public void TheTrackMenuDownloadsAFreeSongIntoTheDownloadFolderAndITunes()
         {
             using (var web = new WebService())
@@ -155,6 +178,8 @@ namespace Serenade.Tests
                 Func<bool> inITunes = () => ProgramTests.ITunes(main).LibrarySource.Playlists.Cast<iTunesLib.IITPlaylist>().Any(p => p.Name == frmMain.FREE_SONG_PLAYLIST
                     && p.Tracks.Cast<iTunesLib.IITFileOrCDTrack>().Any(t => t.Location == file.Replace('/', '\\')));
                 Assert.True(Win32Tests.Until(inITunes));
+                // once iTunes's library file has it and the web service knows it, the user's song
+                Assert.True(Win32Tests.Until(() => song.IsPlayable && ((TrackEntry)song).Location == file.Replace('/', '\\'), 60000));
                 ProgramTests.Exit(gui, main);
             }
         }

@@ -87,6 +87,8 @@ namespace NorvoRa.Serenade
 			playerControl.OnSendError += new playerSendErrorHandler(player_OnSendError);
 			playerControl.OnLogonFailure += new playerEventHandler(player_OnLogonFailure);
 			playerControl.OnLibraryReady += new playerEventHandler(player_OnLibraryReady);
+			// iTunes's changes to its library go to the controller's queue, which follows them
+			playerControl.OnPlayerDatabaseChanged += new playerDatabaseEventHandler(playerControl.queueDatabaseChanges);
 			Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
 
 			playerControl.StartThreads();

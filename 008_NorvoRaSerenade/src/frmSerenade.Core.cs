@@ -177,6 +177,7 @@ namespace NorvoRa.Serenade
             playerControl.OnPlayerStop += new playerStopEventHandler(playerControl_OnPlayerStop);
             playerControl.OnRecsProcessed += new playerRecPlaylistEventHandler(playerControl_OnRecsProcessed);
             playerControl.OnPlaylistTracksIdentified += new playerPlaylistTracksIdentHandler(playerControl_OnPlaylistTracksIdentified);
+            playerControl.OnNewTrackAdded += new playerNewTrackAddedHandler(playerControl_OnNewTrackAdded);
 
             tmrTrackPosition = new System.Threading.Timer(new TimerCallback(tmrTrackPosition_Tick), null, Timeout.Infinite, Timeout.Infinite);
             tmrSlideOutAnimation = new System.Threading.Timer(new TimerCallback(tmrSlideOutAnimation_Tick), null, Timeout.Infinite, Timeout.Infinite);
@@ -416,6 +417,34 @@ namespace NorvoRa.Serenade
                 AddPlaylistSong(track);
             }
             m_playlistTracks.FindByID(center.PlaylistCollectionID).ReceivedMoreRecs++;
+            DisplayPlaystreamTracks(null, 1, false, 0);
+        }
+
+        /// <summary>
+        /// A song iTunes gained while the program runs, identified (a free song downloaded): its
+        /// entries in the playstream become the user's song, downloaded.
+        /// </summary>
+        private void playerControl_OnNewTrackAdded(TrackEntry newTrack)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new playerNewTrackAddedHandler(playerControl_OnNewTrackAdded), new object[] { newTrack });
+                return;
+            }
+            lock (m_lockingTrack)
+            {
+                foreach (IPlaystreamObject item in m_playstreamCollection)
+                {
+                    TrackEntry entry = item as TrackEntry;
+                    if (entry != null && ((newTrack.SirenID > 0 && entry.SirenID == newTrack.SirenID) || entry.Location == newTrack.Location))
+                    {
+                        entry.TrackID = newTrack.TrackID;
+                        entry.Location = newTrack.Location;
+                        entry.DownloadPercent = 100;
+                        entry.TrackType = TrackCollection.TrackType.Recommendation;
+                    }
+                }
+            }
             DisplayPlaystreamTracks(null, 1, false, 0);
         }
 
@@ -881,7 +910,7 @@ namespace NorvoRa.Serenade
 
         private void showTrackDetails(TrackEntry track, Point cover, int coverWidth, DisplayWing wing, int index)
         {
-            if (track.IsPlaceHolder || !m_allowTrackDetails)
+            if (track.IsPlaceHolder)
                 return;
             if (m_trackDetailsForm == null || m_trackDetailsForm.IsDisposed)
                 m_trackDetailsForm = new frmTrackDetails(m_mainForm.playerControl, this);

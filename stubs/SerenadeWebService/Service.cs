@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Security;
 using System.Xml.Serialization;
 using NorvoRa.RenlaVo;
@@ -241,19 +242,29 @@ namespace SerenadeWebServiceStandIn
             return catalog.Promos.TryGetValue(artistId, out promo) ? promo : null;
         }
 
-        // The audio of the catalog song whose free-song address has this path: a second of silent
-        // MPEG frames (MPEG-1 layer III, 128 kbit/s, 44.1 kHz, 417 bytes each); none for any other
+        // The audio of the catalog song whose free-song address has this path: twenty seconds of
+        // silent MPEG frames (MPEG-1 layer III, 128 kbit/s, 44.1 kHz, 417 bytes each), then the
+        // song's ID3v1 tag (its name, artist, album and year); none for any other
         public byte[] FreeSong(string path)
         {
-            if (!catalog.Songs.Any(s => s.FreeSongURL.Length > 0 && new Uri(s.FreeSongURL).AbsolutePath.ToLower() == path))
+            Song song = catalog.Songs.FirstOrDefault(s => s.FreeSongURL.Length > 0 && new Uri(s.FreeSongURL).AbsolutePath.ToLower() == path);
+            if (song == null)
                 return null;
-            var audio = new byte[38 * 417];
-            for (int frame = 0; frame < audio.Length; frame += 417)
+            var audio = new byte[766 * 417 + 128];
+            for (int frame = 0; frame < audio.Length - 128; frame += 417)
             {
                 audio[frame] = 0xFF;
                 audio[frame + 1] = 0xFB;
                 audio[frame + 2] = 0x90;
                 audio[frame + 3] = 0x44;
+            }
+            int tag = audio.Length - 128;
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+            latin1.GetBytes("TAG").CopyTo(audio, tag);
+            foreach (var field in new[] { Tuple.Create(song.Name, 3, 30), Tuple.Create(song.Artist, 33, 30), Tuple.Create(song.Album, 63, 30), Tuple.Create(song.Year.ToString(), 93, 4) })
+            {
+                byte[] text = latin1.GetBytes(field.Item1);
+                Array.Copy(text, 0, audio, tag + field.Item2, Math.Min(text.Length, field.Item3));
             }
             return audio;
         }
