@@ -904,13 +904,15 @@ namespace NorvoRa.Serenade
             {
                 WingControl wing = left ? leftWing : rightWing;
                 Point screen = wing.picAlbums[cover].PointToScreen(Point.Empty);
+                // the user's click allows the details to show
+                m_allowTrackDetails = true;
                 showTrackDetails((TrackEntry)m_playstreamCollection[index], screen, wing.picAlbums[cover].Width, left ? DisplayWing.Left : DisplayWing.Right, cover);
             }
         }
 
         private void showTrackDetails(TrackEntry track, Point cover, int coverWidth, DisplayWing wing, int index)
         {
-            if (track.IsPlaceHolder)
+            if (track.IsPlaceHolder || !m_allowTrackDetails)
                 return;
             if (m_trackDetailsForm == null || m_trackDetailsForm.IsDisposed)
                 m_trackDetailsForm = new frmTrackDetails(m_mainForm.playerControl, this);
@@ -1034,6 +1036,7 @@ namespace NorvoRa.Serenade
         private void centerBall_OnAlbumCoverClick(int index)
         {
             IPlaystreamObject center = CenterTrack;
+            m_allowTrackDetails = true;
             if (center != null)
                 showTrackDetails((TrackEntry)center, centerBall.PointToScreen(new Point(centerBall.ScreenAlbumX() - centerBall.PointToScreen(Point.Empty).X, 0)), CenterBall.ALBUMCOVER_WIDTH, DisplayWing.Center, 0);
         }
@@ -1140,6 +1143,7 @@ namespace NorvoRa.Serenade
 
         private void cmuTrack_OnGetInfoMenu()
         {
+            m_allowTrackDetails = true;
             if (MenuTrack != null)
                 showTrackDetails(MenuTrack, Cursor.Position, 0, DisplayWing.Center, 0);
         }
