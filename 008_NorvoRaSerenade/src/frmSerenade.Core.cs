@@ -436,7 +436,7 @@ namespace NorvoRa.Serenade
                 foreach (IPlaystreamObject item in m_playstreamCollection)
                 {
                     TrackEntry entry = item as TrackEntry;
-                    if (entry != null && ((newTrack.SirenID > 0 && entry.SirenID == newTrack.SirenID) || entry.Location == newTrack.Location))
+                    if (entry != null && ((newTrack.SirenID > 0 && entry.SirenID == newTrack.SirenID) || sameTrack(entry, newTrack)))
                     {
                         entry.TrackID = newTrack.TrackID;
                         entry.Location = newTrack.Location;
