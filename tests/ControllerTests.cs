@@ -108,6 +108,8 @@ namespace Serenade.Tests
                 control.SirenLogin(Version);
                 Win32Tests.Until(() => Song(control, song).SirenID > 0, 60000);
                 control.StopThreads();
+                // iTunes quits while its domain lives: the window of a domain unloaded would stay
+                Win32Tests.QuitITunes();
                 return Song(control, song).SirenID;
             }
         }

@@ -234,7 +234,8 @@ namespace Serenade.Tests
                 Assert.True(Win32Tests.Until(() => inITunes.Rating == 80));
 
                 AlsoRecs also = Gui.Field<AlsoRecs>(details, "alsoRecs");
-                Assert.True(Win32Tests.Until(() => also.RecTracks != null && also.RecTracks.Count > 0, 30000));
+                // the details clear the main window's flag once their recommendations replace the empty places
+                Assert.True(Win32Tests.Until(() => !main.serenadeDlg.m_allowTrackDetails && also.RecTracks != null && also.RecTracks.Count > 0, 30000));
                 // catalog songs, none of them the user's
                 Assert.All(also.RecTracks.Cast<TrackEntry>(), t => Assert.True(t.SirenID > 1000 && t.Location.Length == 0));
                 ProgramTests.Exit(gui, main);

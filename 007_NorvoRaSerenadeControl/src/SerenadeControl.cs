@@ -510,6 +510,8 @@ namespace NorvoRa.SerenadeControl
                 m_initLibThread.Abort();
             if (m_libraryResynchThread != null && m_libraryResynchThread.IsAlive)
                 m_libraryResynchThread.Abort();
+            // nor does a resync wait to start
+            tmrResynch.Change(Timeout.Infinite, Timeout.Infinite);
             if (m_library != null)
                 m_library.clearUploadedRatings();
         }
