@@ -33,7 +33,7 @@ namespace Serenade.Tests
             TrackEntry two = lib.library.Tracks.findPersistentID(songs[1].PersistentId);
             Assert.Equal("Song Two", two.Name);
             Assert.Equal(4f, two.Rating);
-            Assert.Equal(ITunesLibraryXml.WindowsLocation(songs[1]), two.Location);
+            Assert.Equal(songs[1].Location, two.Location);
             DocPlaylist roadTrip = lib.library.FindDocPlaylist("Road Trip");
             Assert.Equal(new[] { 101, 103 }, new[] { roadTrip.Tracks[0].TrackId, roadTrip.Tracks[1].TrackId });
             Assert.NotNull(lib.library.FindDocPlaylist("Library"));

@@ -155,7 +155,7 @@ namespace Serenade.Tests
         }
 
         [Fact]
-        public void TheTrackMenuDownloadsAFreeSongIntoTheDownloadFolderAndITunes()
+        public void TheTrackMenuDownloadsFreeSongsIntoTheDownloadFolderAndITunes()
         {
             using (var web = new WebService())
             {
@@ -164,22 +164,32 @@ namespace Serenade.Tests
                 // an artist without a ticket: the advert place takes a free song
                 Play(gui, main, "Minor Steps");
                 PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
-                Func<int> free = () => Enumerable.Range(stream.CenterIndex + 1, 3).FirstOrDefault(i => i < stream.Count && stream[i].IsFreeSong);
-                Assert.True(Win32Tests.Until(() => free() > 0, 30000));
-                IPlaystreamObject song = stream[free()];
+                Func<int> free = () => Enumerable.Range(stream.CenterIndex + 1, 3).FirstOrDefault(i => i < stream.Count && stream[i].IsFreeSong && stream[i].DownloadPercent == 0);
+                // the second one comes after iTunes's library has changed once in the session
+                for (int download = 0; download < 2; download++)
+                {
+                    // the stream moves on until a free song is ahead
+                    for (int moves = 0; !Win32Tests.Until(() => free() > 0, 5000) && moves < 10; moves++)
+                        gui.Invoke(() => Press(main, "picNext"));
+                    Assert.True(free() > 0);
+                    IPlaystreamObject song = stream[free()];
 
-                gui.ChooseFromMenu(() => main.serenadeDlg.rightWing.OnAlbumCoverRightClick(free() - stream.CenterIndex - 1), () => Item(main.serenadeDlg.cmuTrack, "Download free song"));
-                // the first download asks whether to download free songs on their own
-                frmPrettyMessage ask = Gui.Open<frmPrettyMessage>();
-                ask.BeginInvoke((Action)(() => Gui.Field<TransparentPictureBox>(ask, "picNo").PerformClick()));
+                    gui.ChooseFromMenu(() => main.serenadeDlg.rightWing.OnAlbumCoverRightClick(free() - stream.CenterIndex - 1), () => Item(main.serenadeDlg.cmuTrack, "Download free song"));
+                    if (download == 0)
+                    {
+                        // the first download asks whether to download free songs on their own
+                        frmPrettyMessage ask = Gui.Open<frmPrettyMessage>();
+                        ask.BeginInvoke((Action)(() => Gui.Field<TransparentPictureBox>(ask, "picNo").PerformClick()));
+                    }
 
-                string file = Path.Combine(main.playerControl.UserOptions.DownloadFolder, song.Artist + " - " + song.Name + ".mp3");
-                Assert.True(Win32Tests.Until(() => song.DownloadPercent == 100 && File.Exists(file)));
-                Func<bool> inITunes = () => ProgramTests.ITunes(main).LibrarySource.Playlists.Cast<iTunesLib.IITPlaylist>().Any(p => p.Name == frmMain.FREE_SONG_PLAYLIST
-                    && p.Tracks.Cast<iTunesLib.IITFileOrCDTrack>().Any(t => t.Location == file.Replace('/', '\\')));
-                Assert.True(Win32Tests.Until(inITunes));
-                // once iTunes's library file has it and the web service knows it, the user's song
-                Assert.True(Win32Tests.Until(() => song.IsPlayable && ((TrackEntry)song).Location == file.Replace('/', '\\'), 60000));
+                    string file = Path.Combine(main.playerControl.UserOptions.DownloadFolder, song.Artist + " - " + song.Name + ".mp3");
+                    Assert.True(Win32Tests.Until(() => song.DownloadPercent == 100 && File.Exists(file)));
+                    Func<bool> inITunes = () => ProgramTests.ITunes(main).LibrarySource.Playlists.Cast<iTunesLib.IITPlaylist>().Any(p => p.Name == frmMain.FREE_SONG_PLAYLIST
+                        && p.Tracks.Cast<iTunesLib.IITFileOrCDTrack>().Any(t => t.Location == file.Replace('\\', '/')));
+                    Assert.True(Win32Tests.Until(inITunes));
+                    // once iTunes's library file has it and the web service knows it, the user's song
+                    Assert.True(Win32Tests.Until(() => song.IsPlayable && ((TrackEntry)song).Location == file.Replace('\\', '/'), 60000));
+                }
                 ProgramTests.Exit(gui, main);
             }
         }

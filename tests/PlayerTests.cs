@@ -21,15 +21,15 @@ namespace Serenade.Tests
 
             object made = player.CreatePlaylist("Made Here");
             var tracks = new TrackCollection();
-            tracks.Add(new TrackEntry { Location = ITunesLibraryXml.WindowsLocation(songs[0]) }, false);
-            tracks.Add(new TrackEntry { Location = ITunesLibraryXml.WindowsLocation(songs[2]) }, false);
+            tracks.Add(new TrackEntry { Location = songs[0].Location }, false);
+            tracks.Add(new TrackEntry { Location = songs[2].Location }, false);
             player.AddTracksToMediaPlayerPlaylist(tracks, made);
             Assert.Equal(new[] { "Song One", "Song Three" }, ((IITPlaylist)made).Tracks.Cast<IITTrack>().Select(t => t.Name));
 
             TrackCollection played = null;
             var playing = new ManualResetEvent(false);
             player.OnPlayerPlay += t => { played = t; playing.Set(); };
-            var songTwo = new TrackEntry { Name = "Song Two", Artist = "Band", Album = "Band Album", TrackType = TrackCollection.TrackType.Owned, Location = ITunesLibraryXml.WindowsLocation(songs[1]) };
+            var songTwo = new TrackEntry { Name = "Song Two", Artist = "Band", Album = "Band Album", TrackType = TrackCollection.TrackType.Owned, Location = songs[1].Location };
             Assert.True(player.playTrack(songTwo, false, false, false));
             Assert.True(playing.WaitOne(5000));
             Assert.Equal("Song Two", played[0].Name);

@@ -1907,8 +1907,8 @@ namespace NorvoRa.SerenadeLibrary
 		}
 
 		/// <summary>
-		/// Turns %XX escapes into bytes decoded as UTF-8 and every '/' into '\'.
-		/// "C:/My%20Music/a.mp3" gives "C:\My Music\a.mp3", and "%C3%A9" is decoded as one two-byte
+		/// Turns %XX escapes into bytes decoded as UTF-8 and every '/' into the machine's separator.
+		/// "C:/My%20Music/a.mp3" gives "C:\My Music\a.mp3" on Windows, and "%C3%A9" is decoded as one two-byte
 		/// character. A byte buffer of half the length is enough because each escape spends three
 		/// characters on one byte.
 		/// </summary>
@@ -1944,7 +1944,7 @@ namespace NorvoRa.SerenadeLibrary
 						h = 0;
 					}
 					if (c == '/')
-						c = '\\';
+						c = Path.DirectorySeparatorChar;
 					chars[j++] = c;
 				}
 			}
