@@ -132,7 +132,7 @@ namespace Serenade.Tests
         }
 
         [Fact]
-        public void ACoverClickedAfterTheDetailsHaveLoadedTheirRecommendationsOpensItsDetails()
+        public void ACoverClickedAfterTheDetailsHaveLoadedTheirRecommendationsOpensItsDetailsAndAgainWithTheCachedRecommendations()
         {
             using (var web = new WebService())
             {
@@ -142,13 +142,17 @@ namespace Serenade.Tests
                 PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
                 Assert.True(Win32Tests.Until(() => stream.CenterIndex + 2 < stream.Count && !stream[stream.CenterIndex + 2].IsPlaceHolder && !stream[stream.CenterIndex + 1].IsPlaceHolder));
 
-                foreach (int cover in new[] { 0, 1 })
+                // the first cover's second time: its recommendations come from the cache at once
+                foreach (int cover in new[] { 0, 1, 0 })
                 {
                     string name = stream[stream.CenterIndex + 1 + cover].Name;
                     gui.Click(main.serenadeDlg.rightWing.picAlbums[cover], new System.Drawing.Point(20, 20));
-                    Gui.Open<frmTrackDetails>(details => details.CurrentTrack != null && details.CurrentTrack.Name == name);
-                    // the details' recommendations loaded
+                    frmTrackDetails details = Gui.Open<frmTrackDetails>(d => d.CurrentTrack != null && d.CurrentTrack.Name == name);
+                    // the details' recommendations loaded, and not replaced by the empty places
                     Assert.True(Win32Tests.Until(() => !main.serenadeDlg.m_allowTrackDetails));
+                    TrackCollection shown = (TrackCollection)details.Invoke((Func<TrackCollection>)(() => Gui.Field<AlsoRecs>(details, "alsoRecs").RecTracks));
+                    Assert.NotEmpty(shown);
+                    Assert.All(shown.Cast<TrackEntry>(), t => Assert.NotEmpty(t.Name));
                 }
                 ProgramTests.Exit(gui, main);
             }
@@ -190,6 +194,33 @@ namespace Serenade.Tests
                     // once iTunes's library file has it and the web service knows it, the user's song
                     Assert.True(Win32Tests.Until(() => song.IsPlayable && ((TrackEntry)song).Location == file.Replace('\\', '/'), 60000));
                 }
+                ProgramTests.Exit(gui, main);
+            }
+        }
+
+        [Fact]
+        public void WithFreeSongsDownloadedOnTheirOwnAFreeSongInTheWingDownloadsWhenTheCentreMovesOn()
+        {
+            using (var web = new WebService())
+            {
+                Gui gui;
+                frmMain main = ProgramTests.Start(new Sandbox(), web, out gui);
+                Play(gui, main, "Minor Steps");
+                PlaystreamObjects stream = main.serenadeDlg.PlaystreamCollection;
+                Func<IPlaystreamObject> free = () => Enumerable.Range(stream.CenterIndex + 1, main.serenadeDlg.rightWing.WingCount).Where(i => i < stream.Count && stream[i].IsFreeSong).Select(i => stream[i]).FirstOrDefault();
+                Assert.True(Win32Tests.Until(() => free() != null));
+                // then as after "Yes" to the first download's question, and the centre moves on
+                main.playerControl.UserOptions.FirstDownload = false;
+                main.playerControl.UserOptions.DownloadSongs = true;
+                int centre = stream.CenterIndex;
+                gui.Invoke(() => Press(main, "picNext"));
+                Assert.True(Win32Tests.Until(() => stream.CenterIndex > centre));
+                IPlaystreamObject song = free();
+
+                string file = Path.Combine(main.playerControl.UserOptions.DownloadFolder, song.Artist + " - " + song.Name + ".mp3");
+                Assert.True(Win32Tests.Until(() => song.DownloadPercent == 100 && File.Exists(file)));
+                // taken up as the user's song, with the library's length
+                Assert.True(Win32Tests.Until(() => song.IsPlayable && ((TrackEntry)song).TotalTime > 0, 60000));
                 ProgramTests.Exit(gui, main);
             }
         }

@@ -440,6 +440,7 @@ namespace NorvoRa.Serenade
                     {
                         entry.TrackID = newTrack.TrackID;
                         entry.Location = newTrack.Location;
+                        entry.TotalTime = newTrack.TotalTime;
                         entry.DownloadPercent = 100;
                         entry.TrackType = TrackCollection.TrackType.Recommendation;
                     }
@@ -695,6 +696,9 @@ namespace NorvoRa.Serenade
             centerBall.loadSingleCover(current[current.CenterIndex]);
             leftWing.reDraw(history, true, m_mainForm.playerControl.UserOptions.DownloadSongs);
             rightWing.reDraw(future, true, m_mainForm.playerControl.UserOptions.DownloadSongs);
+            // the centre moved: free songs that came into the wing download as DisplayPlaystreamTracks has them
+            if (previous != null)
+                handleFreeSongDownload();
         }
 
         private delegate void ShowDisplayHandler(PlaystreamObjects previous, PlaystreamObjects current, object unused, int moveCount, bool scrollLeft, bool redrawWings, bool flipExtraSide, bool animate);

@@ -668,10 +668,6 @@ namespace NorvoRa.Serenade
 			
 			if (m_oTrack.IDType == TrackCollection.TrackIDType.Standard)
 			{
-				ThreadStart thStart = new ThreadStart(LoadTrackRecommendations);
-				tdLoadTrackRecommendations = new Thread(thStart);
-				tdLoadTrackRecommendations.Start();
-
 				// Four empty default entries hold the recommendation slots until the background
 				// thread replaces them.
 				TrackCollection tmpcol = new TrackCollection();
@@ -682,6 +678,10 @@ namespace NorvoRa.Serenade
 					tmpcol.Add(tmpentry);
 				}
 				alsoRecs.RecTracks = tmpcol;				
+
+				ThreadStart thStart = new ThreadStart(LoadTrackRecommendations);
+				tdLoadTrackRecommendations = new Thread(thStart);
+				tdLoadTrackRecommendations.Start();
 			}
 			else
 			{
