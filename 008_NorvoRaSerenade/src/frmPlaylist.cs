@@ -49,7 +49,7 @@ namespace NorvoRa.Serenade
 				row.Tag = track;
 				row.lblSong.Text = track.Name;
 				row.lblArtist.Text = track.Artist;
-				row.lblDuration.Text = TimeSpan.FromMilliseconds(track.TotalTime).ToString();
+				row.lblDuration.Text = track.strTotalTime;
 				row.picAlbum.Image = track.LoadImage(row.picAlbum.Size, false);
 				m_rows.Add(row);
 				lbTracks.Items.Add(track.ToString());
