@@ -717,7 +717,7 @@ namespace NorvoRa.ObvoTix
 					iTunesMutex.WaitOne();
 					iTunesLib.IITPlaylist currentPlaylist = m_iTunes.CurrentPlaylist;
 					playlist = new Playlist(currentPlaylist.Name,
-											((IITUserPlaylist)currentPlaylist).Smart,
+											(currentPlaylist.Kind == ITPlaylistKind.ITPlaylistKindUser ? ((IITUserPlaylist)currentPlaylist).Smart : false),
 											(currentPlaylist.Kind == ITPlaylistKind.ITPlaylistKindUser ? true : false));
 				}
 				catch(Exception ex)
@@ -2491,17 +2491,21 @@ namespace NorvoRa.ObvoTix
 					{	
 						IITTrack itTrack = (IITTrack)iTrack;
 						string trackTime = itTrack.Time;
-						DateTime trackTimeSpan;
+						TimeSpan trackTimeSpan;
 						try
 						{
-							trackTimeSpan = DateTime.Parse(trackTime);
+							if(trackTime.IndexOf(":") == trackTime.LastIndexOf(":"))
+							{
+								trackTime = "0:" + trackTime;
+							}
+							trackTimeSpan = TimeSpan.Parse(trackTime);
 						}
 						catch
 						{
 							// If the time text cannot be parsed, "00:00" is used instead, which
 							// gives a length of 0 s.
 							trackTime = "00:00";
-							trackTimeSpan = DateTime.Parse(trackTime);
+							trackTimeSpan = TimeSpan.Parse(trackTime);
 						}
 
 						track = new TrackEntry((int)itTrack.TrackDatabaseID,
@@ -2515,7 +2519,7 @@ namespace NorvoRa.ObvoTix
 										   itTrack.Size,
 										   itTrack.TrackNumber,
 										   itTrack.Duration,
-										   trackTimeSpan.Minute*60 + trackTimeSpan.Second,
+										   (int)trackTimeSpan.TotalSeconds,
 										   (itTrack.Kind == ITTrackKind.ITTrackKindURL ? 
 										   ((IITURLTrack)itTrack).URL : ""),
 											(itTrack.Kind == ITTrackKind.ITTrackKindFile ? 
@@ -2593,15 +2597,19 @@ namespace NorvoRa.ObvoTix
 				{
 					IITTrack itTrack = (IITTrack)iTrack;
 					string trackTime = itTrack.Time;
-					DateTime trackTimeSpan;
+					TimeSpan trackTimeSpan;
 					try
 					{
-						trackTimeSpan = DateTime.Parse(trackTime);
+						if(trackTime.IndexOf(":") == trackTime.LastIndexOf(":"))
+						{
+							trackTime = "0:" + trackTime;
+						}
+						trackTimeSpan = TimeSpan.Parse(trackTime);
 					}
 					catch
 					{
 						trackTime = "00:00";
-						trackTimeSpan = DateTime.Parse(trackTime);
+						trackTimeSpan = TimeSpan.Parse(trackTime);
 					}
 
 					track = new TrackEntry((int)itTrack.TrackDatabaseID,
@@ -2615,7 +2623,7 @@ namespace NorvoRa.ObvoTix
 										   itTrack.Size,
 										   itTrack.TrackNumber,
 										   itTrack.Duration,
-										   trackTimeSpan.Minute*60 + trackTimeSpan.Second,
+										   (int)trackTimeSpan.TotalSeconds,
 											(itTrack.Kind == ITTrackKind.ITTrackKindURL ? 
 											((IITURLTrack)itTrack).URL : ""),
 											(itTrack.Kind == ITTrackKind.ITTrackKindFile ? 
@@ -2647,6 +2655,10 @@ namespace NorvoRa.ObvoTix
 		public TrackEntry GetNextPlayOrderIndexTrack(TrackEntry notUsedTrack)
 		{
 			IITTrack currentTrack = m_iTunes.CurrentTrack;
+			if(currentTrack == null)
+			{
+				return new TrackEntry();
+			}
 			int playOrderIndex = currentTrack.PlayOrderIndex;
 			TrackEntry retVal = new TrackEntry();
 			IITPlaylist playList = (IITPlaylist)m_iTunes.GetITObjectByID(
@@ -2968,7 +2980,7 @@ namespace NorvoRa.ObvoTix
 				{
 					return parent;
 				}
-				childList = FindParentPlaylist(parent.Playlists, parentID);
+				childList = (parent.Playlists == null ? null : FindParentPlaylist(parent.Playlists, parentID));
 				if(childList != null)
 				{
 					return childList;
@@ -3563,14 +3575,19 @@ namespace NorvoRa.ObvoTix
 						return;
 					}
 					IITTrack itTrack = (IITTrack)iTrack;
-					DateTime trackTime;
+					TimeSpan trackTime;
 					try
 					{
-						trackTime = DateTime.Parse(itTrack.Time);
+						string time = itTrack.Time;
+						if(time.IndexOf(":") == time.LastIndexOf(":"))
+						{
+							time = "0:" + time;
+						}
+						trackTime = TimeSpan.Parse(time);
 					}
 					catch
 					{
-						trackTime = DateTime.MinValue;
+						trackTime = TimeSpan.Zero;
 					}
 
 					track = new TrackEntry((int)itTrack.TrackDatabaseID,
@@ -3584,7 +3601,7 @@ namespace NorvoRa.ObvoTix
 										   itTrack.Size,
 										   itTrack.TrackNumber,
 										   itTrack.Duration,
-										   trackTime.Minute*60 + trackTime.Second,
+										   (int)trackTime.TotalSeconds,
 										   (itTrack.Kind == ITTrackKind.ITTrackKindURL ? 
 										   ((IITURLTrack)itTrack).URL : ""),
 											(itTrack.Kind == ITTrackKind.ITTrackKindFile ? 
