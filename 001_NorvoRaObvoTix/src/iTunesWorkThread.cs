@@ -42,8 +42,12 @@ namespace NorvoRa.ObvoTix
                 // AddFile returns an operation status. The later steps only act when that status
                 // reports the add already finished.
                 IITOperationStatus itosTrackAdd = m_iTunes.LibraryPlaylist.AddFile(m_fileName);
-                // When the add is still in progress, no track is put into the playlist, but the
-                // success message is traced anyway.
+                // When the add is still in progress, wait for it to finish before the track is put
+                // into the playlist.
+                while (itosTrackAdd.InProgress)
+                {
+                    Thread.Sleep(100);
+                }
                 if (!itosTrackAdd.InProgress)
                 {
                     if (itosTrackAdd.Tracks.Count > 0)
