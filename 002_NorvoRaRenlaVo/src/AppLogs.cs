@@ -227,7 +227,7 @@ namespace NorvoRa.RenlaVo
 		
 			foreach (System.Management.ManagementObject obj in objCol)
 			{
-				if(obj.Properties["ProcessorId"].Value.ToString().Length > 0)
+				if(obj.Properties["ProcessorId"].Value != null && obj.Properties["ProcessorId"].Value.ToString().Length > 0)
 				{
 					sProcessorID = obj.Properties["ProcessorId"].Value.ToString();
 					break;
@@ -294,7 +294,10 @@ namespace NorvoRa.RenlaVo
 					oldBuild = Convert.ToInt32(oldVersion.Substring(startIndex+1, oldVersion.Length-startIndex-1));
 			}
 			else
-				oldBuild = Convert.ToInt32(oldVersion.Substring(endIndex+1, oldVersion.Length-endIndex-1));
+			{
+				endIndex = oldVersion.IndexOf('.', startIndex+1);
+				oldBuild = Convert.ToInt32(oldVersion.Substring(startIndex+1, (endIndex == -1 ? oldVersion.Length : endIndex)-startIndex-1));
+			}
 
 			startIndex = newVersion.IndexOf('.', 0);
 			newMajor = Convert.ToInt32(newVersion.Substring(0, startIndex));
@@ -315,7 +318,10 @@ namespace NorvoRa.RenlaVo
 					newBuild = Convert.ToInt32(newVersion.Substring(startIndex+1, newVersion.Length-startIndex-1));
 			}
 			else
-				newBuild = Convert.ToInt32(newVersion.Substring(endIndex+1, newVersion.Length-endIndex-1));
+			{
+				endIndex = newVersion.IndexOf('.', startIndex+1);
+				newBuild = Convert.ToInt32(newVersion.Substring(startIndex+1, (endIndex == -1 ? newVersion.Length : endIndex)-startIndex-1));
+			}
 
 			// The first differing part decides, in order major, minor, build, then revision. Later
 			// parts are never looked at once an earlier one differs.
