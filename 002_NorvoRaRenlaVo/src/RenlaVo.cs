@@ -250,8 +250,12 @@ namespace NorvoRa.RenlaVo
                     country.Length == 0 ? null : country,
                     gender);
                 // The stored password and user name change only after the service call returns. An
-                // empty email leaves the stored user name as it was.
-                m_passwordDecode = password;
+                // empty email leaves the stored user name as it was, and an empty password leaves
+                // the stored password as it was.
+                if (password.Length > 0)
+                {
+                    m_passwordDecode = password;
+                }
                 if (email.Length > 0)
                 {
                     m_userName = email;
@@ -534,9 +538,9 @@ namespace NorvoRa.RenlaVo
             {
                 try
                 {
-                    // The timeout is not set here, so the value left by the previous call on the
-                    // proxy applies.
+                    // The timeout is set here because other calls change it on the shared proxy.
                     m_serenadeWeb.SetServiceName("SerenadeWebService");
+                    m_serenadeWeb.Timeout = 90000;
                     returnedPlaylists = m_serenadeWeb.UploadPlaylists(playlists);
                     i += 2;//break out of the loop
                 }
@@ -1161,6 +1165,10 @@ namespace NorvoRa.RenlaVo
                 default:
                     errMessage = "General network error.  Please try again later.";
                     break;
+            }
+            if (OnMessageBoxOK != null)
+            {
+                OnMessageBoxOK.Invoke(errMessage, MessageBoxIcon.Error);
             }
         }
 
