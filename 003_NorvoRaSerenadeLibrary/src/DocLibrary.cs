@@ -447,7 +447,7 @@ namespace NorvoRa.SerenadeLibrary
 			}
 
 			// replace old tracks with new tracks
-			if (retVal)
+			if (retVal && refTracks != null)
 			{
 				refTracks.Clear();
 				foreach (TrackEntry newTrack in newTracks)
