@@ -793,6 +793,12 @@ namespace NorvoRa.SerenadeLibrary
 			{
 				if (this[i].TrackType == TrackType.SharedOwned || this[i].TrackType == TrackType.SharedPlaylist)
 				{
+					if ((this[i].Location != null) && (this[i].Location.Length > 0))
+						trackLocationHash.Remove(this[i].Location.ToLower());
+					if (this[i].TrackID >= 0)
+						trackIDNumHash.Remove(this[i].TrackID);
+					if (this[i].TrackType == TrackType.SharedPlaylist && this[i].DateAdded != null && this[i].DateAdded.Length > 0)
+						trackMetaHash.Remove(new MetaDataLookup(this[i].Artist, this[i].Album, this[i].Name, this[i].Size, "00:00"));
 					if (this[i].SirenID > 0)
 					{
 						trackIDHash.Remove((this[i].SirenID * numTrackIDTypes) + (int)this[i].IDType);
@@ -902,7 +908,7 @@ namespace NorvoRa.SerenadeLibrary
 			// Collaborative section
 			int collaborativeCount = this.AttribCount(AttributesType.Collaborative);
 			batchSize = collaborativeCount / 5;
-			topIndex = batchSize;
+			topIndex = taggedCount + batchSize;
 			TrackEntry track2;
 
 			for(i = taggedCount; i < (taggedCount + collaborativeCount); i++)
@@ -910,13 +916,13 @@ namespace NorvoRa.SerenadeLibrary
 				track2 = (TrackEntry)List[i];
 				if (i >= topIndex)
 					topIndex += batchSize;
-				track2.SortPosition = taggedCount + topIndex - batchSize + random.Next(0, batchSize);
+				track2.SortPosition = topIndex - batchSize + random.Next(0, batchSize);
 			}
 
 			// Backstop section
 			int backstopCount = this.AttribCount(AttributesType.Backstop);
 			batchSize = backstopCount / 5;
-			topIndex = batchSize;
+			topIndex = taggedCount + collaborativeCount + batchSize;
 			TrackEntry track3;
 
 			for(i = taggedCount + collaborativeCount; i < (taggedCount + collaborativeCount + backstopCount); i++)
@@ -924,7 +930,7 @@ namespace NorvoRa.SerenadeLibrary
 				track3 = (TrackEntry)List[i];
 				if (i >= topIndex)
 					topIndex += batchSize;
-				track3.SortPosition = taggedCount + collaborativeCount + topIndex - batchSize + random.Next(0, batchSize);
+				track3.SortPosition = topIndex - batchSize + random.Next(0, batchSize);
 			}
 			
 			this.SortByPosition();
@@ -971,6 +977,8 @@ namespace NorvoRa.SerenadeLibrary
 							}
 						}
 					}
+					if (counted.Count == 0)
+						return;
 					largestArtistCount = 0;
 					// remember the artist found on the previous pass
 					if (largestArtistID > 0)
