@@ -285,6 +285,7 @@ namespace NorvoRa.SerenadeLibrary
 				{
 					try
 					{
+						newPS = new PlaystreamObjects();
 						//can't change this stream object, let's make a copy and return that, for playbackt to the player.
 						//grab the previous history to repopulate Player list with.
 						cntr = m_nCenterIndex - historyCount;
@@ -404,6 +405,7 @@ namespace NorvoRa.SerenadeLibrary
 			{
 				//new PlaystreamObjects object each time we attempt.
 				newPS = new PlaystreamObjects();
+				copied = 0;
 				try
 				{
 					for (int cntr = CopyIndex; (copied < copyCount) && (cntr < Count); cntr++)
@@ -537,7 +539,7 @@ namespace NorvoRa.SerenadeLibrary
 		public int findSirenIDIndex(int sirenID, TrackCollection.TrackIDType idType, int maxLookAhead)
 		{	//this routine is used to find an index of an object based upon its sirenID ID value located in xx place from current CenterIndex
 			int retIndex = -1;
-			if (List.Count > 0)
+			if (List.Count > 0 && CenterIndex >= 0)
 			{
 				IPlaystreamObject compareObject = (IPlaystreamObject)List[CenterIndex];
 				if (compareObject != null && (compareObject.SirenID == sirenID) && (compareObject.IDType == idType))
