@@ -1148,6 +1148,7 @@ namespace NorvoRa.SerenadeLibrary
             // Reading ClipURL here can go to the network for vendor "7" clips. The copy then
             // stores the resolved URL as its own itClipURL, not the ".m3u" address.
             newTrack.ClipURL = this.ClipURL;
+            newTrack.resolvedClipURL = this.resolvedClipURL;
             newTrack.ClipVendorId = this.ClipVendorId;
             newTrack.AlbumCoverURL = this.AlbumCoverURL;
             newTrack.VendorAlbumURL = this.VendorAlbumURL;
@@ -1254,6 +1255,7 @@ namespace NorvoRa.SerenadeLibrary
             catch
             { newTrack.TotalTime = 0; }
             newTrack.ClipURL = this.ClipURL;
+            newTrack.resolvedClipURL = this.resolvedClipURL;
             newTrack.ClipVendorId = this.ClipVendorId;
             newTrack.AlbumCoverURL = this.AlbumCoverURL;
             newTrack.VendorAlbumURL = this.VendorAlbumURL;
@@ -1336,6 +1338,7 @@ namespace NorvoRa.SerenadeLibrary
             this.AlbumCoverURL = track.AlbumCoverURL;
             // Reading track.ClipURL can trigger the clip resolution request on the source track.
             this.ClipURL = track.ClipURL;
+            this.resolvedClipURL = track.resolvedClipURL;
             this.ClipVendorId = track.ClipVendorId;
             this.VendorAlbumURL = track.VendorAlbumURL;
             this.VendorID = track.VendorID;
