@@ -283,6 +283,8 @@ namespace NorvoRa.SerenadeLibrary
 					lastGetSongPrintIds = DateTime.MinValue;
 				}
 			}
+			else
+				returnValue = false;
 
 			this.library.SharedLibraries = new DocLibraryCollection();
 
@@ -440,6 +442,9 @@ namespace NorvoRa.SerenadeLibrary
 				this.createSerenadeObject(mediaPlayerLibrary, sr, false);
 				sr.Close();
 			}
+
+			if(mediaPlayerLibrary == null)
+				return;
 
 			Hashtable htArtistNames = new Hashtable();
 	 
@@ -830,6 +835,7 @@ namespace NorvoRa.SerenadeLibrary
 				}
 				else
 				{
+					matchingdPlaylist.Synched = true;
 					matchingdPlaylist.SerenadePlaylistId = mpPlaylist.SerenadePlaylistId;
 					matchingdPlaylist.Name = mpPlaylist.Name;
 					this.reloadPlaylistTracks(mpPlaylist, matchingdPlaylist, mediaPlayerLibrary);
@@ -1481,11 +1487,11 @@ namespace NorvoRa.SerenadeLibrary
 
 			// Only a positive player rating is applied, so an unrated track in the player never
 			// clears a stored rating. It overwrites any non-personal rating, and a positive
-			// personal rating that differs from the player value divided by 20. A personal rating
+			// personal rating that differs from the player value converted as below. A personal rating
 			// of 0 or below is kept.
 			if(mediaPlayerTrack.Rating > 0)
 			{
-				if(serenadeTrack.RatingType != PERSONAL_RATING || (serenadeTrack.RatingType == PERSONAL_RATING && serenadeTrack.Rating > 0 && serenadeTrack.Rating != mediaPlayerTrack.Rating / 20) )
+				if(serenadeTrack.RatingType != PERSONAL_RATING || (serenadeTrack.RatingType == PERSONAL_RATING && serenadeTrack.Rating > 0 && serenadeTrack.Rating != (mediaPlayerTrack.Rating >= 20 ?  (float)(mediaPlayerTrack.Rating / 20) : (float) mediaPlayerTrack.Rating)) )
 				{
 					// Values of 20 or more are divided by 20, so 60 becomes 3; smaller values are
 					// kept as they are.
@@ -1882,7 +1888,7 @@ namespace NorvoRa.SerenadeLibrary
 			if (s.IndexOf("&#") < 0)
 				return s;
 
-			return s.Replace("&#38;", "&").Replace("&#60", "<").Replace("&#62", ">").Replace("&#39", "\"").Replace("&#34", "'");
+			return s.Replace("&#38;", "&").Replace("&#60;", "<").Replace("&#62;", ">").Replace("&#39;", "'").Replace("&#34;", "\"");
 		}
 
 		/// <summary>
