@@ -476,9 +476,10 @@ namespace Codes
             // Population standard deviation, sqrt((Σf² − (Σf)²/n)/n). For example, f of 0.2 and
             // 0.4 give a mean of 0.3 and a deviation of 0.1.
             deviation = (float)Math.Sqrt((deviation - mean * mean / count) / count);
-            if (double.IsNaN(deviation))
-                deviation = 0;
-            mean = mean / count;
+            if (double.IsNaN(deviation) || deviation <= 0)
+                deviation = 1;
+            if (count > 0)
+                mean = mean / count;
             float mind = 0;
             // The z-score of the best pair maps to 100%, and the mean (a z of 0) maps to 0%.
             float maxd = (float)((maxFitness - mean) / deviation);
@@ -500,8 +501,10 @@ namespace Codes
                         f = 1.0f;
                     else if (f < mind)
                         f = 0.0f;
-                    else
+                    else if (maxd > mind)
                         f = (f - mind) / (maxd - mind);
+                    else
+                        f = 1.0f;
                     // Rounded to a whole percent but stored as a float.
                     newrecs[i].Score = (int)Math.Round(f * 100);  // процент близости
                     recs[i] = newrecs[i];
