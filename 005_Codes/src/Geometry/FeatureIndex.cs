@@ -120,11 +120,15 @@ namespace Geometry {
 				// lets link the children
 				for (int cd = 0; cd < d.Length; cd++) {
 					Track ce = d [cd];
+					List<int> cj = new List<int> ();
 					for (int cf = 0; cf < ce.Children.Length; cf++) {
 						int cg = ce.Children [cf];
 						k = Array.BinarySearch (f, new global::Geometry.Track (cg));
+						if (k < 0) {
+							continue;
+						}
 						// We just want its index, not the old id
-						ce.Children [cf] = k;
+						cj.Add (k);
 						if (f [k].SimilarTrackIds == null) {
 							f [k].SimilarTrackIds = new int[]{ce.Id};
 						} else {
@@ -134,6 +138,7 @@ namespace Geometry {
 							f [k].SimilarTrackIds = ci;
 						}
 					}
+					ce.Children = cj.ToArray ();
 				}
 			} finally {
 				bi.ReleaseReaderLock ();
