@@ -365,12 +365,15 @@ namespace NorvoRa.SerenadeControl
         /// <param name="newCovers">downloaded new covers or not</param>
         public void StartFlipping(bool newCovers)
         {
-            // add the flip request to the queue to be processed
-            m_flipQueue.Enqueue(true);
-            // Requests are always queued as pairs (command, newCovers), and HandleFlipCovers
-            // dequeues two at a time. Both Enqueue calls must stay together. Setting the event
-            // wakes the worker if it is waiting.
-            m_flipQueue.Enqueue(newCovers);
+            lock (m_flipQueue)
+            {
+                // add the flip request to the queue to be processed
+                m_flipQueue.Enqueue(true);
+                // Requests are always queued as pairs (command, newCovers), and HandleFlipCovers
+                // dequeues two at a time. Both Enqueue calls must stay together. Setting the event
+                // wakes the worker if it is waiting.
+                m_flipQueue.Enqueue(newCovers);
+            }
             m_flipEvent.Set();
         }
 
@@ -379,11 +382,27 @@ namespace NorvoRa.SerenadeControl
         /// </summary>
         public void StopFlipping()
         {
-            // add a stop request to the flip queue
-            m_flipQueue.Enqueue(false);
-            // A stop request is the pair (false, false).
-            m_flipQueue.Enqueue(false);
+            lock (m_flipQueue)
+            {
+                // add a stop request to the flip queue
+                m_flipQueue.Enqueue(false);
+                // A stop request is the pair (false, false).
+                m_flipQueue.Enqueue(false);
+            }
             m_flipEvent.Set();
+        }
+
+        /// <summary>
+        /// clears the place holder images of all boxes on the UI thread
+        /// </summary>
+        private void ClearPictureBoxes()
+        {
+            for (int i = 0; i < m_pictureBox.Length; i++)
+            {
+                m_pictureBox[i].Image = null;
+                m_pictureBox[i].JustReplaced = false;
+                m_pictureBox[i].Refresh();
+            }
         }
 
         /// <summary>
@@ -416,6 +435,8 @@ namespace NorvoRa.SerenadeControl
 
                     if (m_flipQueue.Count > 0)
                     {
+                        lock (m_flipQueue)
+                        {
                         // process each queue entry from the front to the back
                         do
                         {
@@ -426,6 +447,7 @@ namespace NorvoRa.SerenadeControl
                             flipCommand = (bool)m_flipQueue.Dequeue();
                             flipNewCover = (bool)m_flipQueue.Dequeue();
                         } while ((m_flipQueue.Count > 0) && (flipCommand == (bool)m_flipQueue.Peek()));
+                        }
                     }
             
                     while (flipCommand)
@@ -482,7 +504,8 @@ namespace NorvoRa.SerenadeControl
                             // only process this queue item if it is a stop request
                             if ((m_flipQueue.Count > 0 ) && !flipNewCover)
                             {
-                                flipCommand = (bool)m_flipQueue.Peek();
+                                lock (m_flipQueue)
+                                    flipCommand = (bool)m_flipQueue.Peek();
                                 // break as soon as a new event is available that will cancel this one
                                 if (!flipCommand)
                                 {
@@ -518,7 +541,7 @@ namespace NorvoRa.SerenadeControl
                             // if we are doing a complete flip, need to refresh the display to clear the text
                             if (flipNewCover)
                             {
-                                this.Refresh();
+                                this.Invoke(new MethodInvoker(this.Refresh));
                             }
                             // if we just cleared the new covers then we don't want to flip
                             // the previous ones back in
@@ -538,6 +561,8 @@ namespace NorvoRa.SerenadeControl
                             // process each queue entry from the front to the back to get
                             // to the next request, skipping all of the ones at the front of the queue
                             // that match
+                            lock (m_flipQueue)
+                            {
                             do
                             {
                                 flipCommand = (bool)m_flipQueue.Dequeue();
@@ -545,6 +570,7 @@ namespace NorvoRa.SerenadeControl
                                 if (m_flipQueue.Count <= 0)
                                     break;
                             } while (flipCommand == (bool)m_flipQueue.Peek());
+                            }
                         }
                         else if (flipCommand && !flipNewCover)
                         {
@@ -554,15 +580,10 @@ namespace NorvoRa.SerenadeControl
                         else
                         {
                             // remove place holder images for each control
-                            for (i = 0; i < m_pictureBox.Length; i++)
-                            {
-                                // This runs only when nothing is queued and the pass ended with
-                                // flipCommand false, so the while loop exits after the boxes are
-                                // cleared.
-                                m_pictureBox[i].Image = null;
-                                m_pictureBox[i].JustReplaced = false;
-                                m_pictureBox[i].Refresh();
-                            }
+                            // This runs only when nothing is queued and the pass ended with
+                            // flipCommand false, so the while loop exits after the boxes are
+                            // cleared.
+                            this.Invoke(new MethodInvoker(ClearPictureBoxes));
                         }
                     } 
                 }
