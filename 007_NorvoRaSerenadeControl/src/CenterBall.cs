@@ -335,9 +335,9 @@ namespace NorvoRa.SerenadeControl
             string resourceName = "SerenadeControl.Resources.cherry_rotating.png";
             Stream dataStream = this.GetType().Assembly.GetManifestResourceStream(resourceName);
             this.picToFullFlavorizer.BitmapPlaceHolder = new Bitmap(dataStream);
-            this.picToFullFlavorizer.BitmapEmpty = new Bitmap(dataStream);
-            this.picToFullFlavorizer.NewAlbumCover = new Bitmap(dataStream);
-            this.picToFullFlavorizer.PreviousImage = new Bitmap(dataStream);
+            this.picToFullFlavorizer.BitmapEmpty = new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName));
+            this.picToFullFlavorizer.NewAlbumCover = new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName));
+            this.picToFullFlavorizer.PreviousImage = new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName));
             this.picToFullFlavorizer.FlipBackColor = Color.White;
             this.picToFullFlavorizer.BackColor = Color.White;
 			
@@ -1378,9 +1378,9 @@ namespace NorvoRa.SerenadeControl
             resourceName = "SerenadeControl.Resources.button_flavorizer.png";
             dataStream = this.GetType().Assembly.GetManifestResourceStream(resourceName);
             m_trackerImages.Images.Add(new Bitmap(dataStream));
-            m_trackerImages.Images.Add(new Bitmap(dataStream));
-            m_trackerImages.Images.Add(new Bitmap(dataStream));
-            m_trackerImages.Images.Add(new Bitmap(dataStream));
+            m_trackerImages.Images.Add(new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName)));
+            m_trackerImages.Images.Add(new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName)));
+            m_trackerImages.Images.Add(new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName)));
             csFlavorizer.TrackerImageList = m_trackerImages;
             // Five curve points and five marker positions, the same count as the five slider
             // values 0..4.
@@ -1411,9 +1411,9 @@ namespace NorvoRa.SerenadeControl
             resourceName = "SerenadeControl.Resources.trackpos_button_bigger.ico";
             dataStream = this.GetType().Assembly.GetManifestResourceStream(resourceName);
             m_flavorizerTrackerImages.Images.Add(new Bitmap(dataStream));
-            m_flavorizerTrackerImages.Images.Add(new Bitmap(dataStream));
-            m_flavorizerTrackerImages.Images.Add(new Bitmap(dataStream));
-            m_flavorizerTrackerImages.Images.Add(new Bitmap(dataStream));
+            m_flavorizerTrackerImages.Images.Add(new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName)));
+            m_flavorizerTrackerImages.Images.Add(new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName)));
+            m_flavorizerTrackerImages.Images.Add(new Bitmap(this.GetType().Assembly.GetManifestResourceStream(resourceName)));
             hsPosition.TrackerImageList = m_flavorizerTrackerImages;
 
 
@@ -2281,8 +2281,7 @@ namespace NorvoRa.SerenadeControl
             int k = -1;
             try
             {
-                this.picToFullFlavorizer.Visible = true;
-                this.picToFullFlavorizer.BringToFront();
+                this.Invoke(new MethodInvoker(uiShowToFullFlavorizer));
                 // This loop has no exit. The thread ends when m_toFullFlavThread is aborted, which
                 // Dispose does, and the catch and finally then hide the picture again.
                 while (true)
@@ -2294,7 +2293,7 @@ namespace NorvoRa.SerenadeControl
                     // cycle.
                     while (j < 11)
                     {
-                        picToFullFlavorizer.flipImage(false, true, false, j, k);
+                        this.Invoke((MethodInvoker)delegate { picToFullFlavorizer.flipImage(false, true, false, j, k); });
                         j += k;
                         // Stepping below -10 reverses the direction and restarts the rising half
                         // at -10.
@@ -2309,15 +2308,25 @@ namespace NorvoRa.SerenadeControl
             }
             catch (System.Threading.ThreadAbortException)
             {
-                this.picToFullFlavorizer.Visible = false;
-                this.picToFullFlavorizer.SendToBack();
+                this.BeginInvoke(new MethodInvoker(uiHideToFullFlavorizer));
             }
             finally
             {
-                this.picToFullFlavorizer.Visible = false;
-                this.picToFullFlavorizer.SendToBack();
+                this.BeginInvoke(new MethodInvoker(uiHideToFullFlavorizer));
             }
             
+        }
+
+        private void uiShowToFullFlavorizer()
+        {
+            this.picToFullFlavorizer.Visible = true;
+            this.picToFullFlavorizer.BringToFront();
+        }
+
+        private void uiHideToFullFlavorizer()
+        {
+            this.picToFullFlavorizer.Visible = false;
+            this.picToFullFlavorizer.SendToBack();
         }
 
         public void redAreaToFullFlavorizer()
