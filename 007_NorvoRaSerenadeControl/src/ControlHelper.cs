@@ -186,15 +186,11 @@ namespace NorvoRa.SerenadeControl
 					ptFadePoint3 = m_form3.PointToClient(Cursor.Position);
 				}
 
-				// The cursor must be right of and below form1's client origin before any form is
-				// tested.
-				if(ptFadePoint.X > 0 && ptFadePoint.Y > 0)
-				{
-					if((ptFadePoint.X < m_form1.Width && ptFadePoint.Y < m_form1.Height)
-						|| (m_form2 != null && ptFadePoint2.X < m_form2.Width && ptFadePoint2.Y < m_form2.Height)
-						|| (m_form3 != null && ptFadePoint3.X < m_form3.Width && ptFadePoint3.Y < m_form3.Height))
-						this.formFade(true, m_form1, m_form2, m_form3, 1.0, true);
-				}
+				// The cursor is tested against each form's own client area.
+				if((ptFadePoint.X > 0 && ptFadePoint.Y > 0 && ptFadePoint.X < m_form1.Width && ptFadePoint.Y < m_form1.Height)
+					|| (m_form2 != null && ptFadePoint2.X > 0 && ptFadePoint2.Y > 0 && ptFadePoint2.X < m_form2.Width && ptFadePoint2.Y < m_form2.Height)
+					|| (m_form3 != null && ptFadePoint3.X > 0 && ptFadePoint3.Y > 0 && ptFadePoint3.X < m_form3.Width && ptFadePoint3.Y < m_form3.Height))
+					this.formFade(true, m_form1, m_form2, m_form3, 1.0, true);
 
 			}
 			if(this.m_fadeIn && m_form1.Opacity < m_targetOpacity)
@@ -369,13 +365,16 @@ namespace NorvoRa.SerenadeControl
 			IntPtr hdcDest = gDest.GetHdc();
 			IntPtr hdcDest2 = CreateCompatibleDC(hdcDest);
 
-			SelectObject(hdcDest2, ((Bitmap)bmDest).GetHbitmap());
+			IntPtr hSrcBmp = ((Bitmap)bmDest).GetHbitmap();
+			IntPtr oldSrcBmp = SelectObject(hdcDest2, hSrcBmp);
 
 			// With SRCAND, white source pixels leave the destination as is and black ones blacken
 			// it.
 			BitBlt(hdcDest, 0, 0, 32, 32, hdcDest2, 0, 0, copy ? SRCCOPY : (int)TernaryRasterOperations.SRCAND);
 
+			SelectObject(hdcDest2, oldSrcBmp);
 			DeleteDC(hdcDest2);
+			DeleteObject(hSrcBmp);
 			gDest.ReleaseHdc(hdcDest);
 			gDest.Dispose();
 		}
