@@ -561,15 +561,24 @@ namespace NorvoRa.SerenadeControl
                     m_initLibThread.Abort();
                     m_initLibThread = null;
                 }
-                else if ((m_initLibThread != null) && (m_initLibThread.ThreadState == System.Threading.ThreadState.Running) && (forceRestart == false))
+                else if ((m_initLibThread != null) && m_initLibThread.IsAlive && (forceRestart == false))
                 {
                     return true;
                 }
 
                 if (forceRestart == true)
                 {
-                    // Player events are subscribed on each forceRestart call and are never removed
-                    // here, so each such call adds one more subscription.
+                    // Player events are removed and subscribed again on each forceRestart call, so
+                    // each handler stays attached once.
+                    m_player.OnPlayerPlay -= m_player_OnPlayerPlay;
+                    m_player.OnPlayerQuitting -= m_player_OnPlayerQuitting;
+                    m_player.OnPlayerDatabaseChanged -= m_player_OnPlayerDatabaseChanged;
+                    m_player.OnStatusMessage -= player_OnStatusMessage;
+                    m_player.OnPlayerStop -= m_player_OnPlayerStop;
+                    m_player.OnTrackPassiveFinish -= m_player_OnTrackPassiveFinish;
+                    m_player.OnSetPlayButton -= m_player_OnSetPlayButton;
+                    m_player.OnXmlFileChanged -= tmrResynch_Start;
+                    m_player.OnTrackPlayStarted -= m_player_OnTrackPlayStarted;
                     m_player.OnPlayerPlay += m_player_OnPlayerPlay;
                     m_player.OnPlayerQuitting += m_player_OnPlayerQuitting;
                     m_player.OnPlayerDatabaseChanged += m_player_OnPlayerDatabaseChanged;
@@ -1352,7 +1361,7 @@ namespace NorvoRa.SerenadeControl
 
                     if (m_library.library != null)
                     {
-                        lock (m_library.library)
+                        lock (m_library)
                         {
                             // For shared libraries, a returned track updates the entry with that
                             // TrackID in every shared library.
@@ -2224,6 +2233,11 @@ namespace NorvoRa.SerenadeControl
                             OnMatchedIDs();
                         }
                     }
+                    else
+                    {
+                        // The batch was not stamped, so wait before it is selected again.
+                        Thread.Sleep(RESYNCH_TIMEOUT);
+                    }
                     timeTaken = DateTime.Now;
 
                     // get another batch
@@ -2262,6 +2276,10 @@ namespace NorvoRa.SerenadeControl
                     {
                         // Ask Siren for the Ids, replace any found
                         GetSirenIDs(ref tracks, true, true, ref hadError);
+                        if (hadError)
+                        {
+                            Thread.Sleep(RESYNCH_TIMEOUT);
+                        }
                         tracks = getUnidentifiedTracks(MAX_GET_SIRENIDS, DateTime.Now, true, i);
                     }
                 }
@@ -2696,6 +2714,9 @@ namespace NorvoRa.SerenadeControl
                             numServerRecCount = 0;
                             numCacheRecCount = 0;
                             numRecsProcessed = 0;
+                            tle = null;
+                            advContCollection = null;
+                            playstreamObjects = null;
                             currentTime = System.DateTime.Now.ToUniversalTime();
                             try
                             {
@@ -2949,8 +2970,12 @@ namespace NorvoRa.SerenadeControl
                                             temptle.TrackType = TrackCollection.TrackType.LockedDummy;
                                             advContCollection.Add(temptle);
                                         }
-                                        if (getAds == true && playstreamObjects.Count == 0)
+                                        if (getAds == true && (playstreamObjects == null || playstreamObjects.Count == 0))
                                         {
+                                            if (playstreamObjects == null)
+                                            {
+                                                playstreamObjects = new PlaystreamObjects();
+                                            }
                                             AdvertEntry ae = new AdvertEntry();
                                             ae.RefTracksCollectionID = dummyleftWing;
                                             ae.PlaylistCollectionID = dummyFlavorizer;
