@@ -276,7 +276,7 @@ namespace NorvoRa.SerenadeControl
 			}
 			else if ((ratingType == RatingTypes.Community)&&(rating >= 0))
 			{
-				this.textPictureBox.Image = this.rateTheSong;
+				this.textPictureBox.Image = this.averageRating;
 			}
 			else
 			{
@@ -329,7 +329,7 @@ namespace NorvoRa.SerenadeControl
 		{
 			// Example: ratio 2.0 gives a 60x13 control, with the first star at x=14.
 			this.Size = new System.Drawing.Size((int)(120.0f/ratio),(int)(27.0f/ratio));
-			this.textPictureBox.Location = new System.Drawing.Point(2, 18);
+			this.textPictureBox.Location = new System.Drawing.Point(2, (int)(18.0f/ratio));
 			this.textPictureBox.Size = new System.Drawing.Size((int)(120.0f/ratio), (int)(9.0f/ratio));
 			
 			this.starPictureBoxes[0].Location = new System.Drawing.Point((int)(28.0f/ratio), 2);
@@ -337,11 +337,12 @@ namespace NorvoRa.SerenadeControl
 			this.starPictureBoxes[2].Location = new System.Drawing.Point((int)(61.0f/ratio), 2); 
 			this.starPictureBoxes[3].Location = new System.Drawing.Point((int)(77.0f/ratio), 2); 
 			this.starPictureBoxes[4].Location = new System.Drawing.Point((int)(93.0f/ratio), 2); 
-			this.noLikePictureBox.Location = new System.Drawing.Point(13, 3);
-			this.noLikePictureBox.Size = new System.Drawing.Size(13,13);
+			this.noLikePictureBox.Location = new System.Drawing.Point((int)(13.0f/ratio), (int)(3.0f/ratio));
+			this.noLikePictureBox.Size = new System.Drawing.Size((int)(13.0f/ratio),(int)(13.0f/ratio));
 			// Bitmaps are scaled from the embedded resources each time, so repeated resizes don't
 			// compound.
 			this.LoadBitmaps(ratio);
+			this.UpdateRating(false);
 		}
 		#endregion
 	}
