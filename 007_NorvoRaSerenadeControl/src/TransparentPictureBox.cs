@@ -26,6 +26,9 @@ namespace NorvoRa.SerenadeControl
       [DllImport("user32.dll", EntryPoint = "GetWindowDC")]
       static extern IntPtr GetWindowDC(IntPtr hwnd);
 
+      [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+      static extern int ReleaseDC(IntPtr hwnd, IntPtr hdc);
+
       [DllImport("user32.dll", EntryPoint = "GetCursorPos")]
       static extern bool GetCursorPos(out POINT pt);
 
@@ -770,6 +773,7 @@ namespace NorvoRa.SerenadeControl
          POINT p;
          GetCursorPos(out p);
          uint pixel = GetPixel(dc, p.x, p.y);
+         ReleaseDC(IntPtr.Zero, dc);
          Color color = Color.FromArgb((int)pixel);
          return color;
 
@@ -841,6 +845,7 @@ namespace NorvoRa.SerenadeControl
       float _nMoveValue;
       int _nMoveInc;
       private Graphics imgGraphics;
+      private Image imgSurface;
 
       /// <summary>
       /// Runs on the UI thread. A negative moveInc shows the previous image, or bmpEmpty when there
@@ -943,18 +948,21 @@ namespace NorvoRa.SerenadeControl
       }
 
       /// <summary>
-      /// The drawing surface is created only while base.Image is null, and imgGraphics is kept for
-      /// every later frame. Any exception, including a thread interrupt or abort, is swallowed, and
+      /// The drawing surface is created whenever base.Image is not the flip surface, and imgGraphics
+      /// is kept for every later frame. Any exception, including a thread interrupt or abort, is swallowed, and
       /// that frame is skipped.
       /// </summary>
       private void imageFlipperLoop(Image currImage, PointF[] pts)
       {
          try
          {
-            if (base.Image == null)
+            if (base.Image == null || base.Image != this.imgSurface || this.imgGraphics == null)
             {
-               base.Image = new Bitmap(Width, Height);
-               this.imgGraphics = Graphics.FromImage(base.Image);
+               if (this.imgGraphics != null)
+                  this.imgGraphics.Dispose();
+               this.imgSurface = new Bitmap(Width, Height);
+               base.Image = this.imgSurface;
+               this.imgGraphics = Graphics.FromImage(this.imgSurface);
             }
             // Each frame is cleared to FlipBackColor first, so a narrower frame leaves none of the
             // wider previous one behind.
