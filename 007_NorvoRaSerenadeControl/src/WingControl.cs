@@ -480,7 +480,7 @@ namespace NorvoRa.SerenadeControl
                     startDrawPosition = 1;
                 }
 
-                for (i = currentTrack; i < tracks.Count && i < lastTrackToDisplay; i++)
+                for (i = currentTrack; i < tracks.Count && i - startingIndex < lastTrackToDisplay; i++)
                 {
                     IPlaystreamObject track = tracks[i];
 
@@ -835,11 +835,11 @@ namespace NorvoRa.SerenadeControl
                 m_albumSet = null;
                 _leftScroll = true;
                 _deltaScroll = 0;
+                needsHighlighering = clearAlbums;
                 this.UpdateAlbumCovers(tracks, 0, true, true, 0, autoDownload);
 
                 // Clears the replacement transition state on covers marked JustReplaced, then
                 // turns the flag off again.
-                needsHighlighering = clearAlbums;
 
                 if (needsHighlighering)
                 {
