@@ -143,12 +143,12 @@ namespace NorvoRa.Serenade
 			nsLocation = "NorvoRa.Serenade.Resources.register_btn_idle.png";
 			umbrellaStream = GetType().Assembly.GetManifestResourceStream(nsLocation);
 			picGuestAccount.BitmapIdle = new Bitmap(umbrellaStream);
-			picRegister.BitmapIdle = new Bitmap(umbrellaStream);
+			picRegister.BitmapIdle = new Bitmap(GetType().Assembly.GetManifestResourceStream(nsLocation));
 
 			nsLocation = "NorvoRa.Serenade.Resources.register_btn_active.png";
 			umbrellaStream = GetType().Assembly.GetManifestResourceStream(nsLocation);
 			picGuestAccount.BitmapActive = new Bitmap(umbrellaStream);
-			picRegister.BitmapActive = new Bitmap(umbrellaStream);
+			picRegister.BitmapActive = new Bitmap(GetType().Assembly.GetManifestResourceStream(nsLocation));
 
 			nsLocation = "NorvoRa.Serenade.Resources.FirstFormSplash.png";
 			umbrellaStream = GetType().Assembly.GetManifestResourceStream(nsLocation);
