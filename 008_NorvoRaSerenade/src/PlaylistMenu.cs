@@ -54,7 +54,10 @@ namespace NorvoRa.Serenade
             {
                 item = new CustomMenuItem(playlist.Name, new EventHandler(SelectPlaylistMenuItem_Click));
                 item.ItemDocPlaylist = playlist;
-                addPlaylists(playlist.Playlists, item);
+                if (playlist.Playlists != null && playlist.Playlists.Count > 0)
+                {
+                    addPlaylists(playlist.Playlists, item);
+                }
                 mnuItem.MenuItems.Add(item);
             }
         }
