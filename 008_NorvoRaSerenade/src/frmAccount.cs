@@ -291,6 +291,9 @@ namespace NorvoRa.Serenade
                 this.cboMonth.Visible = true;
                 this.cboDay.Visible = true;
                 this.cboGender.Visible = true;
+                this.txtPassword3.Visible = false;
+                this.chkAgree.Visible = true;
+                this.lnkPolicy.Visible = true;
                 m_modeSize = new System.Drawing.Size(410, 276);
             }
             this.lnkForgotPW.Visible = this.m_logonOnly && !m_forgotPW && !m_changePW;
@@ -822,7 +825,7 @@ namespace NorvoRa.Serenade
                                 this.m_mainForm.playerControl.UserOptions.BirthDate =
                                     System.DateTime.Parse(this.cboMonth.SelectedItem.ToString() + " " +
                                     this.cboDay.SelectedItem.ToString() + " " +
-                                    this.cboYear.SelectedItem.ToString());
+                                    this.cboYear.SelectedItem.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                                 // Index 0 is "Not specified". Choosing it leaves the stored Gender
                                 // as it was instead of clearing it.
                                 if (this.cboGender.SelectedItem != null &&
@@ -937,7 +940,7 @@ namespace NorvoRa.Serenade
                 this.txtZipcode.Text,
                 System.DateTime.Parse(this.cboMonth.SelectedItem.ToString() + " " +
                 this.cboDay.SelectedItem.ToString() + " " + 
-                this.cboYear.SelectedItem.ToString()),
+                this.cboYear.SelectedItem.ToString(), System.Globalization.CultureInfo.InvariantCulture),
                 genderFlag[0]) == 0)
             {
                 this.m_mainForm.playerControl.UserOptions.Username = this.txtEmail.Text;
@@ -988,7 +991,7 @@ namespace NorvoRa.Serenade
                 this.txtZipcode.Text,
                 System.DateTime.Parse(this.cboMonth.SelectedItem.ToString() + " " +
                 this.cboDay.SelectedItem.ToString() + " " +
-                this.cboYear.SelectedItem.ToString()),
+                this.cboYear.SelectedItem.ToString(), System.Globalization.CultureInfo.InvariantCulture),
                 genderFlag[0]) == 0)
             {
                 this.m_mainForm.playerControl.UserOptions.Username = this.txtEmail.Text;
@@ -1159,12 +1162,12 @@ namespace NorvoRa.Serenade
 
             try
             {
-                // Parse reads the month name, day and year against the current culture. A
+                // Parse reads the month name, day and year against the invariant culture. A
                 // combination that is not a real date, such as "February 30 2001", throws and is
                 // reported below rather than reaching the account calls.
                 birthday = DateTime.Parse(this.cboMonth.SelectedItem.ToString() + " " +
                     this.cboDay.SelectedItem.ToString() + " " + 
-                    this.cboYear.SelectedItem.ToString());
+                    this.cboYear.SelectedItem.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {
