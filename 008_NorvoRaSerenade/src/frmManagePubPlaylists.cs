@@ -132,16 +132,19 @@ namespace NorvoRa.Serenade
 
             resourcename = "NorvoRa.Serenade.Resources.register_btn_idle.png";
             imageStream = this.GetType().Assembly.GetManifestResourceStream(resourcename);
-            // The same stream feeds all three idle bitmaps; below, the active images are loaded
-            // the same way.
+            // Each bitmap reads its own stream; below, the active images are loaded the same way.
             picCreateInPlayer.BitmapIdle = new Bitmap(imageStream);
+            imageStream = this.GetType().Assembly.GetManifestResourceStream(resourcename);
             picRename.BitmapIdle = new Bitmap(imageStream);
+            imageStream = this.GetType().Assembly.GetManifestResourceStream(resourcename);
             picDelete.BitmapIdle = new Bitmap(imageStream);
 
             resourcename = "NorvoRa.Serenade.Resources.register_btn_active.png";
             imageStream = this.GetType().Assembly.GetManifestResourceStream(resourcename);
             picCreateInPlayer.BitmapActive = new Bitmap(imageStream);
+            imageStream = this.GetType().Assembly.GetManifestResourceStream(resourcename);
             picRename.BitmapActive = new Bitmap(imageStream);
+            imageStream = this.GetType().Assembly.GetManifestResourceStream(resourcename);
             picDelete.BitmapActive = new Bitmap(imageStream);
 
             resourcename = "NorvoRa.Serenade.Resources.info_btn_idle.png";
@@ -623,8 +626,9 @@ namespace NorvoRa.Serenade
                     // remove and reinsert so that the item resorts itself
                     lbPlaylists.Items.RemoveAt(index);
                     lbPlaylists.Items.Insert(index, m_playlist);
-                    // The row at the same index is deselected and selected again, so the list ends
-                    // with a selection at that index.
+                    index = lbPlaylists.Items.IndexOf(m_playlist);
+                    // The renamed playlist's row is deselected and selected again, so the list ends
+                    // with that playlist selected.
                     lbPlaylists.SetSelected(index, false);
                     lbPlaylists.SetSelected(index, true);
 
