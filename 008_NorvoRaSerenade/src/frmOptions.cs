@@ -156,6 +156,7 @@ namespace NorvoRa.Serenade
             imageName = "NorvoRa.Serenade.Resources.playlist_btn_idle.png";
             rm = this.GetType().Assembly.GetManifestResourceStream(imageName);
             picAccountSettings.BitmapIdle = new Bitmap(rm);
+            rm = this.GetType().Assembly.GetManifestResourceStream(imageName);
             picChangeUser.BitmapIdle = new Bitmap(rm);
 
             imageName = "NorvoRa.Serenade.Resources.options_btn_active.png";
@@ -164,11 +165,13 @@ namespace NorvoRa.Serenade
             imageName = "NorvoRa.Serenade.Resources.playlist_btn_active.png";
             rm = this.GetType().Assembly.GetManifestResourceStream(imageName);
             picAccountSettings.BitmapActive = new Bitmap(rm);
+            rm = this.GetType().Assembly.GetManifestResourceStream(imageName);
             picChangeUser.BitmapActive = new Bitmap(rm);
 
             imageName = "NorvoRa.Serenade.Resources.FolderBrowser.png";
             rm = this.GetType().Assembly.GetManifestResourceStream(imageName);
             picFolder.BitmapIdle = new Bitmap(rm);
+            rm = this.GetType().Assembly.GetManifestResourceStream(imageName);
             picFolder.BitmapActive = new Bitmap(rm);
 
          }
