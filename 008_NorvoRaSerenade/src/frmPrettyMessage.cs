@@ -111,12 +111,12 @@ namespace NorvoRa.Serenade
             String btnImageIdleString = "NorvoRa.Serenade.Resources.options_btn_idle.png";
             Stream btnImageIdleStream = this.GetType().Assembly.GetManifestResourceStream(btnImageIdleString);
             picYes.BitmapIdle = new Bitmap(btnImageIdleStream);
-            picNo.BitmapIdle = new Bitmap(btnImageIdleStream);
+            picNo.BitmapIdle = new Bitmap(this.GetType().Assembly.GetManifestResourceStream(btnImageIdleString));
 
             String btnImageActiveString = "NorvoRa.Serenade.Resources.options_btn_active.png";
             Stream btnImageActiveStream = this.GetType().Assembly.GetManifestResourceStream(btnImageActiveString);
             picYes.BitmapActive = new Bitmap(btnImageActiveStream);
-            picNo.BitmapActive = new Bitmap(btnImageActiveStream);
+            picNo.BitmapActive = new Bitmap(this.GetType().Assembly.GetManifestResourceStream(btnImageActiveString));
 
             // the background, before the first paint
             frmPrettyMessage_Resize(this, EventArgs.Empty);
