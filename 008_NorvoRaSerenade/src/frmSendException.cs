@@ -111,11 +111,13 @@ namespace NorvoRa.Serenade
             filename = "NorvoRa.Serenade.Resources.playlist_btn_active.png";
             myStream = this.GetType().Assembly.GetManifestResourceStream(filename);
             this.picDoNotSend.BitmapActive = new Bitmap(myStream);
+            myStream = this.GetType().Assembly.GetManifestResourceStream(filename);
             this.picSend.BitmapActive = new Bitmap(myStream);
 
             filename = "NorvoRa.Serenade.Resources.playlist_btn_idle.png";
             myStream = this.GetType().Assembly.GetManifestResourceStream(filename);
             this.picDoNotSend.BitmapIdle = new Bitmap(myStream);
+            myStream = this.GetType().Assembly.GetManifestResourceStream(filename);
             this.picSend.BitmapIdle = new Bitmap(myStream);
 
             picSend.Focus();
