@@ -205,17 +205,17 @@ namespace NorvoRa.Serenade
             // Two nested retry loops. The inner loop counts tries from 10 down to 1, and tries is
             // also the half-width of the same-artist window. At 10 a candidate is rejected if its
             // artist appears within 10 slots either side of currIndex, and by the last try only
-            // within 1 slot. Nothing resets tries, so after the first pass of the outer loop the
-            // inner loop is skipped.
+            // within 1 slot. Each pass of the outer loop resets tries and searches again.
             int tries = 10;
             int trackCount = 0;
             int songsBack = 100;
             int songsBackState = 0;
             // The outer loop runs 4 states: 0 clears m_recIDsRecentlyUsed, 1 cuts the
-            // recent-repeat window songsBack from 100 to 50, and 2 sets it to 0. Since tries is
-            // already spent, only the first pass searches, and it uses songsBack = 100.
+            // recent-repeat window songsBack from 100 to 50, and 2 sets it to 0. Every pass
+            // searches again with the current songsBack.
             while(songsBackState < 4)
             {
+                tries = 10;
                 while(tries >= 1)
                 {
                     // give the more relevant tracks more preference (those higher up in the list)
