@@ -858,11 +858,10 @@ namespace NorvoRa.Serenade
 			// even when a message such as "Amazon error." was sent.
 			string RTFText = htmlInfo == null || m_ReviewType == ReviewType.None ? "" : htmlInfo;
 
-			// Braces are escaped before backslashes are doubled, so every brace ends up behind two
-			// backslashes and RTF reads it as a literal backslash plus a group delimiter, not as
-			// an escaped brace.
-			RTFText = RTFText.Replace("{", "\\{").Replace("}", "\\}");
+			// Backslashes are doubled before braces are escaped, so every brace ends up behind one
+			// backslash and RTF reads it as a literal brace, not as a group delimiter.
 			RTFText = RTFText.Replace(@"\", @"\\");
+			RTFText = RTFText.Replace("{", "\\{").Replace("}", "\\}");
 			// Only single-letter tags are turned into RTF groups, for example "<b>x</b>" becomes
 			// "{\b x}"; tags with longer names pass through as plain text.
 			RTFText = Regex.Replace(RTFText, @"<(\w)>(.*?)</\1>", @"{\$1 $2}", RegexOptions.IgnoreCase);
@@ -892,9 +891,9 @@ namespace NorvoRa.Serenade
 			{
 				if (m_ReviewType != ReviewType.AmazonPageNoReview)
 				{
-					// This branch reads ASIN and VendorAlbumURL without null checks, so for vendor
-					// 13 both must be set.
-					if (m_oTrack.VendorID == 13 && m_oTrack.ASIN.Length > 0 && m_oTrack.VendorAlbumURL.Length > 0)
+					// This branch reads VendorAlbumURL without a null check, so for vendor 13 with
+					// an ASIN it must be set.
+					if (m_oTrack.VendorID == 13 && m_oTrack.ASIN != null && m_oTrack.ASIN.Length > 0 && m_oTrack.VendorAlbumURL.Length > 0)
 					{
 						m_ReviewType = ReviewType.AmazonPageNoReview;
 						rtbCDInfo.Text = "No album details are available.\r\nClick here to visit the page for this CD on Amazon.com";
@@ -918,9 +917,21 @@ namespace NorvoRa.Serenade
 			this.Refresh();
 		}
 
+		private void InvokeOnUI(MethodInvoker method)
+		{
+			if (InvokeRequired)
+			{
+				this.Invoke(method);
+			}
+			else
+			{
+				method();
+			}
+		}
+
 		/// <summary>
-		/// This runs on a worker thread and sets alsoRecs and other shared state directly, not
-		/// through Invoke.
+		/// This runs on a worker thread; alsoRecs is updated through Invoke, while other shared
+		/// state is set directly.
 		/// </summary>
 		private void LoadTrackRecommendations()
 		{
@@ -928,11 +939,11 @@ namespace NorvoRa.Serenade
 			{
 				TrackCollection tracks = new TrackCollection();
 				tracks.Add(m_oTrack);
-				alsoRecs.Refresh();
+				InvokeOnUI(new MethodInvoker(alsoRecs.Refresh));
 				// If the recommendation call throws, the four placeholder slots stay as they are
 				// and the error is ignored.
 				m_recommendedTracks = this.playerControl.GetRecommendations(tracks);
-				alsoRecs.RecTracks = m_recommendedTracks;
+				InvokeOnUI(delegate { alsoRecs.RecTracks = m_recommendedTracks; });
 				m_serenadeDlg.m_allowTrackDetails = false; // false means don't allow to show
 
 				// m_currCollectionID is read when this line runs, so if another track has been
@@ -975,8 +986,8 @@ namespace NorvoRa.Serenade
 				{
 					string RTFText = m_promoArtist.Bio;
 
-					RTFText = RTFText.Replace("{", "\\{").Replace("}", "\\}");
 					RTFText = RTFText.Replace(@"\", @"\\");
+					RTFText = RTFText.Replace("{", "\\{").Replace("}", "\\}");
 					RTFText = Regex.Replace(RTFText, @"<(\w)>(.*?)</\1>", @"{\$1 $2}", RegexOptions.IgnoreCase);
 					RTFText = Regex.Replace(RTFText, "&quot;", @"""", RegexOptions.IgnoreCase);
 					RTFText = Regex.Replace(RTFText, @"<br\s*/{0,1}>", " ");
@@ -1083,16 +1094,19 @@ namespace NorvoRa.Serenade
 					}
 					else
 					{
-						// This branch runs on the worker thread and changes controls without
+						// This branch runs on the worker thread and changes controls through
 						// Invoke.
 						if (m_oTrack.VendorID == 13 && m_oTrack.VendorAlbumURL.Length > 0)
 						{
-							m_ReviewType = ReviewType.AmazonPageNoReview;
-							rtbCDInfo.Text = "No album details are available.\r\nClick here to visit the page for this CD on Amazon.com";
-							picMore.Text = "here";
-							picMore.Location = new Point(165, 101);
-							picMore.Size = new Size(23, 14);
-							this.Refresh();
+							InvokeOnUI(delegate
+							{
+								m_ReviewType = ReviewType.AmazonPageNoReview;
+								rtbCDInfo.Text = "No album details are available.\r\nClick here to visit the page for this CD on Amazon.com";
+								picMore.Text = "here";
+								picMore.Location = new Point(165, 101);
+								picMore.Size = new Size(23, 14);
+								this.Refresh();
+							});
 						}
 						else
 						{
