@@ -126,12 +126,12 @@ namespace NorvoRa.Serenade
 			nsLocation = "NorvoRa.Serenade.Resources.register_btn_idle.png";
 			umbrellaStream = GetType().Assembly.GetManifestResourceStream(nsLocation);
 			picOptions.BitmapIdle = new Bitmap(umbrellaStream);
-			picAccountSettings.BitmapIdle = new Bitmap(umbrellaStream);
+			picAccountSettings.BitmapIdle = new Bitmap(GetType().Assembly.GetManifestResourceStream(nsLocation));
 
 			nsLocation = "NorvoRa.Serenade.Resources.register_btn_active.png";
 			umbrellaStream = GetType().Assembly.GetManifestResourceStream(nsLocation);
 			picOptions.BitmapActive = new Bitmap(umbrellaStream);
-			picAccountSettings.BitmapActive = new Bitmap(umbrellaStream);
+			picAccountSettings.BitmapActive = new Bitmap(GetType().Assembly.GetManifestResourceStream(nsLocation));
 
 			// the background, before the first paint
 			frmFirstSettings_Resize(this, EventArgs.Empty);
