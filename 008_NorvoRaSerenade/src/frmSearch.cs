@@ -132,8 +132,8 @@ namespace NorvoRa.Serenade
             this.picPlay.OnMouseClick += new transPicBoxEventHandler(picPlay_Click);
             this.Controls.Add(this.picPlay);
             this.picPlay.BringToFront();
-			this.picPlay.BitmapActive = new Bitmap(bmStreamActive);
-			this.picPlay.BitmapIdle = new Bitmap(bmStreamIdle);
+			this.picPlay.BitmapActive = new Bitmap(this.picSearch.BitmapActive);
+			this.picPlay.BitmapIdle = new Bitmap(this.picSearch.BitmapIdle);
 			this.picPlay.Font = new System.Drawing.Font("Arial", 9);
 			this.picPlay.CenterText = true;
 			this.picPlay.Text = "Play";
