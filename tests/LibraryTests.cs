@@ -25,7 +25,10 @@ namespace Serenade.Tests
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var songs = ITunesLibraryXml.Songs(dir, "Band|Song One", "Band|Song Two", "Other|Song Three");
             songs[1].Rating = 4;
-            ITunesLibraryXml.Write(Path.Combine(dir, "iTunes Music Library.xml"), songs, "Road Trip", new[] { 101, 103 });
+            // iTunes writes quotes and angle brackets in names as character references
+            songs[2].Name = "Don&#39;t Say &#34;Stop&#34; &#60;Live&#62;";
+            ITunesLibraryXml.Write(Path.Combine(dir, "iTunes Music Library.xml"), songs, "Road Trip", new[] { 101, 103 },
+                "Mix", new[] { 101 }, "Mix", new[] { 102 });
 
             var lib = new xmlMediaPlayerLibrary();
             Assert.True(Initialize(lib, dir));
@@ -37,6 +40,7 @@ namespace Serenade.Tests
             DocPlaylist roadTrip = lib.library.FindDocPlaylist("Road Trip");
             Assert.Equal(new[] { 101, 103 }, new[] { roadTrip.Tracks[0].TrackId, roadTrip.Tracks[1].TrackId });
             Assert.NotNull(lib.library.FindDocPlaylist("Library"));
+            Assert.Equal("Don't Say \"Stop\" <Live>", lib.library.Tracks.findPersistentID(songs[2].PersistentId).Name);
 
             two.SirenID = 5005;
             TrackEntry three = lib.library.Tracks.findPersistentID(songs[2].PersistentId);
@@ -59,6 +63,12 @@ namespace Serenade.Tests
             Assert.Equal(5005, loaded.AttributeSets[0].ID);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, loaded.AttributeSets[0].Attributes);
             Assert.Equal(2, again.library.FindDocPlaylist("Road Trip").Tracks.Count);
+            // two playlists of one name stay two when the saved library meets iTunes's again
+            var mixes = new System.Collections.Generic.List<int>();
+            foreach (DocPlaylist playlist in again.library.Playlists)
+                if (playlist.Name == "Mix")
+                    mixes.Add(playlist.Tracks[0].TrackId);
+            Assert.Equal(new[] { 101, 102 }, mixes);
         }
 
         [Fact]

@@ -106,7 +106,11 @@ namespace Serenade.Tests
             int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             var siren = new RenlaVo("Cynolor DJ", "localhost:" + closedPort, null, null);
+            string message = null;
+            siren.OnMessageBoxOK = (m, icon) => message = m;
             Assert.Null(siren.GetPublishedPlaylist(1));
+            // the user is told, whether the machine is offline or the service can't be reached
+            Assert.NotNull(message);
         }
     }
 }
