@@ -361,7 +361,10 @@ namespace NorvoRa.SerenadeControl
                 }
                 pickPlaylistMenuItem.ItemDocPlaylist = pl;
                 // Recursing before the Add attaches the whole subtree to this item first.
-                addPlaylists (pl.Playlists, pickPlaylistMenuItem, pickPlaylist);
+                if (pl.Playlists != null && pl.Playlists.Count > 0)
+                {
+                    addPlaylists (pl.Playlists, pickPlaylistMenuItem, pickPlaylist);
+                }
                 mnuItem.MenuItems.Add(pickPlaylistMenuItem);
             }
         }
