@@ -130,7 +130,10 @@ namespace NorvoRa.SerenadeControl
                         new System.EventHandler(this.PickPlaylistMenuItem_Click));
                 }
                 menuItem.ItemDocPlaylist = pl;
-                addPlaylists(pl.Playlists, menuItem, pickPlaylist);
+                if (pl.Playlists != null && pl.Playlists.Count > 0)
+                {
+                    addPlaylists(pl.Playlists, menuItem, pickPlaylist);
+                }
                 mnuItem.MenuItems.Add(menuItem);
             }
         }
