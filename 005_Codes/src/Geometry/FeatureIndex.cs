@@ -12,21 +12,21 @@ namespace Geometry {
 		/// <summary>
 		/// tracks sorted by id
 		/// </summary>
-		private global::Geometry.Track[] bf;
+		private Track[] features;
 		/// <summary>
 		/// tracks tagged ids sorted by id
 		/// </summary>
-		private Track[] bg;
+		private TaggedTrack[] taggedTracks;
 		/// <summary>
 		/// Attributes used to compute distances
 		/// It's used when computing similarity matrix of tracks
 		/// </summary>
-		private SpectrumTable[] bh;
+		private SpectrumTable[] usedAttributes;
 		
 		/// <summary>
 		/// Used locking in WHOLE Tracks
 		/// </summary>
-		private ReaderWriterLock bi;
+		private ReaderWriterLock tracksLock;
 
 		/// <summary>
 		/// Initalize variables
@@ -34,10 +34,10 @@ namespace Geometry {
 		/// <param name="usedAttributes">Attributes used to compute distances</param>
 		public FeatureIndex (SpectrumTable[] usedAttributes) {
 			// Empty arrays let lookups and counts work before the first Update.
-			bf = new global::Geometry.Track[0];
-			bg = new Track[0];
-			bh = usedAttributes;
-			bi = new ReaderWriterLock ();
+			features = new Track[0];
+			taggedTracks = new TaggedTrack[0];
+			this.usedAttributes = usedAttributes;
+			tracksLock = new ReaderWriterLock ();
 		}
 
 		#region Methods to set
@@ -49,110 +49,112 @@ namespace Geometry {
 		/// </summary>
 		// <param name="ids">id of tracks</param>
 		public void Update (int[] ids, int[][] mapIdsToTaggedIds, byte[][] attributes) {
-			ArrayList c;
-			Track[] d;
-			ArrayList e;
-			global::Geometry.Track[] f;
+			ArrayList taggedList;
+			TaggedTrack[] newTaggedTracks;
+			ArrayList featureList;
+			Track[] newFeatures;
 			try {
 				// This locks Reader
-				bi.AcquireReaderLock (-1);
+				tracksLock.AcquireReaderLock (-1);
 				
 				// Set the tagged ids
 				// ids are sorted
-				c = new ArrayList ();
+				taggedList = new ArrayList ();
 				// Add the existing tagged ids
-				for (int g = 0; g < bg.Length; g++) {
-					Track h = bg [g];
+				for (int t = 0; t < taggedTracks.Length; t++) {
+					TaggedTrack tagged = taggedTracks [t];
 					// Stored children are indexes into the current feature array. Turning them
 					// back into ids keeps them valid after that array is rebuilt and resorted.
-					int[] i = (int[])h.Children.Clone ();
-					for (int j = 0; j < i.Length; j++) {
-						i [j] = bf [i [j]].Id;
+					int[] childIds = (int[])tagged.Children.Clone ();
+					for (int c = 0; c < childIds.Length; c++) {
+						childIds [c] = features [childIds [c]].Id;
 					}
-					c.Add (new Track (h.Id, i));
+					taggedList.Add (new TaggedTrack (tagged.Id, childIds));
 				}
-				int k;
+				int found;
 				// Add or set new ids
 				for (int n = 0; n < ids.Length; n++) {
-					int t = ids [n];
-					int[] v = mapIdsToTaggedIds [n];
-					if (v != null) {
-						k = Array.BinarySearch (bg, new Track (t, null));
-						Track @as = new Track (t, v);
-						if (k > -1) {
-							// Entries of c follow the order of bg, so the index found in bg is
-							// also the position in c. New entries are appended and sorted below.
-							c [k] = @as;
+					int id = ids [n];
+					int[] taggedIds = mapIdsToTaggedIds [n];
+					if (taggedIds != null) {
+						found = Array.BinarySearch (taggedTracks, new TaggedTrack (id, null));
+						TaggedTrack entry = new TaggedTrack (id, taggedIds);
+						if (found > -1) {
+							// Entries of taggedList follow the order of taggedTracks, so the index found
+							// in taggedTracks is also the position in taggedList. New entries are
+							// appended and sorted below.
+							taggedList [found] = entry;
 						} else {
-							c.Add (@as);
+							taggedList.Add (entry);
 						}
 					}
 				}
-				d = (Track[])c.ToArray (typeof(Track));
-				Array.Sort (d);
+				newTaggedTracks = (TaggedTrack[])taggedList.ToArray (typeof(TaggedTrack));
+				Array.Sort (newTaggedTracks);
 				
 				// Set the attributes
-				e = new ArrayList ();
+				featureList = new ArrayList ();
 				// Add the existing attributes
-				for (int br = 0; br < bf.Length; br++) {
-					e.Add (bf [br].Copy ());
+				for (int b = 0; b < features.Length; b++) {
+					featureList.Add (features [b].Copy ());
 				}
 				// Add or set new ids
-				for (int bw = 0; bw < ids.Length; bw++) {
-					int by = ids [bw];
-					byte[] ca = attributes [bw];
-					if (ca != null) {
-						k = Array.BinarySearch (bf, new global::Geometry.Track (by));
-						global::Geometry.Track cc = new global::Geometry.Track (by, ca);
-						Normalize (cc);
-						if (k > -1) {
-							// e mirrors bf in the same way, so k addresses the existing copy.
-							e [k] = cc;
+				for (int n = 0; n < ids.Length; n++) {
+					int id = ids [n];
+					byte[] trackAttributes = attributes [n];
+					if (trackAttributes != null) {
+						found = Array.BinarySearch (features, new Track (id));
+						Track feature = new Track (id, trackAttributes);
+						Normalize (feature);
+						if (found > -1) {
+							// featureList mirrors features in the same way, so found addresses the
+							// existing copy.
+							featureList [found] = feature;
 						} else {
-							e.Add (cc);
+							featureList.Add (feature);
 						}
 					}
 				}
-				f = (global::Geometry.Track[])e.ToArray (typeof(global::Geometry.Track));
-				Array.Sort (f);
+				newFeatures = (Track[])featureList.ToArray (typeof(Track));
+				Array.Sort (newFeatures);
 				
 				// Now we have consistency...
 				// lets link the children
-				for (int cd = 0; cd < d.Length; cd++) {
-					Track ce = d [cd];
-					List<int> cj = new List<int> ();
-					for (int cf = 0; cf < ce.Children.Length; cf++) {
-						int cg = ce.Children [cf];
-						k = Array.BinarySearch (f, new global::Geometry.Track (cg));
-						if (k < 0) {
+				for (int t = 0; t < newTaggedTracks.Length; t++) {
+					TaggedTrack tagged = newTaggedTracks [t];
+					List<int> childIndexes = new List<int> ();
+					for (int c = 0; c < tagged.Children.Length; c++) {
+						int childId = tagged.Children [c];
+						found = Array.BinarySearch (newFeatures, new Track (childId));
+						if (found < 0) {
 							continue;
 						}
 						// We just want its index, not the old id
-						cj.Add (k);
-						if (f [k].SimilarTrackIds == null) {
-							f [k].SimilarTrackIds = new int[]{ce.Id};
+						childIndexes.Add (found);
+						if (newFeatures [found].SimilarTrackIds == null) {
+							newFeatures [found].SimilarTrackIds = new int[]{tagged.Id};
 						} else {
-							int[] ci = new int[f [k].SimilarTrackIds.Length + 1];
-							f [k].SimilarTrackIds.CopyTo (ci, 0);
-							ci [ci.Length - 1] = ce.Id;
-							f [k].SimilarTrackIds = ci;
+							int[] similar = new int[newFeatures [found].SimilarTrackIds.Length + 1];
+							newFeatures [found].SimilarTrackIds.CopyTo (similar, 0);
+							similar [similar.Length - 1] = tagged.Id;
+							newFeatures [found].SimilarTrackIds = similar;
 						}
 					}
-					ce.Children = cj.ToArray ();
+					tagged.Children = childIndexes.ToArray ();
 				}
 			} finally {
-				bi.ReleaseReaderLock ();
+				tracksLock.ReleaseReaderLock ();
 			}
 			
 			// Assign the arrays		
 			try {
 				// Both arrays were built new while under the reader lock, so readers see either
 				// the old pair or the new pair, swapped together.
-				bi.AcquireWriterLock (-1);
-				bg = d;
-				bf = f;
+				tracksLock.AcquireWriterLock (-1);
+				taggedTracks = newTaggedTracks;
+				features = newFeatures;
 			} finally {
-				bi.ReleaseWriterLock ();
+				tracksLock.ReleaseWriterLock ();
 			}
 		}
 
@@ -167,13 +169,13 @@ namespace Geometry {
 		/// <param name="trackId">Track id</param>
 		/// <returns></returns>
 		public int[] GetTrackChildren (int trackId) {
-			int c = Array.BinarySearch (bg, new Track (trackId, null));
-			if (c < 0) {
+			int found = Array.BinarySearch (taggedTracks, new TaggedTrack (trackId, null));
+			if (found < 0) {
 				return new int[0];
 			} else {
 				// These are indexes into the feature array, not track ids, and the stored array
 				// itself is returned.
-				return bg [c].Children;
+				return taggedTracks [found].Children;
 			}
 		}
 
@@ -182,7 +184,7 @@ namespace Geometry {
 		/// </summary>
 		/// <returns></returns>
 		public ReaderWriterLock GetLock () {
-			return bi;
+			return tracksLock;
 		}
 		/// <summary>
 		/// Count of tracks
@@ -190,7 +192,7 @@ namespace Geometry {
 		/// <returns></returns>
 		public int GetFeatureCount () {
 			// No need of locks
-			return bf.Length;
+			return features.Length;
 		}
 
 		/// <summary>
@@ -199,55 +201,55 @@ namespace Geometry {
 		/// <returns></returns>
 		public int GetFeatureId (int index) {
 			// No need of locks
-			return bf [index].Id;
+			return features [index].Id;
 		}
 
-		public float[] ToFloatArray (global::Geometry.Track t) {
+		public float[] ToFloatArray (Track t) {
 			// No need of locks
-			float[] c = new float[t.Features.Length];
-			for (int d = 0; d < c.Length; d++) {
-				c [d] = t.Features [d];
+			float[] profile = new float[t.Features.Length];
+			for (int i = 0; i < profile.Length; i++) {
+				profile [i] = t.Features [i];
 			}
-			return c;
+			return profile;
 		}
 
 
-		public void Normalize (global::Geometry.Track t) {
+		public void Normalize (Track t) {
 			// get the track
 			if (t.Profile == null) {
 				t.Profile = ToFloatArray (t);
-				TableOps.InvertNormalization (t.Profile, bh, 0, 12);
+				TableOps.InvertNormalization (t.Profile, usedAttributes, 0, 12);
 				TableOps.Sphere (t.Profile);
 			}
 		}
 
-		public global::Geometry.Track GetFeature (int index) {
-			if (index < 0 || index >= bf.Length) {
+		public Track GetFeature (int index) {
+			if (index < 0 || index >= features.Length) {
 				return null;
 			}
-			return bf [index];
+			return features [index];
 		}
 
 		/// <summary>
 		/// Get the track by id
 		/// </summary>
 		/// <returns></returns>
-		public global::Geometry.Track FindFeature (int trackId) {
-			int c = Array.BinarySearch (bf, new global::Geometry.Track (trackId));
-			if (c < 0) {
+		public Track FindFeature (int trackId) {
+			int found = Array.BinarySearch (features, new Track (trackId));
+			if (found < 0) {
 				return null;
 			}
-			return bf [c];
+			return features [found];
 		}
 
 		/// <summary>
 		/// Ordered by Id only, so a probe with null children is enough for BinarySearch.
 		/// </summary>
-		private class Track : IComparable {
+		private class TaggedTrack : IComparable {
 			public int Id;
 			public int[] Children;
 
-			public Track (int id, int[] children) {
+			public TaggedTrack (int id, int[] children) {
 				Id = id;
 				Children = children;
 			}
@@ -256,7 +258,7 @@ namespace Geometry {
 				if (obj == null) {
 					return 1;
 				} else {
-					return Id.CompareTo (((Track)obj).Id);
+					return Id.CompareTo (((TaggedTrack)obj).Id);
 				}
 			}
 		}
