@@ -4,21 +4,21 @@ namespace Measurement {
 
 	/// <summary>
 	/// One calibration entry: a (mean, standard deviation) pair for a point kind, with a weight.
-	/// Utilities.Gaussian is the same record under readable names.
+	/// Utilities.Gaussian is the same record.
 	/// </summary>
 	public class CalibrationEntry {
 		public PointKind Kind;
 		/// <summary>Standard deviation.</summary>
-		public double a;
+		public double StandardDeviation;
 		/// <summary>Mean.</summary>
-		public double bm;
+		public double Mean;
 		/// <summary>Weight; WeightedCorrelation skips weights of zero.</summary>
-		public float bl = 1;
+		public float Weight = 1;
 
 		public CalibrationEntry (PointKind kind, double mean, double stdDev) {
 			Kind = kind;
-			bm = mean;
-			a = stdDev;
+			Mean = mean;
+			StandardDeviation = stdDev;
 		}
 	}
 }

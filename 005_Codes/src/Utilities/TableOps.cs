@@ -51,9 +51,9 @@ namespace Utilities {
 				CalibrationEntry[] points = usedAttributes [table].Points;
 				for (int point = 0; position <= end && point < points.Length; point++) {
 					CalibrationEntry entry = points [point];
-					if (entry != null && Math.Abs (entry.a) > double.Epsilon) {
+					if (entry != null && Math.Abs (entry.StandardDeviation) > double.Epsilon) {
 						if (bgn <= position) {
-							v [written] = (float)(((double)v [written] - entry.bm) / entry.a);
+							v [written] = (float)(((double)v [written] - entry.Mean) / entry.StandardDeviation);
 							written++;
 						}
 						position++;
@@ -78,7 +78,7 @@ namespace Utilities {
 					if (points [point] == null)
 						continue;
 					if (bgn <= position)
-						values [written++] = points [point].bl;
+						values [written++] = points [point].Weight;
 					position++;
 				}
 			}
@@ -94,7 +94,7 @@ namespace Utilities {
 					continue;
 				for (int point = 0; point < src [table].Points.Length; point++) {
 					if (src [table].Points [point] != null)
-						dst [table].Points [point].bl = src [table].Points [point].bl;
+						dst [table].Points [point].Weight = src [table].Points [point].Weight;
 				}
 			}
 		}
