@@ -133,7 +133,7 @@ namespace NorvoRa.SerenadeControl
 
         private int m_downloadIndex = 0;
 
-        private bool needsHighlighering = false;
+        private bool needsHighlighting = false;
 
         public bool LeftWing
         {
@@ -559,10 +559,10 @@ namespace NorvoRa.SerenadeControl
 
                     if (!m_leftWing) //less CPU usage on the left side
                     {
-                        // Only the right wing with needsHighlighering set records each slot's
+                        // Only the right wing with needsHighlighting set records each slot's
                         // image, type and IDs. The bounds check keeps the slot index inside the
                         // arrays when there are more tracks than slots.
-                        if (needsHighlighering && i >= startDrawPosition && (i - startDrawPosition) < currImages.Length)
+                        if (needsHighlighting && i >= startDrawPosition && (i - startDrawPosition) < currImages.Length)
                         {
                             // record the tracktype
                             imageTrackTypes[i - startDrawPosition] = track.TrackType;
@@ -835,13 +835,13 @@ namespace NorvoRa.SerenadeControl
                 m_albumSet = null;
                 _leftScroll = true;
                 _deltaScroll = 0;
-                needsHighlighering = clearAlbums;
+                needsHighlighting = clearAlbums;
                 this.UpdateAlbumCovers(tracks, 0, true, true, 0, autoDownload);
 
                 // Clears the replacement transition state on covers marked JustReplaced, then
                 // turns the flag off again.
 
-                if (needsHighlighering)
+                if (needsHighlighting)
                 {
                     for (int i = 0; i < picAlbums.Length; i++)
                     {
@@ -852,7 +852,7 @@ namespace NorvoRa.SerenadeControl
                             picAlbums[i].JustReplaced = false;
                         }
                     }
-                    needsHighlighering = false;
+                    needsHighlighting = false;
                 }
                 this.Refresh();
             }
@@ -1047,7 +1047,7 @@ namespace NorvoRa.SerenadeControl
         {
             // Same transition reset as in _reDraw, plus clearing Image and repainting each
             // affected cover.
-            if (needsHighlighering)
+            if (needsHighlighting)
             {
                 for (int i = 0; i < picAlbums.Length; i++)
                 {
@@ -1060,7 +1060,7 @@ namespace NorvoRa.SerenadeControl
                         picAlbums[i].Refresh();
                     }
                 }
-                needsHighlighering = false;
+                needsHighlighting = false;
             }
 
             // Requires m_albumSet, which is first built when LeftWing is set.
