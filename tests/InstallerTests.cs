@@ -73,7 +73,7 @@ namespace Serenade.Tests
         static Installer Start(Sandbox box)
         {
             Environment.SetEnvironmentVariable("MSIEXEC_ROOT", box.Root);
-            string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../006_NorvoRaSerenadeInstaller/bin/Debug/net48"));
+            string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../NorvoRa.SerenadeInstaller/bin/Debug/net48"));
             // msiexec.exe, Windows Installer's stand-in, is found on the PATH
             if (!Environment.GetEnvironmentVariable("PATH").StartsWith(folder))
                 Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));

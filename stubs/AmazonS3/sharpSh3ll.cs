@@ -1,5 +1,5 @@
 // Stand-in for the Amazon S3 sample library (namespace com.amazon.s3), which is not on NuGet.
-// It holds only what 003's TrackEntry calls: the S3 host name and a client built for a host.
+// It holds only what NorvoRa.SerenadeLibrary's TrackEntry calls: the S3 host name and a client built for a host.
 namespace com.amazon.s3
 {
     public class Utils

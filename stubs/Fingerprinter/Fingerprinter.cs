@@ -1,4 +1,4 @@
-// Stand-in for the lost native fingerprinter of 004 (NorvoRa.TrackID): the native result,
+// Stand-in for the lost native fingerprinter of NorvoRa.TrackID: the native result,
 // callback and thread types that FingerprintEngine holds pointers to. It does not decode audio:
 // the print is the SHA-1 of the file's content, and the length comes from the bit rate of the
 // file's first MPEG audio frame header where it has one (128 kbit/s otherwise).

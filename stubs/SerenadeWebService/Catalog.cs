@@ -1,6 +1,6 @@
 // Stand-in for the vendor's web service: its catalog of songs, concert tickets and promoted
 // artists, read from catalog.txt. Each song carries one attribute set, under the song's own ID,
-// in the layout the local recommender (005) reads.
+// in the layout the local recommender (Codes) reads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

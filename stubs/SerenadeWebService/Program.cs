@@ -1,8 +1,8 @@
 // Stand-in for the vendor's web service, which can't be had: a console program that answers the
-// SOAP 1.1 document/literal calls of 002's SerenadeWebService proxy on both of its paths
+// SOAP 1.1 document/literal calls of NorvoRa.RenlaVo's SerenadeWebService proxy on both of its paths
 // (/SerenadeWebService/SerenadeWebService.asmx and /IdentificationService/IdentificationService.asmx)
-// the fingerprint lookup route (/ofa/1/track) that 004 posts to, and the catalog's free songs. Bodies are read and written
-// with 002's own wire classes, in the proxy's own method contract; the work is done by Service.
+// the fingerprint lookup route (/ofa/1/track) that NorvoRa.TrackID posts to, and the catalog's free songs. Bodies are read and written
+// with NorvoRa.RenlaVo's own wire classes, in the proxy's own method contract; the work is done by Service.
 //
 //   SerenadeWebService.exe [prefix] [dataFolder]
 //   prefix: the HttpListener prefix, http://+:80/ by default; dataFolder: where accounts and

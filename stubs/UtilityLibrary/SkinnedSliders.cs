@@ -1,11 +1,11 @@
 // Stand-in for the third-party WinForms library UtilityLibrary, which is not on NuGet: the
 // skinned sliders the program uses (a position slider, a vertical one and the flavorizer's
-// curved slider) with only the members it calls, and the namespaces 008 imports.
+// curved slider) with only the members it calls, and the namespaces NorvoRa.Serenade imports.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-// 008 imports these namespaces and uses nothing from them; a namespace stands in an assembly only
+// NorvoRa.Serenade imports these namespaces and uses nothing from them; a namespace stands in an assembly only
 // through a type, so each holds an empty one.
 namespace UtilityLibrary.TrackDataSource
 {

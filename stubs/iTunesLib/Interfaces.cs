@@ -1,5 +1,5 @@
 // Stand-in for the iTunes COM type library (iTunesLib): the types, members and enum values that
-// 001 (NorvoRa.ObvoTix) uses, with the numbers of the iTunes COM SDK. iTunesAppClass.cs plays
+// NorvoRa.ObvoTix uses, with the numbers of the iTunes COM SDK. iTunesAppClass.cs plays
 // the iTunes application itself.
 using System.Collections;
 using System.Runtime.CompilerServices;

@@ -687,7 +687,7 @@ namespace NorvoRa.SerenadeLibrary
 		public enum RatingTypes { RATING_PERSONAL = 0, RATING_TRUSTED = 1, RATING_PUBLIC = 2}
 		public enum TrackIDType { VBTrack = 0, Unidentified = 1, Siren = VBTrack, Track = VBTrack, DatabaseRef = VBTrack, Vbid = VBTrack, sirenID = VBTrack, Standard = VBTrack, SERENADE = VBTrack, Play = 2, Normal = 3, Streaming = 4 };
 		public enum TrackType { None = 0, Owned = 1, SharedOwned = 2, World = 3, Playlist = 4, SharedPlaylist = 5, PlaceHolderOwned = 6, PlaceHolderWorld = 7, PlaceHolderPlaylist = 8, FullFlavorAnimation = 9, EndOfPlaylist = 10, PublishedPlaylistOwned = 11, PublishedPlaylistWorld = 12,
-			// the names the controls (007) and the forms (008) use: the same kinds under other names, then kinds of their own
+			// the names the controls (NorvoRa.SerenadeControl) and the forms (NorvoRa.Serenade) use: the same kinds under other names, then kinds of their own
 			Empty = None, EMPTY = None, Default = None, Recommendation = Owned, Shared = SharedOwned, SharedRecommendation = SharedOwned, LockedRecommendation = World,
 			Dummy = PlaceHolderOwned, LockedDummy = PlaceHolderWorld, undefined = EndOfPlaylist, PLAYLIST_END = EndOfPlaylist, PublishedPlaylist = PublishedPlaylistOwned, PublishedPlaylistOnly = PublishedPlaylistWorld,
 			NORMAL = Playlist, PUBLISHED_LIBRARY = PublishedPlaylistOwned, PUBLISHED_CATALOG = PublishedPlaylistWorld, FullFlavorizer = FullFlavorAnimation,
