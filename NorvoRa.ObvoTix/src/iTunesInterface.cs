@@ -2490,23 +2490,6 @@ namespace NorvoRa.ObvoTix
 					else
 					{	
 						IITTrack itTrack = (IITTrack)iTrack;
-						string trackTime = itTrack.Time;
-						TimeSpan trackTimeSpan;
-						try
-						{
-							if(trackTime.IndexOf(":") == trackTime.LastIndexOf(":"))
-							{
-								trackTime = "0:" + trackTime;
-							}
-							trackTimeSpan = TimeSpan.Parse(trackTime);
-						}
-						catch
-						{
-							// If the time text cannot be parsed, "00:00" is used instead, which
-							// gives a length of 0 s.
-							trackTime = "00:00";
-							trackTimeSpan = TimeSpan.Parse(trackTime);
-						}
 
 						track = new TrackEntry((int)itTrack.TrackDatabaseID,
 										   itTrack.trackID,
@@ -2519,7 +2502,7 @@ namespace NorvoRa.ObvoTix
 										   itTrack.Size,
 										   itTrack.TrackNumber,
 										   itTrack.Duration,
-										   (int)trackTimeSpan.TotalSeconds,
+										   iTunesConversion.totalSeconds(itTrack.Time),
 										   (itTrack.Kind == ITTrackKind.ITTrackKindURL ? 
 										   ((IITURLTrack)itTrack).URL : ""),
 											(itTrack.Kind == ITTrackKind.ITTrackKindFile ? 
@@ -2596,21 +2579,6 @@ namespace NorvoRa.ObvoTix
 				try
 				{
 					IITTrack itTrack = (IITTrack)iTrack;
-					string trackTime = itTrack.Time;
-					TimeSpan trackTimeSpan;
-					try
-					{
-						if(trackTime.IndexOf(":") == trackTime.LastIndexOf(":"))
-						{
-							trackTime = "0:" + trackTime;
-						}
-						trackTimeSpan = TimeSpan.Parse(trackTime);
-					}
-					catch
-					{
-						trackTime = "00:00";
-						trackTimeSpan = TimeSpan.Parse(trackTime);
-					}
 
 					track = new TrackEntry((int)itTrack.TrackDatabaseID,
 										   itTrack.trackID,
@@ -2623,7 +2591,7 @@ namespace NorvoRa.ObvoTix
 										   itTrack.Size,
 										   itTrack.TrackNumber,
 										   itTrack.Duration,
-										   (int)trackTimeSpan.TotalSeconds,
+										   iTunesConversion.totalSeconds(itTrack.Time),
 											(itTrack.Kind == ITTrackKind.ITTrackKindURL ? 
 											((IITURLTrack)itTrack).URL : ""),
 											(itTrack.Kind == ITTrackKind.ITTrackKindFile ? 
@@ -3575,20 +3543,6 @@ namespace NorvoRa.ObvoTix
 						return;
 					}
 					IITTrack itTrack = (IITTrack)iTrack;
-					TimeSpan trackTime;
-					try
-					{
-						string time = itTrack.Time;
-						if(time.IndexOf(":") == time.LastIndexOf(":"))
-						{
-							time = "0:" + time;
-						}
-						trackTime = TimeSpan.Parse(time);
-					}
-					catch
-					{
-						trackTime = TimeSpan.Zero;
-					}
 
 					track = new TrackEntry((int)itTrack.TrackDatabaseID,
 										   itTrack.trackID,
@@ -3601,7 +3555,7 @@ namespace NorvoRa.ObvoTix
 										   itTrack.Size,
 										   itTrack.TrackNumber,
 										   itTrack.Duration,
-										   (int)trackTime.TotalSeconds,
+										   iTunesConversion.totalSeconds(itTrack.Time),
 										   (itTrack.Kind == ITTrackKind.ITTrackKindURL ? 
 										   ((IITURLTrack)itTrack).URL : ""),
 											(itTrack.Kind == ITTrackKind.ITTrackKindFile ? 

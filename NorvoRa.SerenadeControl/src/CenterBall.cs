@@ -2293,7 +2293,7 @@ namespace NorvoRa.SerenadeControl
                     // cycle.
                     while (j < 11)
                     {
-                        this.Invoke((MethodInvoker)delegate { picToFullFlavorizer.flipImage(false, true, false, j, k); });
+                        picToFullFlavorizer.flipImage(false, true, false, j, k);
                         j += k;
                         // Stepping below -10 reverses the direction and restarts the rising half
                         // at -10.
