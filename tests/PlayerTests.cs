@@ -34,6 +34,14 @@ namespace Serenade.Tests
             Assert.True(playing.WaitOne(5000));
             Assert.Equal("Song Two", played[0].Name);
 
+            // one of three files failed to load into the made playlist: it still plays, from its first song
+            playing.Reset();
+            var start = new Thread(() => player.PlayFirstTrack(made, 3)) { IsBackground = true };
+            start.Start();
+            Assert.True(start.Join(10000));
+            Assert.True(playing.WaitOne(5000));
+            Assert.Equal("Song One", played[0].Name);
+
             TrackCollection found = player.TrackSearch("band", SearchFieldType.Artist);
             Assert.Equal(new[] { "Song One", "Song Two" }, found.Cast<TrackEntry>().Select(t => t.Name).OrderBy(n => n));
 

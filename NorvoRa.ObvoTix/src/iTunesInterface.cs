@@ -3417,9 +3417,12 @@ namespace NorvoRa.ObvoTix
 				try
 				{
 					// this is important for reliability and may break if I don't wait while the
-					// playlist is loaded.
-					while(((IITPlaylist)playlist).Tracks.Count < totalTracks)
+					// playlist is loaded. A file that fails to load never arrives, so the wait
+					// ends once a second passes with no new track.
+					int loadedTracks = -1;
+					while(((IITPlaylist)playlist).Tracks.Count < totalTracks && ((IITPlaylist)playlist).Tracks.Count > loadedTracks)
 					{
+						loadedTracks = ((IITPlaylist)playlist).Tracks.Count;
 						Thread.Sleep(1000);
 					}
 					if(totalTracks > 0)
