@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using NorvoRa.SerenadeControl;
 using NorvoRa.SerenadeLibrary;
 using Xunit;
@@ -58,6 +59,14 @@ namespace Serenade.Tests
 
                 SerenadeControl control = Start();
                 Assert.Equal(6, control.TrackLibrary.Tracks.Count);
+
+                TrackCollection byArtist = null, bySongName = null;
+                var searched = new ManualResetEvent(false);
+                control.OnTextSearchFinished += (artists, songs) => { byArtist = artists; bySongName = songs; searched.Set(); };
+                control.textSearch("Iron");
+                Assert.True(searched.WaitOne(10000));
+                Assert.Equal(new[] { "Overdrive", "Redline" }, byArtist.Cast<TrackEntry>().Select(t => t.Name).OrderBy(n => n));
+                Assert.Empty(bySongName);
                 Assert.Equal(0, control.SirenLogin(Version));
                 Assert.True(Win32Tests.Until(() => Song(control, "Night Lines").SirenID == 1001 && Song(control, "Redline").SirenID == 1005, 60000));
                 Assert.True(Song(control, "Unknown Song").SirenID <= 0);

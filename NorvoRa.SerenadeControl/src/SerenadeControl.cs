@@ -484,6 +484,14 @@ namespace NorvoRa.SerenadeControl
             m_saveRecsThread.Name = "HandleSaveRecs";
             m_saveRecsThread.Priority = ThreadPriority.BelowNormal;
             m_saveRecsThread.Start();
+
+            // Text Search Thread
+            m_textSearchQueue = new Queue();
+            m_resetTextSearchEvent = new AutoResetEvent(false);
+            m_getTextSearchThread = new Thread(new ThreadStart(this.HandleTextSearch));
+            m_getTextSearchThread.Name = "HandleTextSearch";
+            m_getTextSearchThread.Priority = ThreadPriority.BelowNormal;
+            m_getTextSearchThread.Start();
         }
 
         /// <summary>
@@ -506,6 +514,8 @@ namespace NorvoRa.SerenadeControl
                 m_fingerprintVerifyThread.Abort();
             if (m_saveRecsThread != null && m_saveRecsThread.IsAlive)
                 m_saveRecsThread.Abort();
+            if (m_getTextSearchThread != null && m_getTextSearchThread.IsAlive)
+                m_getTextSearchThread.Abort();
             if (m_initLibThread != null && m_initLibThread.IsAlive)
                 m_initLibThread.Abort();
             if (m_libraryResynchThread != null && m_libraryResynchThread.IsAlive)
@@ -2639,6 +2649,30 @@ namespace NorvoRa.SerenadeControl
                             DBCache.saveRec(criteria, recTracks);
                         }
 
+                    }
+                }
+            }
+        }
+
+        // text search thread: each queued text is looked up in the library by artist and by
+        // song name, and OnTextSearchFinished gets both lists.
+        public void HandleTextSearch()
+        {
+            string searchText = String.Empty;
+            while (true)
+            {
+                m_resetTextSearchEvent.WaitOne();
+                while (m_textSearchQueue.Count > 0)
+                {
+                    lock (m_textSearchQueue)
+                    {
+                        searchText = (string)m_textSearchQueue.Dequeue();
+                    }
+                    TrackCollection artistTracks = m_player.TrackSearch(searchText, SearchFieldType.Artist);
+                    TrackCollection songTracks = m_player.TrackSearch(searchText, SearchFieldType.Song);
+                    if (OnTextSearchFinished != null)
+                    {
+                        OnTextSearchFinished(artistTracks, songTracks);
                     }
                 }
             }
